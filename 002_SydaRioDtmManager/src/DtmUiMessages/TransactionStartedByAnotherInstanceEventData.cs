@@ -1,0 +1,12 @@
+using System.Runtime.Serialization;
+using Fdt.Dtm;
+
+namespace SydaRio.DtmManager.DtmUiMessages
+{
+    /// <summary>
+    /// Event with no payload; its type alone signals that another instance started a transaction.
+    /// </summary>
+    [DataContract]
+    public class TransactionStartedByAnotherInstanceEventData : DtmEventMessage
+    { }
+}

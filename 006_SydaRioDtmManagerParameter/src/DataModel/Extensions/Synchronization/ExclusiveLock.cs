@@ -1,0 +1,38 @@
+using System.Threading;
+
+namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.Synchronization
+{
+    /// <summary>
+    /// Reads and writes take the same single semaphore slot, so readers also block each other and
+    /// only one holder runs at a time.
+    /// </summary>
+    public class ExclusiveLock : ILock
+    {
+        private readonly Semaphore _semaphore;
+
+        public ExclusiveLock()
+        {
+            _semaphore = new System.Threading.Semaphore(1,1);
+        }
+
+        public void ObtainWriteLock(int timeout)
+        {
+            _semaphore.WaitOne(timeout);
+        }
+
+        public void ReleaseWriteLock()
+        {
+            _semaphore.Release();
+        }
+
+        public void ObtainReadLock(int timeout)
+        {
+            _semaphore.WaitOne(timeout);
+        }
+
+        public void ReleaseReadLock()
+        {
+            _semaphore.Release();
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+using SydaRio.DtmManager.Parameter.DataModel.Common;
+using SydaRio.DtmManager.Parameter.DataModel.Extensions.Workflow.RuleProcessor.Common;
+using SydaRio.DtmManager.Parameter.DataModel.Extensions.Workflow.RuleProcessor.Interfaces;
+
+namespace SydaRio.DtmManager.Parameter.Parameter.DataModel.Extensions.Workflow.RuleProcessor.Operations
+{
+    /// <summary>
+    /// Checks a node path. It shares OperationType.IsValidPath with the value path check, so only
+    /// the class tells the two apart.
+    /// </summary>
+    internal class IsValidNodePathOperation : OperationWithPathBase, IIsValidPathOperation
+    {
+        private bool _isValid;
+
+        public IsValidNodePathOperation(ElementPath path) : base(OperationType.IsValidPath, path, false)
+        {
+        }
+
+        public bool IsValid
+        {
+            get { return _isValid; }
+            set { RequireCompleted("IsValid", true); _isValid = value; }
+        }
+
+        public override void Run(IDataModel dataModel)
+        {
+            if (dataModel == null)
+            {
+                throw new ArgumentNullException("dataModel");
+            }
+
+            try
+            {
+                _isValid = dataModel.ReadAccess.IsValidNodePath(Path);
+            } 
+            finally
+            {
+                // Set even when the read throws, so the operation counts as run and IsValid keeps
+                // its prior value.
+                IsRun = true;
+            }
+        }
+    }
+}

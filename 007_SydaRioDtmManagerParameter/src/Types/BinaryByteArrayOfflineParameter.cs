@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Serialization;
+using SydaRio.DtmManager.Globalization;
+using SydaRio.DtmManager.Parameter.Exceptions;
+using SydaRio.DtmManager.Parameter.Interfaces;
+using SydaRio.DtmManager.Parameter.Rules;
+using SydaRio.DtmManager.Parameter.Serialization;
+
+namespace SydaRio.DtmManager.Parameter.Types
+{
+    /// <summary>
+    /// Represents an offline parameter with an array of bytes.
+    /// </summary>
+    public class BinaryByteArrayOfflineParameter : DiscreteValueTypeParameter<byte[]>, IBinaryByteArrayOfflineParameter
+    {
+        public BinaryByteArrayOfflineParameter(ValueSource valueSource)
+            : base(valueSource)
+        {
+        }
+
+        public byte[] Value
+        {
+            get { return GetInternalValue<byte[]>(PropertyId.Value); }
+            set { SetInternalValue(PropertyId.Value, value); }
+        }
+
+        public byte[] DefaultValue
+        {
+            get { return GetInternalValue<byte[]>(PropertyId.DefaultValue); }
+            set { SetInternalValue(PropertyId.DefaultValue, value); }
+        }
+
+        public object GetValue()
+        {
+            return GetInternalValue<Object>(PropertyId.Value);
+        }
+
+        public void SetValue(object value)
+        {
+            SetInternalValue(PropertyId.Value, value);
+        }
+
+        protected override void CollectPropertyData(List<PropertyData> propertyData)
+        {
+            base.CollectPropertyData(propertyData);
+
+            // The byte arrays are stored as they are, with no length prefix, because the record
+            // itself bounds the data.
+            propertyData.Add(new PropertyData(PropertyId.Value, Value));
+            propertyData.Add(new PropertyData(PropertyId.DefaultValue, DefaultValue));
+        }
+
+        protected override void ApplyPropertyData(List<PropertyData> propertyData)
+        {
+            base.ApplyPropertyData(propertyData);
+
+            // A missing record leaves the property unchanged, and only the first record with a
+            // given id is read.
+            PropertyData value = propertyData.FirstOrDefault(it => it.PropertyId == PropertyId.Value);
+            if (value != null)
+                Value = value.Data;
+
+            PropertyData defaultValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyId.DefaultValue);
+            if (defaultValue != null)
+                DefaultValue = defaultValue.Data;
+        }
+
+        /// <summary>
+        /// Checks the value against the allowed discrete values only. Id 0 means a full validation,
+        /// and other ids leave validity untouched.
+        /// </summary>
+        protected override void ValidateInternal(ushort propertyId)
+        {
+            base.ValidateInternal(propertyId);
+
+            // Without discrete-value support there is nothing to check here, so validity stays as
+            // the base class left it.
+            if (!SupportDiscreteValue())
+                return;
+
+            switch (propertyId)
+            {
+                case 0:
+                case PropertyId.Value:
+                case PropertyId.AllowableDiscreteValues:
+                case PropertyId.ValueSet:
+                    if (IsValidDiscreteValue(Value))
+                    {
+                        IsValid = true;
+                        ValidationError = null;
+                    }
+                    else
+                    {
+                        IsValid = false;
+                        ValidationError = new ResourceToken("dtmMANAGER3_Parameter_Core", "Validation_InvalidDiscreteValue");
+                    }
+
+                    break;
+            }
+        }
+    }
+}

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Serialization;
+using SydaRio.DtmManager.Globalization;
+using SydaRio.DtmManager.Parameter.Interfaces;
+using SydaRio.DtmManager.Parameter.Rules;
+using SydaRio.DtmManager.Parameter.Serialization;
+
+namespace SydaRio.DtmManager.Parameter.Types
+{
+    /// <summary>
+    /// Represents an online parameter with a boolean value.
+    /// </summary>
+    public class BoolOnlineParameter : ParameterWithBaseProperties, IBoolOnlineParameter
+    {
+        /// <summary>
+        /// This type has no validation override, so every bool value is accepted.
+        /// </summary>
+        public BoolOnlineParameter(ValueSource valueSource)
+            : base(valueSource)
+        {
+        }
+
+        public bool Value
+        {
+            get { return GetInternalValue<bool>(PropertyId.Value); }
+            set { SetInternalValue(PropertyId.Value, value); }
+        }
+
+        public bool DefaultValue
+        {
+            get { return GetInternalValue<bool>(PropertyId.DefaultValue); }
+            set { SetInternalValue(PropertyId.DefaultValue, value); }
+        }
+
+        public object GetValue()
+        {
+            return GetInternalValue<object>(PropertyId.Value);
+        }
+
+        public void SetValue(object value)
+        {
+            SetInternalValue(PropertyId.Value, value);
+        }
+
+        public bool IsReadable
+        {
+            get { return GetInternalValue<bool>(PropertyId.IsReadable); }
+            set { SetInternalValue(PropertyId.IsReadable, value); }
+        }
+
+        public bool IsWriteable
+        {
+            get { return GetInternalValue<bool>(PropertyId.IsWriteable); }
+            set { SetInternalValue(PropertyId.IsWriteable, value); }
+        }
+
+        public bool IsInsecure
+        {
+            get { return GetInternalValue<bool>(PropertyId.IsInsecure); }
+            set { SetInternalValue(PropertyId.IsInsecure, value); }
+        }
+
+        /// <summary>
+        /// IsDynamic goes through SetValueByConstant with true, unlike the other flags.
+        /// </summary>
+        public bool IsDynamic
+        {
+            get { return GetInternalValue<bool>(PropertyId.IsDynamic); }
+            set { SetValueByConstant(PropertyId.IsDynamic, value, true); }
+        }
+
+        public string ErrorInfo
+        {
+            get { return GetInternalValue<string>(PropertyId.ErrorInfo); }
+            set { SetInternalValue(PropertyId.ErrorInfo, value); }
+        }
+
+        public ResourceToken LabelForTrue
+        {
+            get { return GetInternalValue<ResourceToken>(PropertyId.LabelForTrue); }
+            set { SetInternalValue(PropertyId.LabelForTrue, value); }
+        }
+
+        public ResourceToken LabelForFalse
+        {
+            get { return GetInternalValue<ResourceToken>(PropertyId.LabelForFalse); }
+            set { SetInternalValue(PropertyId.LabelForFalse, value); }
+        }
+
+        protected override void CollectPropertyData(List<PropertyData> propertyData)
+        {
+            base.CollectPropertyData(propertyData);
+
+            // Each bool is stored as one byte, and any nonzero byte reads back as true.
+            propertyData.Add(new PropertyData(PropertyId.Value, BitConverter.GetBytes(Value)));
+            propertyData.Add(new PropertyData(PropertyId.DefaultValue, BitConverter.GetBytes(DefaultValue)));
+        }
+
+        protected override void ApplyPropertyData(List<PropertyData> propertyData)
+        {
+            base.ApplyPropertyData(propertyData);
+
+            // Only the first record with each id is applied, and a missing record keeps the
+            // current value.
+            PropertyData value = propertyData.FirstOrDefault(it => it.PropertyId == PropertyId.Value);
+            // An empty data array throws, because ToBoolean needs one byte.
+            if (value != null)
+                Value = BitConverter.ToBoolean(value.Data, 0);
+
+            PropertyData defaultValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyId.DefaultValue);
+            if (defaultValue != null)
+                DefaultValue = BitConverter.ToBoolean(defaultValue.Data, 0);
+        }
+    }
+}

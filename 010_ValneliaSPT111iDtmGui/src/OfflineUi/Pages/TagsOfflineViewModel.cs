@@ -1,0 +1,49 @@
+using SydaRio.DtmManager;
+using SydaRio.DtmManager.DtmUiMessages;
+using SydaRio.DtmManager.Gui.ViewModel;
+using SydaRio.DtmManager.ParameterExposure;
+using Fdt;
+using Fdt.Dtm;
+
+namespace Valnelia.SPT111i.Dtm.Gui.OfflineUi.Pages
+{
+	/// <summary>
+	/// Offline page for the device tag.
+	/// </summary>
+	public class TagsOfflineViewModel : PageViewModel
+	{
+		public TextBoxControlViewModel DeviceTag
+		{
+			get { return GetControlById<TextBoxControlViewModel>("DeviceTag"); }
+		}
+
+		protected override void CreateControlData()
+		{
+			// The id must match the one the DeviceTag getter uses.
+			ControlData.Add(new TextBoxControlViewModel("DeviceTag", TextBoxType.TextForced));
+		}
+
+		protected override void CustomInitialize()
+		{
+			RefreshPageSummaryState();
+		}
+
+		public override void PageControlLoaded()
+		{
+			base.PageControlLoaded();
+			RefreshControlData(DataSource.Device);
+		}
+
+		protected override void HandleDtmSpecificEvent(FdtList<DtmEventMessage> eventMessages)
+		{
+			base.HandleDtmSpecificEvent(eventMessages);
+
+			foreach (DtmEventMessage eventMessage in eventMessages)
+			{
+				// Reloads once per matching message in the batch.
+				if(eventMessage is OfflineDataUpdateMessage)
+					RefreshControlData(DataSource.Device);
+			}
+		}
+	}
+}
