@@ -60,8 +60,8 @@ namespace SydaRio.DtmManager.Parameter
         }
 
         /// <summary>
-        /// A parameter counts as invalid only when it is validatable and reports Valid as false.
-        /// The true defaults make a parameter that lacks these properties count as validatable and
+        /// A parameter counts as invalid only when it is active and reports IsValid as false.
+        /// The true defaults make a parameter that lacks these properties count as active and
         /// valid, so it never fails the check.
         /// </summary>
         public bool AllParametersValid()
@@ -70,7 +70,7 @@ namespace SydaRio.DtmManager.Parameter
             var parameters = ParameterAccess.AllParameters;
             foreach (var parameter in parameters)
             {
-                if (parameter.TryGetValue<bool>((ushort) ParameterProperty.Validatable, true) && parameter.TryGetValue<bool>((ushort) ParameterProperty.Valid, true) == false)
+                if (parameter.TryGetValue<bool>(PropertyIds.Active, true) && parameter.TryGetValue<bool>(PropertyIds.IsValid, true) == false)
                 {
                     return false;
                 }

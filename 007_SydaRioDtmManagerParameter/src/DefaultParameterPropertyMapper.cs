@@ -87,106 +87,107 @@ namespace SydaRio.DtmManager.Parameter
             // result as a listed property the parameter does not carry.
             switch (propertyId)
             {
-                case ParameterProperties.Id:
+                case PropertyIds.Id:
                     stringValue = parameter.Id;
                     break;
-                case ParameterProperties.ParameterIdentification:
+                case PropertyIds.ParameterIdentification:
                     // Each optional property is probed with HasProperty first so a missing
                     // property maps to an empty string instead of failing in GetProperty.
-                    if (parameter.HasProperty(ParameterProperties.ParameterIdentification))
+                    if (parameter.HasProperty(PropertyIds.ParameterIdentification))
                     {
-                        stringValue = TranslateToken(parameter.GetProperty<ResourceToken>(ParameterProperties.ParameterIdentification));
+                        stringValue = TranslateToken(parameter.GetProperty<ResourceToken>(PropertyIds.ParameterIdentification));
                     }
                     break;
-                case ParameterProperties.Value:
+                case PropertyIds.Value:
                     stringValue = GetParameterValue(parameter);
                     break;
-                case ParameterProperties.Caption:
-                    if (parameter.HasProperty(ParameterProperties.Caption))
+                case PropertyIds.Label:
+                    if (parameter.HasProperty(PropertyIds.Label))
                     {
-                        stringValue = TranslateToken(parameter.GetProperty<ResourceToken>(ParameterProperties.Caption));
+                        stringValue = TranslateToken(parameter.GetProperty<ResourceToken>(PropertyIds.Label));
                     }
                     break;
-                case ParameterProperties.MinimumValue:
+                case PropertyIds.MinimumValue:
                     stringValue = GetNumericParameterMinimumValue(parameter);
                     break;
-                case ParameterProperties.MaximumValue:
+                case PropertyIds.MaximumValue:
                     stringValue = GetNumericParameterMaximumValue(parameter);
                     break;
-                case ParameterProperties.IsChangingLocked:
-                    if (parameter.HasProperty(ParameterProperties.IsChangingLocked))
+                case PropertyIds.IsChangingLocked:
+                    if (parameter.HasProperty(PropertyIds.IsChangingLocked))
                     {
-                        stringValue = ConvertBoolToString(parameter.GetProperty<bool>(ParameterProperties.IsChangingLocked));
+                        stringValue = ConvertBoolToString(parameter.GetProperty<bool>(PropertyIds.IsChangingLocked));
                     }
                     break;
-                case ParameterProperties.IsMemoryChangingLocked:
-                    if (parameter.HasProperty(ParameterProperties.IsMemoryChangingLocked))
+                case PropertyIds.IsMemoryChangingLocked:
+                    if (parameter.HasProperty(PropertyIds.IsMemoryChangingLocked))
                     {
-                        stringValue = ConvertBoolToString(parameter.GetProperty<bool>(ParameterProperties.IsMemoryChangingLocked));
+                        stringValue = ConvertBoolToString(parameter.GetProperty<bool>(PropertyIds.IsMemoryChangingLocked));
                     }
                     break;
-                case ParameterProperties.IsCalculationChangingLocked:
-                    if (parameter.HasProperty(ParameterProperties.IsCalculationChangingLocked))
+                case PropertyIds.IsCalculationChangingLocked:
+                    if (parameter.HasProperty(PropertyIds.IsCalculationChangingLocked))
                     {
-                        stringValue = ConvertBoolToString(parameter.GetProperty<bool>(ParameterProperties.IsCalculationChangingLocked));
+                        stringValue = ConvertBoolToString(parameter.GetProperty<bool>(PropertyIds.IsCalculationChangingLocked));
                     }
                     break;
-                case ParameterProperties.DisplayFormat:
+                case PropertyIds.DisplayFormat:
                     stringValue = GetParameterDisplayFormat(parameter);
                     break;
-                case ParameterProperties.EditFormat:
+                case PropertyIds.EditFormat:
                     stringValue = GetParameterEditFormat(parameter);
                     break;
-                case ParameterProperties.IsRelevantAccess:
-                    if (parameter.HasProperty(ParameterProperties.IsRelevantAccess))
+                case PropertyIds.IsInsecure:
+                    if (parameter.HasProperty(PropertyIds.IsInsecure))
                     {
-                        stringValue = ConvertBoolToString(parameter.GetProperty<bool>(ParameterProperties.IsRelevantAccess));
+                        stringValue = ConvertBoolToString(parameter.GetProperty<bool>(PropertyIds.IsInsecure));
                     }
                     break;
-                case ParameterProperties.IsResetable:
-                    if (parameter.HasProperty(ParameterProperties.IsResetable))
+                case PropertyIds.IsResetable:
+                    if (parameter.HasProperty(PropertyIds.IsResetable))
                     {
-                        stringValue = ConvertBoolToString(parameter.GetProperty<bool>(ParameterProperties.IsResetable));
+                        stringValue = ConvertBoolToString(parameter.GetProperty<bool>(PropertyIds.IsResetable));
                     }
                     break;
-                case ParameterProperties.IsValueChangeable:
-                    if (parameter.HasProperty(ParameterProperties.IsValueChangeable))
+                case PropertyIds.IsValid:
+                    if (parameter.HasProperty(PropertyIds.IsValid))
                     {
-                        stringValue = ConvertBoolToString(parameter.GetProperty<bool>(ParameterProperties.IsValueChangeable));
+                        stringValue = ConvertBoolToString(parameter.GetProperty<bool>(PropertyIds.IsValid));
                     }
                     break;
-                case ParameterProperties.Language:
-                    if (parameter.HasProperty(ParameterProperties.Language))
+                case PropertyIds.Language:
+                    if (parameter.HasProperty(PropertyIds.Language))
                     {
-                        stringValue = parameter.GetProperty<string>(ParameterProperties.Language);
+                        stringValue = parameter.GetProperty<string>(PropertyIds.Language);
                     }
                     break;
-                case ParameterProperties.Unit:
-                    if (parameter.HasProperty(ParameterProperties.Unit))
+                case PropertyIds.Unit:
+                    if (parameter.HasProperty(PropertyIds.Unit))
                     {
-                        stringValue = parameter.GetProperty<string>(ParameterProperties.Unit);
+                        var unitToken = parameter.GetProperty<ResourceToken>(PropertyIds.Unit);
+                        stringValue = unitToken == null ? string.Empty : TranslateToken(unitToken);
                     }
                     break;
-                case ParameterProperties.MaximumLength:
+                case PropertyIds.MaximumLength:
                     stringValue = GetStringParameterMaximumLength(parameter);
                     break;
-                case ParameterProperties.MinimumLength:
+                case PropertyIds.MinimumLength:
                     stringValue = GetStringParameterMinimumLength(parameter);
                     break;
-                case ParameterProperties.IsValueArrayAllowed:
-                    if (parameter.HasProperty(ParameterProperties.IsValueArrayAllowed))
+                case PropertyIds.IsValueArrayAllowed:
+                    if (parameter.HasProperty(PropertyIds.IsValueArrayAllowed))
                     {
-                        stringValue = ConvertBoolToString(parameter.GetProperty<bool>(ParameterProperties.IsValueArrayAllowed));
+                        stringValue = ConvertBoolToString(parameter.GetProperty<bool>(PropertyIds.IsValueArrayAllowed));
                     }
                     break;
-                case ParameterProperties.Description:
-                    if (parameter.HasProperty(ParameterProperties.Description))
+                case PropertyIds.Description:
+                    if (parameter.HasProperty(PropertyIds.Description))
                     {
-                        stringValue = TranslateToken(parameter.GetProperty<ResourceToken>(ParameterProperties.Description));
+                        stringValue = TranslateToken(parameter.GetProperty<ResourceToken>(PropertyIds.Description));
                     }
                     break;
-                case ParameterProperties.State:
-                    if (parameter.HasProperty(ParameterProperties.State))
+                case PropertyIds.State:
+                    if (parameter.HasProperty(PropertyIds.State))
                     {
                         stringValue = GenerateParameterState(parameter);
                     }
@@ -205,7 +206,7 @@ namespace SydaRio.DtmManager.Parameter
         {
             // A parameter without a value shows as empty, before any type-specific formatting is
             // tried.
-            if (!parameter.HasProperty(ParameterProperties.Value))
+            if (!parameter.HasProperty(PropertyIds.Value))
             {
                 return string.Empty;
             }
@@ -229,7 +230,7 @@ namespace SydaRio.DtmManager.Parameter
                     return formattedValue;
                 }
 
-                byte value = parameter.GetProperty<byte>(ParameterProperties.Value);
+                byte value = parameter.GetProperty<byte>(PropertyIds.Value);
                 var builder = new StringBuilder();
                 // Bytes are shown as two hex digits and upper-cased, so 10 becomes "0A" and the
                 // display format is ignored for this type.
@@ -239,7 +240,7 @@ namespace SydaRio.DtmManager.Parameter
 
             if (parameter is DateTimeOnlineParameter || parameter is DateTimeOfflineParameter)
             {
-                return parameter.GetProperty<DateTime>(ParameterProperties.Value).ToString(displayFormat, _cultureInfo);
+                return parameter.GetProperty<DateTime>(PropertyIds.Value).ToString(displayFormat, _cultureInfo);
             }
 
             if (parameter is DoubleOnlineParameter || parameter is DoubleOfflineParameter)
@@ -250,15 +251,15 @@ namespace SydaRio.DtmManager.Parameter
                     return formattedValue;
                 }
 
-                return parameter.GetProperty<double>(ParameterProperties.Value).ToString(displayFormat, _cultureInfo);
+                return parameter.GetProperty<double>(PropertyIds.Value).ToString(displayFormat, _cultureInfo);
             }
 
             if (parameter is EnumerationOnlineParameter || parameter is EnumerationOfflineParameter)
             {
-                int parameterValue = parameter.GetProperty<int>(ParameterProperties.Value);
+                int parameterValue = parameter.GetProperty<int>(PropertyIds.Value);
                 // The value is shown by the caption of the first enumeration entry with the same
                 // integer; a value with no entry falls back to the number in the display format.
-                EnumerationEntry enumerationValue = parameter.GetProperty<IEnumerable<EnumerationEntry>>(ParameterProperties.Enumeration).FirstOrDefault(it => it.Value == parameterValue);
+                EnumerationEntry enumerationValue = parameter.GetProperty<IEnumerable<EnumerationEntry>>(PropertyIds.Entries).FirstOrDefault(it => it.Value == parameterValue);
 
                 if (enumerationValue != null)
                 {
@@ -276,7 +277,7 @@ namespace SydaRio.DtmManager.Parameter
                     return formattedValue;
                 }
 
-                return parameter.GetProperty<float>(ParameterProperties.Value).ToString(displayFormat, _cultureInfo);
+                return parameter.GetProperty<float>(PropertyIds.Value).ToString(displayFormat, _cultureInfo);
             }
 
             if (parameter is IntOnlineParameter || parameter is IntOfflineParameter)
@@ -287,7 +288,7 @@ namespace SydaRio.DtmManager.Parameter
                     return formattedValue;
                 }
 
-                return parameter.GetProperty<int>(ParameterProperties.Value).ToString(displayFormat, _cultureInfo);
+                return parameter.GetProperty<int>(PropertyIds.Value).ToString(displayFormat, _cultureInfo);
             }
 
             if (parameter is LongOnlineParameter || parameter is LongOfflineParameter)
@@ -298,7 +299,7 @@ namespace SydaRio.DtmManager.Parameter
                     return formattedValue;
                 }
 
-                return parameter.GetProperty<long>(ParameterProperties.Value).ToString(displayFormat, _cultureInfo);
+                return parameter.GetProperty<long>(PropertyIds.Value).ToString(displayFormat, _cultureInfo);
             }
 
             if (parameter is ShortOnlineParameter || parameter is ShortOfflineParameter)
@@ -309,20 +310,20 @@ namespace SydaRio.DtmManager.Parameter
                     return formattedValue;
                 }
 
-                return parameter.GetProperty<short>(ParameterProperties.Value).ToString(displayFormat, _cultureInfo);
+                return parameter.GetProperty<short>(PropertyIds.Value).ToString(displayFormat, _cultureInfo);
             }
 
             if (parameter is StringOnlineParameter || parameter is StringOfflineParameter)
             {
                 // String values are returned unchanged, with no format or culture applied.
-                return parameter.GetProperty<string>(ParameterProperties.Value);
+                return parameter.GetProperty<string>(PropertyIds.Value);
             }
 
             if (parameter is TimeSpanOnlineParameter || parameter is TimeSpanOfflineParameter)
             {
                 // Time spans use the invariant default form, for example "01:30:00", and ignore
                 // the display format.
-                return parameter.GetProperty<TimeSpan>(ParameterProperties.Value).ToString();
+                return parameter.GetProperty<TimeSpan>(PropertyIds.Value).ToString();
             }
 
             if (parameter is UIntOnlineParameter || parameter is UIntOfflineParameter)
@@ -333,7 +334,7 @@ namespace SydaRio.DtmManager.Parameter
                     return formattedValue;
                 }
 
-                return parameter.GetProperty<uint>(ParameterProperties.Value).ToString(displayFormat, _cultureInfo);
+                return parameter.GetProperty<uint>(PropertyIds.Value).ToString(displayFormat, _cultureInfo);
             }
 
             if (parameter is ULongOnlineParameter || parameter is ULongOfflineParameter)
@@ -344,7 +345,7 @@ namespace SydaRio.DtmManager.Parameter
                     return formattedValue;
                 }
 
-                return parameter.GetProperty<ulong>(ParameterProperties.Value).ToString(displayFormat, _cultureInfo);
+                return parameter.GetProperty<ulong>(PropertyIds.Value).ToString(displayFormat, _cultureInfo);
             }
 
             if (parameter is UShortOnlineParameter || parameter is UShortOfflineParameter)
@@ -355,7 +356,7 @@ namespace SydaRio.DtmManager.Parameter
                     return formattedValue;
                 }
 
-                return parameter.GetProperty<ushort>(ParameterProperties.Value).ToString(displayFormat, _cultureInfo);
+                return parameter.GetProperty<ushort>(PropertyIds.Value).ToString(displayFormat, _cultureInfo);
             }
 
             if (parameter is BinaryByteArrayOnlineParameter || parameter is BinaryByteArrayOfflineParameter)
@@ -366,7 +367,7 @@ namespace SydaRio.DtmManager.Parameter
                     return formattedValue;
                 }
 
-                byte[] value = parameter.GetProperty<byte[]>(ParameterProperties.Value);
+                byte[] value = parameter.GetProperty<byte[]>(PropertyIds.Value);
                 // Each byte becomes two upper-case hex digits in order, so { 0x01, 0xAB } gives
                 // "01AB".
                 var builder = new StringBuilder(value.Count());
@@ -388,7 +389,7 @@ namespace SydaRio.DtmManager.Parameter
 
                 // Bits are summed as powers of two with bit 0 as the lowest, so bits set at 0 and
                 // 3 give 9 and then "09".
-                BitArray value = parameter.GetProperty<BitArray>(ParameterProperties.Value);
+                BitArray value = parameter.GetProperty<BitArray>(PropertyIds.Value);
                 int intValue = 0;
                 for (int i = 0; i < value.Count; i++)
                 {
@@ -409,7 +410,7 @@ namespace SydaRio.DtmManager.Parameter
 
             // Any other parameter type falls back to the value's own ToString, upper-cased in the
             // configured culture.
-            return parameter.GetProperty<object>(ParameterProperties.Value).ToString().ToUpper(_cultureInfo);
+            return parameter.GetProperty<object>(PropertyIds.Value).ToString().ToUpper(_cultureInfo);
         }
 
         /// <summary>
@@ -428,13 +429,13 @@ namespace SydaRio.DtmManager.Parameter
         {
             // Without a representation token the text is the plain "True" or "False" from
             // bool.ToString.
-            var key = parameter.GetProperty<bool>(ParameterProperties.Value).ToString();
+            var key = parameter.GetProperty<bool>(PropertyIds.Value).ToString();
             // When BooleanRepresentation is present it replaces the value for both true and false;
             // otherwise the BooleanRepresentationFalse token is read, and its text is used even
             // when the value is true.
-            if (parameter.HasProperty(ParameterProperties.BooleanRepresentation))
+            if (parameter.HasProperty(PropertyIds.LabelForTrue))
             {
-                ResourceToken token = parameter.GetProperty<ResourceToken>(ParameterProperties.BooleanRepresentation);
+                ResourceToken token = parameter.GetProperty<ResourceToken>(PropertyIds.LabelForTrue);
                 if (token != null)
                 {
                     key = TranslateToken(token);
@@ -442,7 +443,7 @@ namespace SydaRio.DtmManager.Parameter
             }
             else
             {
-                ResourceToken token = parameter.GetProperty<ResourceToken>(ParameterProperties.BooleanRepresentationFalse);
+                ResourceToken token = parameter.GetProperty<ResourceToken>(PropertyIds.LabelForFalse);
 
                 if (token != null)
                 {
@@ -459,10 +460,10 @@ namespace SydaRio.DtmManager.Parameter
             // are present.
             var validation = new ResourceToken("This parameter does not have State");
             var stateMessage = TranslateToken(validation);
-            if (parameter.HasProperty(ParameterProperties.IsRelevantAccess) && parameter.HasProperty(ParameterProperties.IsValueChangeable))
+            if (parameter.HasProperty(PropertyIds.IsInsecure) && parameter.HasProperty(PropertyIds.IsValid))
             {
-                bool isSafe = parameter.GetProperty<bool>(ParameterProperties.IsRelevantAccess);
-                bool isInError = parameter.GetProperty<bool>(ParameterProperties.IsValueChangeable);
+                bool isSafe = parameter.GetProperty<bool>(PropertyIds.IsInsecure);
+                bool isInError = parameter.GetProperty<bool>(PropertyIds.IsValid);
                 // The checks run in this order, so when both conditions hold the InSecure key
                 // overwrites the Invalid key; these two keys are returned untranslated.
                 if (!isInError)
@@ -481,12 +482,11 @@ namespace SydaRio.DtmManager.Parameter
 
         private bool FormatPossibleDiscreteParameterValue<T>(IParameter parameter, out string formattedValue)
         {
-            // The unit is read here as a resource token and translated, whereas GetPropertyValue
-            // reads the Unit property as a plain string.
-            var unitToken = parameter.TryGetValue<ResourceToken>(ParameterProperties.Unit, null);
+            // The unit is read as a resource token and translated, as in GetPropertyValue.
+            var unitToken = parameter.TryGetValue<ResourceToken>(PropertyIds.Unit, null);
             string localizedUnit = unitToken == null ? string.Empty : TranslateToken(unitToken);
-            var valueType = parameter.GetProperty<T>(ParameterProperties.Value);
-            var discreteValues = parameter.TryGetValue<IEnumerable<DistinctValue<T>>>(ParameterProperties.DistinctValues, null);
+            var valueType = parameter.GetProperty<T>(PropertyIds.Value);
+            var discreteValues = parameter.TryGetValue<IEnumerable<DistinctValue<T>>>(PropertyIds.DistinctValues, null);
             if (discreteValues != null)
             {
                 // Matching uses Equals on the values; for reference types such as byte arrays or
@@ -514,9 +514,9 @@ namespace SydaRio.DtmManager.Parameter
         /// </summary>
         private string GetParameterDisplayFormat(IParameter parameter)
         {
-            if (parameter.HasProperty(ParameterProperties.DisplayFormat))
+            if (parameter.HasProperty(PropertyIds.DisplayFormat))
             {
-                return parameter.GetProperty<string>(ParameterProperties.DisplayFormat);
+                return parameter.GetProperty<string>(PropertyIds.DisplayFormat);
             }
 
             return string.Empty;
@@ -524,9 +524,9 @@ namespace SydaRio.DtmManager.Parameter
 
         private string GetParameterEditFormat(IParameter parameter)
         {
-            if (parameter.HasProperty(ParameterProperties.EditFormat))
+            if (parameter.HasProperty(PropertyIds.EditFormat))
             {
-                return parameter.GetProperty<string>(ParameterProperties.EditFormat);
+                return parameter.GetProperty<string>(PropertyIds.EditFormat);
             }
 
             return string.Empty;
@@ -534,7 +534,7 @@ namespace SydaRio.DtmManager.Parameter
 
         private string GetNumericParameterMinimumValue(IParameter parameter)
         {
-            if (!parameter.HasProperty(ParameterProperties.MinimumValue))
+            if (!parameter.HasProperty(PropertyIds.MinimumValue))
             {
                 return string.Empty;
             }
@@ -542,7 +542,7 @@ namespace SydaRio.DtmManager.Parameter
             string displayFormat = GetParameterDisplayFormat(parameter);
             // The limit is read as an object and dispatched on its runtime type, so it must be
             // boxed as one of the types handled in FormatExtremeValue.
-            object minimumValue = parameter.GetProperty<object>(ParameterProperties.MinimumValue);
+            object minimumValue = parameter.GetProperty<object>(PropertyIds.MinimumValue);
             return FormatExtremeValue(minimumValue, displayFormat);
         }
 
@@ -679,12 +679,12 @@ namespace SydaRio.DtmManager.Parameter
         }
         private string GetNumericParameterMaximumValue(IParameter parameter)
         {
-            if (!parameter.HasProperty(ParameterProperties.MaximumValue))
+            if (!parameter.HasProperty(PropertyIds.MaximumValue))
             {
                 return string.Empty;
             }
 
-            object maximumValue = parameter.GetProperty<object>(ParameterProperties.MaximumValue);
+            object maximumValue = parameter.GetProperty<object>(PropertyIds.MaximumValue);
             string displayFormat = GetParameterDisplayFormat(parameter);
 
             return FormatExtremeValue(maximumValue, displayFormat);
@@ -692,24 +692,24 @@ namespace SydaRio.DtmManager.Parameter
 
         private string GetStringParameterMaximumLength(IParameter parameter)
         {
-            if (!parameter.HasProperty(ParameterProperties.MaximumLength))
+            if (!parameter.HasProperty(PropertyIds.MaximumLength))
             {
                 return string.Empty;
             }
 
             // Lengths are formatted with the invariant culture, unlike values and limits, which
             // use the configured culture.
-            return parameter.GetProperty<uint>(ParameterProperties.MaximumLength).ToString(CultureInfo.InvariantCulture);
+            return parameter.GetProperty<uint>(PropertyIds.MaximumLength).ToString(CultureInfo.InvariantCulture);
         }
 
         private string GetStringParameterMinimumLength(IParameter parameter)
         {
-            if (!parameter.HasProperty(ParameterProperties.MinimumLength))
+            if (!parameter.HasProperty(PropertyIds.MinimumLength))
             {
                 return string.Empty;
             }
 
-            return parameter.GetProperty<uint>(ParameterProperties.MinimumLength).ToString(CultureInfo.InvariantCulture);
+            return parameter.GetProperty<uint>(PropertyIds.MinimumLength).ToString(CultureInfo.InvariantCulture);
         }
 
         private string ConvertBoolToString(bool value)

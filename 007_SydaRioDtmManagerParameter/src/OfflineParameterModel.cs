@@ -25,7 +25,7 @@ namespace SydaRio.DtmManager.Parameter
 		/// </summary>
 		/// <param name="typeContext">Type context to be used</param>
 		protected OfflineParameterModel(ITypeContext typeContext) : 
-			this(typeContext, Rules.ValueSource.Unspecified) { }
+			this(typeContext, global::SydaRio.DtmManager.Parameter.Rules.ValueSource.Unspecified) { }
 
 		/// <summary>
 		/// Parameter model core cotr

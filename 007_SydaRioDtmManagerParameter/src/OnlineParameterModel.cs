@@ -19,14 +19,14 @@ namespace SydaRio.DtmManager.Parameter
 		/// Parameter model core cotr
 		/// </summary>
 		protected OnlineParameterModel() : 
-			base(new OnlineTypeContext(), Rules.ValueSource.Unspecified) { }
+			base(new OnlineTypeContext(), global::SydaRio.DtmManager.Parameter.Rules.ValueSource.Unspecified) { }
 
 		/// <summary>
 		/// Parameter model core cotr
 		/// </summary>
 		/// <param name="typeContext">Type context to be used</param>
 		protected OnlineParameterModel(ITypeContext typeContext) : 
-			this(typeContext, Rules.ValueSource.Unspecified) { }
+			this(typeContext, global::SydaRio.DtmManager.Parameter.Rules.ValueSource.Unspecified) { }
 
 		/// <summary>
 		/// Parameter model core cotr

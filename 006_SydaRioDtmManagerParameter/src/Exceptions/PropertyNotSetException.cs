@@ -8,7 +8,7 @@ namespace SydaRio.DtmManager.Parameter.Exceptions {
         /// Takes its message from the localised resource text, so callers need not supply one.
         /// </summary>
         public PropertyNotSetException()
-            : base( Resources.ExceptionTexts.PropertyNotSetException ) {
+            : base( global::SydaRio.DtmManager.Resources.ExceptionTexts.PropertyNotSetException ) {
         }
 
         public PropertyNotSetException( string message )

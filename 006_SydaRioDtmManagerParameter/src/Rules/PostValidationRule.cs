@@ -197,9 +197,9 @@ namespace SydaRio.DtmManager.Parameter.Rules
             }
             // A parameter marked as not connected triggers no follow-up checks; one without the
             // IsConnected property counts as connected.
-            if (sourceParameter.HasProperty(PropertyIDs.IsConnected))
+            if (sourceParameter.HasProperty(PropertyIds.IsConnected))
             {
-                if (!sourceParameter.GetProperty<bool>(PropertyIDs.IsConnected))
+                if (!sourceParameter.GetProperty<bool>(PropertyIds.IsConnected))
                 {
                     return;
                 }
@@ -224,7 +224,7 @@ namespace SydaRio.DtmManager.Parameter.Rules
                 // target; any other write from the action throws.
                 var targetRestrictions = new RestrictedAccessRule();
                 targetRestrictions.AddException(referenceInfo.TargetParameterPath,
-                    PropertyIDs.ValidInternalResult, PropertyIDs.ValidResult);
+                    PropertyIds.ValidInternalResult, PropertyIds.ValidResult);
                 var targetBrowser = new ParameterBrowser(new DataModelWorkflow(dataModel,
                     new RulesCollection
                     {

@@ -184,9 +184,9 @@ namespace SydaRio.DtmManager.Parameter.Rules
             }
             // Disconnected sources pass nothing on; a missing IsConnected property counts as
             // connected.
-            if (sourceParameter.HasProperty(PropertyIDs.IsConnected))
+            if (sourceParameter.HasProperty(PropertyIds.IsConnected))
             {
-                if (sourceParameter.GetProperty<bool>(PropertyIDs.IsConnected) == false)
+                if (sourceParameter.GetProperty<bool>(PropertyIds.IsConnected) == false)
                 {
                     return;
                 }

@@ -108,15 +108,15 @@ namespace SydaRio.DtmManager.Parameter.Rules
             {
                 return;
             }
-            if (parameter.HasProperty(PropertyIDs.IsConnected))
+            if (parameter.HasProperty(PropertyIds.IsConnected))
             {
                 // A disconnected parameter is forced valid, when it has a ValidResult property,
                 // and is not validated further.
-                if (parameter.GetProperty<bool>(PropertyIDs.IsConnected) == false)
+                if (parameter.GetProperty<bool>(PropertyIds.IsConnected) == false)
                 {
-                    if (parameter.HasProperty(PropertyIDs.ValidResult))
+                    if (parameter.HasProperty(PropertyIds.ValidResult))
                     {
-                        parameter.SetProperty(PropertyIDs.ValidResult, true);
+                        parameter.SetProperty(PropertyIds.ValidResult, true);
                     }
                     return;
                 }
@@ -124,7 +124,7 @@ namespace SydaRio.DtmManager.Parameter.Rules
           
             // A Value change is validated only once the parameter has actually reached the
             // ValueSet state; other property ids skip this check.
-            if (propertyId == PropertyIDs.Value)
+            if (propertyId == PropertyIds.Value)
             {
                 var value = parameter as IParameterInternal;
                 if (value == null)

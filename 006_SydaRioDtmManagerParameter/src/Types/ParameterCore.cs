@@ -200,10 +200,10 @@ namespace SydaRio.DtmManager.Parameter.Types
                 _template.GetProperty(id).Write(_basePath, value, _dataModel.WriteAccess, _valueSource);
             }
 
-            // Setting InternalState moves the parameter to ValueSet even when the value equaled
+            // Setting Value moves the parameter to ValueSet even when the value equaled
             // the stored one. The state itself is written only when it is not already ValueSet.
-            if (id == (ushort)AttributeBases.InternalState && GetMetadataValue<ParameterStateInternal>((ushort)ValueMetadataId.State) != ParameterStateInternal.ValueSet)
-                SetMetadataValue((ushort)ValueMetadataId.State, ParameterStateInternal.ValueSet);
+            if (id == PropertyIds.Value && GetMetadataValue<ParameterStateInternal>(InternalPropertyIds.ParameterInternalState) != ParameterStateInternal.ValueSet)
+                SetMetadataValue(InternalPropertyIds.ParameterInternalState, ParameterStateInternal.ValueSet);
         }       
 
         /// <summary>
@@ -217,11 +217,11 @@ namespace SydaRio.DtmManager.Parameter.Types
             if (dataModel == null)
                 throw new ArgumentNullException("dataModel");
 
-            var internalStatePath = PathFactory.Create(basePath, (ushort) ValueMetadataId.State);
+            var internalStatePath = PathFactory.Create(basePath, InternalPropertyIds.ParameterInternalState);
             dataModel.WriteAccess.SetValue(internalStatePath, ParameterStateInternal.ValueSet);
         }
 
-        protected void SetValueByConstant<T>(ushort propertyId, T value, bool deleteRule)
+        protected void SetValueByConstant<T>(ushort propertyId, T value, bool deleteRule = true)
         {
             SetInternalValue(propertyId, value);
         }
@@ -390,19 +390,19 @@ namespace SydaRio.DtmManager.Parameter.Types
 
         ParameterStateInternal IParameterInternal.State
         {
-            get { return GetMetadataValue<ParameterStateInternal>((ushort)ValueMetadataId.State); }
+            get { return GetMetadataValue<ParameterStateInternal>(InternalPropertyIds.ParameterInternalState); }
         }
 
         void IParameterInternal.ApplyDefaultValue()
         {
             // Both properties must exist and the state must still be NotSet. The byte casts
-            // compare the enum values numerically. Writing InternalState through SetProperty then
+            // compare the enum values numerically. Writing Value through SetProperty then
             // moves the state to ValueSet, so a second call does nothing.
-            if (HasProperty((ushort)AttributeBases.DefaultValue) && HasProperty((ushort)AttributeBases.InternalState) && ((byte)GetMetadataValue<ParameterStateInternal>((ushort)ValueMetadataId.State) == (byte)ParameterStateInternal.NotSet))
+            if (HasProperty(PropertyIds.DefaultValue) && HasProperty(PropertyIds.Value) && ((byte)GetMetadataValue<ParameterStateInternal>(InternalPropertyIds.ParameterInternalState) == (byte)ParameterStateInternal.NotSet))
             {
                 // Read as object, so an unset default yields null instead of throwing.
-                var defaultValue = GetProperty<object>((ushort)AttributeBases.DefaultValue);
-                SetProperty((ushort)AttributeBases.InternalState, defaultValue);
+                var defaultValue = GetProperty<object>(PropertyIds.DefaultValue);
+                SetProperty(PropertyIds.Value, defaultValue);
             }   
         }
         #endregion

@@ -177,6 +177,30 @@ namespace SydaRio.DtmManager.Parameter.Types
             });
         }
 
+        /// <summary>
+        /// Root of the element data of an array parameter, keyed by element id; created on first
+        /// use, like the parameters root.
+        /// </summary>
+        public ElementPath BuildArrayElementsRootPath(ElementPath basePath)
+        {
+            return CreateNodeIfMissing(PathFactory.Create(basePath, "$ArrayElements"));
+        }
+
+        /// <summary>
+        /// Root of the index table of an array parameter: position (int) to element id.
+        /// </summary>
+        public ElementPath BuildArrayIndicesRootPath(ElementPath basePath)
+        {
+            return CreateNodeIfMissing(PathFactory.Create(basePath, "$ArrayIndices"));
+        }
+
+        private ElementPath CreateNodeIfMissing(ElementPath path)
+        {
+            if (!_dataModel.ReadAccess.IsValidPath(path))
+                _dataModel.WriteAccess.CreateNode(path, null, StorageClass.Dynamic);
+            return path;
+        }
+
         private ElementPath BuildParametersRootPath()
         {
             return PathFactory.CreatePartial(_parametersElementId);

@@ -188,11 +188,61 @@ namespace SydaRio.DtmManager.Parameter.Types
 		public const ushort MinimumCustomProperty = 0x0400;
 
 		/// <summary>
+		/// Reserved for isConnected property; the rules skip a parameter whose value is false.
+		/// </summary>
+		public const ushort IsConnected = 0x0040;
+
+		/// <summary>
+		/// Reserved for validResult property, written by post-validation.
+		/// </summary>
+		public const ushort ValidResult = 0x0041;
+
+		/// <summary>
+		/// Reserved for validInternalResult property, written by post-validation.
+		/// </summary>
+		public const ushort ValidInternalResult = 0x0042;
+
+		/// <summary>
 		/// Private so the class is only a holder of constants and cannot be instantiated.
 		/// </summary>
 		private PropertyIds()
 		{
 		}
+
+		/// <summary>
+		/// Reserved for parameterIdentification property.
+		/// </summary>
+		public const ushort ParameterIdentification = 0x0021;
+
+		/// <summary>
+		/// Reserved for isChangingLocked property.
+		/// </summary>
+		public const ushort IsChangingLocked = 0x0022;
+
+		/// <summary>
+		/// Reserved for isMemoryChangingLocked property.
+		/// </summary>
+		public const ushort IsMemoryChangingLocked = 0x0023;
+
+		/// <summary>
+		/// Reserved for isCalculationChangingLocked property.
+		/// </summary>
+		public const ushort IsCalculationChangingLocked = 0x0024;
+
+		/// <summary>
+		/// Reserved for isResetable property.
+		/// </summary>
+		public const ushort IsResetable = 0x0025;
+
+		/// <summary>
+		/// Reserved for language property.
+		/// </summary>
+		public const ushort Language = 0x0026;
+
+		/// <summary>
+		/// Reserved for isValueArrayAllowed property.
+		/// </summary>
+		public const ushort IsValueArrayAllowed = 0x0027;
 	}
 
 	/// <summary>

@@ -150,6 +150,38 @@ namespace SydaRio.DtmManager.Parameter.Types
 		}
 
 		/// <summary>
+		/// Creates an element of an array parameter; unlike CreateParameter the type must be an
+		/// IComplexType.
+		/// </summary>
+		public IComplexType CreateArrayElement(ElementPath basePath, IDataModel dataModel, ValueSource valueSource)
+		{
+			if (basePath == null)
+			{
+				throw new ArgumentNullException("basePath");
+			}
+
+			if (dataModel == null)
+			{
+				throw new ArgumentNullException("dataModel");
+			}
+
+			var constructor = _parameterType.GetConstructor(new[] { typeof(ValueSource) });
+			if (constructor == null)
+			{
+				throw new ApplicationException("Could not find a suitable c'tor in class " + _parameterType.FullName);
+			}
+
+			var element = constructor.Invoke(new object[] { valueSource }) as IComplexType;
+			if (element == null)
+			{
+				throw new ArgumentException("Failed to create array element.");
+			}
+
+			element.Initialize(basePath, this, dataModel);
+			return element;
+		}
+
+		/// <summary>
 		/// Creates the data.
 		/// </summary>
 		/// <param name="basePath">The base path.</param>

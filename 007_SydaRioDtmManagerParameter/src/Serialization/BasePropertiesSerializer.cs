@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SydaRio.DtmManager.Parameter.Interfaces.Base;
+using SydaRio.DtmManager.Parameter.Types;
 
 namespace SydaRio.DtmManager.Parameter.Serialization
 {
@@ -17,14 +18,14 @@ namespace SydaRio.DtmManager.Parameter.Serialization
             // its id, so the order of the entries does not matter when reading them back.
             return new List<PropertyData>
             {
-                new PropertyData((UInt16) MawWellknownPropertyId.Label, Serializer.GetBytesFromResourceToken(parameter.Label)),
-                new PropertyData((UInt16) MawWellknownPropertyId.Description, Serializer.GetBytesFromResourceToken(parameter.Description)),
-                new PropertyData((UInt16) MawWellknownPropertyId.Unit, Serializer.GetBytesFromResourceToken(parameter.Unit)),
-                new PropertyData((UInt16) MawWellknownPropertyId.IsEditable, BitConverter.GetBytes(parameter.IsEditable)),
-                new PropertyData((UInt16) MawWellknownPropertyId.IsValid, BitConverter.GetBytes(parameter.IsValid)),
-                new PropertyData((UInt16) MawWellknownPropertyId.ValidationError, Serializer.GetBytesFromResourceToken(parameter.ValidationError)),
-                new PropertyData((UInt16) MawWellknownPropertyId.Visible, BitConverter.GetBytes(parameter.Visible)),
-                new PropertyData((UInt16) MawWellknownPropertyId.Active, BitConverter.GetBytes(parameter.Active)),
+                new PropertyData((UInt16) PropertyIds.Label, Serializer.GetBytesFromResourceToken(parameter.Label)),
+                new PropertyData((UInt16) PropertyIds.Description, Serializer.GetBytesFromResourceToken(parameter.Description)),
+                new PropertyData((UInt16) PropertyIds.Unit, Serializer.GetBytesFromResourceToken(parameter.Unit)),
+                new PropertyData((UInt16) PropertyIds.IsEditable, BitConverter.GetBytes(parameter.IsEditable)),
+                new PropertyData((UInt16) PropertyIds.IsValid, BitConverter.GetBytes(parameter.IsValid)),
+                new PropertyData((UInt16) PropertyIds.ValidationError, Serializer.GetBytesFromResourceToken(parameter.ValidationError)),
+                new PropertyData((UInt16) PropertyIds.Visible, BitConverter.GetBytes(parameter.Visible)),
+                new PropertyData((UInt16) PropertyIds.Active, BitConverter.GetBytes(parameter.Active)),
             };
         }
 
@@ -36,25 +37,25 @@ namespace SydaRio.DtmManager.Parameter.Serialization
 
             // Each property is restored only if its id is present, and the first entry wins for
             // duplicates. A missing entry keeps the property's current value.
-            var labelData = tmpData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.Label);
+            var labelData = tmpData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.Label);
             if (labelData != null)
             {
                 parameter.Label = Serializer.GetResourceTokenFromBytes(labelData.Data);
             }
 
-            var descriptionData = tmpData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.Description);
+            var descriptionData = tmpData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.Description);
             if (descriptionData != null)
             {
                 parameter.Description = Serializer.GetResourceTokenFromBytes(descriptionData.Data);
             }
 
-            var unitData = tmpData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.Unit);
+            var unitData = tmpData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.Unit);
             if (unitData != null)
             {
                 parameter.Unit = Serializer.GetResourceTokenFromBytes(unitData.Data);
             }
 
-            var isEditableData = tmpData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.IsEditable);
+            var isEditableData = tmpData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.IsEditable);
             if (isEditableData != null)
             {
                 // ToBoolean reads one byte at index 0. Any nonzero byte gives true, and an empty
@@ -62,7 +63,7 @@ namespace SydaRio.DtmManager.Parameter.Serialization
                 parameter.IsEditable = BitConverter.ToBoolean(isEditableData.Data, 0);
             }
 
-            var isValidData = tmpData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.IsValid);
+            var isValidData = tmpData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.IsValid);
             if (isValidData != null)
             {
                 // IsValid and ValidationError are restored as saved, not recomputed, so they keep
@@ -70,19 +71,19 @@ namespace SydaRio.DtmManager.Parameter.Serialization
                 parameter.IsValid = BitConverter.ToBoolean(isValidData.Data, 0);
             }
 
-            var validationErrorData = tmpData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.ValidationError);
+            var validationErrorData = tmpData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.ValidationError);
             if (validationErrorData != null)
             {
                 parameter.ValidationError = Serializer.GetResourceTokenFromBytes(validationErrorData.Data);
             }
 
-            var visibleData = tmpData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.Visible);
+            var visibleData = tmpData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.Visible);
             if (visibleData != null)
             {
                 parameter.Visible = BitConverter.ToBoolean(visibleData.Data, 0);
             }
 
-            var activeData = tmpData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.Active);
+            var activeData = tmpData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.Active);
             if (activeData != null)
             {
                 parameter.Active = BitConverter.ToBoolean(activeData.Data, 0);

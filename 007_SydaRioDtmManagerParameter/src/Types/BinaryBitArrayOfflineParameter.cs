@@ -35,12 +35,12 @@ namespace SydaRio.DtmManager.Parameter.Types
             {
                 // Reads go through the shared property store under the Value id, so Value,
                 // GetValue and serialized data all see the same entry.
-                return GetInternalValue<BitArray>(ParameterProperties.Value);
+                return GetInternalValue<BitArray>(PropertyIds.Value);
             }
 
             set
             {
-                SetInternalValue(ParameterProperties.Value, value);
+                SetInternalValue(PropertyIds.Value, value);
             }
         }
 
@@ -52,12 +52,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<BitArray>(ParameterProperties.DefaultValue);
+                return GetInternalValue<BitArray>(PropertyIds.DefaultValue);
             }
 
             set
             {
-                SetInternalValue(ParameterProperties.DefaultValue, value);
+                SetInternalValue(PropertyIds.DefaultValue, value);
             }
         }
 
@@ -68,7 +68,7 @@ namespace SydaRio.DtmManager.Parameter.Types
         public object GetValue()
         {
             // This returns the same stored object as Value, boxed as object.
-            return GetInternalValue<object>(ParameterProperties.Value);
+            return GetInternalValue<object>(PropertyIds.Value);
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             // Any object is accepted here; its type is not checked before storing, unlike the
             // typed Value setter.
-            SetInternalValue(ParameterProperties.Value, value);
+            SetInternalValue(PropertyIds.Value, value);
         }
         #endregion
 
@@ -95,9 +95,9 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             // Value and DefaultValue are stored as a four-byte bit count followed by the packed
             // bits, the layout GetBitArray reads back.
-            propertyData.Add(new PropertyData(ParameterProperties.Value, GetBytes(Value)));
+            propertyData.Add(new PropertyData(PropertyIds.Value, GetBytes(Value)));
             propertyData.Add(
-                new PropertyData(ParameterProperties.DefaultValue, GetBytes(DefaultValue)));
+                new PropertyData(PropertyIds.DefaultValue, GetBytes(DefaultValue)));
         }
 
         /// <summary>Applies the property data after deserialization.</summary>
@@ -107,7 +107,7 @@ namespace SydaRio.DtmManager.Parameter.Types
             base.ApplyPropertyData(propertyData);
 
             // Properties absent from the data keep their current values rather than being cleared.
-            var value = propertyData.FirstOrDefault(it => it.PropertyId == ParameterProperties.Value);
+            var value = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.Value);
             if (value != null)
             {
                 Value = GetBitArray(value.Data);
@@ -115,7 +115,7 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             var defaultValue =
                 propertyData.FirstOrDefault(
-                    it => it.PropertyId == ParameterProperties.DefaultValue);
+                    it => it.PropertyId == PropertyIds.DefaultValue);
             if (defaultValue != null)
             {
                 DefaultValue = GetBitArray(defaultValue.Data);
@@ -141,8 +141,8 @@ namespace SydaRio.DtmManager.Parameter.Types
                 // Id 0 and the literal 29 trigger revalidation alongside Value and DistinctValues;
                 // a change to any of them rechecks the current value against the allowed choices.
                 case 0:
-                case ParameterProperties.Value:
-                case ParameterProperties.DistinctValues:
+                case PropertyIds.Value:
+                case PropertyIds.DistinctValues:
                 case 29:
                     if (IsValidDiscreteValue(Value))
                     {

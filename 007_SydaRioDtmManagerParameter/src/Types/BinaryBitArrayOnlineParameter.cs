@@ -23,56 +23,56 @@ namespace SydaRio.DtmManager.Parameter.Types
 
         public BitArray Value
         {
-            get { return GetInternalValue<BitArray>(PropertyId.Value); }
-            set { SetInternalValue(PropertyId.Value, value); }
+            get { return GetInternalValue<BitArray>(PropertyIds.Value); }
+            set { SetInternalValue(PropertyIds.Value, value); }
         }
 
         public BitArray DefaultValue
         {
-            get { return GetInternalValue<BitArray>(PropertyId.DefaultValue); }
-            set { SetInternalValue(PropertyId.DefaultValue, value); }
+            get { return GetInternalValue<BitArray>(PropertyIds.DefaultValue); }
+            set { SetInternalValue(PropertyIds.DefaultValue, value); }
         }
 
         public object GetValue()
         {
-            return GetInternalValue<Object>(PropertyId.Value);
+            return GetInternalValue<Object>(PropertyIds.Value);
         }
 
         public void SetValue(object value)
         {
-            SetInternalValue(PropertyId.Value, value);
+            SetInternalValue(PropertyIds.Value, value);
         }
 
         public bool IsReadable
         {
-            get { return GetInternalValue<bool>(PropertyId.IsReadable); }
-            set { SetInternalValue(PropertyId.IsReadable, value); }
+            get { return GetInternalValue<bool>(PropertyIds.IsReadable); }
+            set { SetInternalValue(PropertyIds.IsReadable, value); }
         }
 
         public bool IsWriteable
         {
-            get { return GetInternalValue<bool>(PropertyId.IsWriteable); }
-            set { SetInternalValue(PropertyId.IsWriteable, value); }
+            get { return GetInternalValue<bool>(PropertyIds.IsWriteable); }
+            set { SetInternalValue(PropertyIds.IsWriteable, value); }
         }
 
         public bool IsInsecure
         {
-            get { return GetInternalValue<bool>(PropertyId.IsInsecure); }
-            set { SetInternalValue(PropertyId.IsInsecure, value); }
+            get { return GetInternalValue<bool>(PropertyIds.IsInsecure); }
+            set { SetInternalValue(PropertyIds.IsInsecure, value); }
         }
 
         public bool IsDynamic
         {
-            get { return GetInternalValue<bool>(PropertyId.IsDynamic); }
+            get { return GetInternalValue<bool>(PropertyIds.IsDynamic); }
             // IsDynamic goes through SetValueByConstant with true, unlike the other flags, which
             // use SetInternalValue.
-            set { SetValueByConstant(PropertyId.IsDynamic, value, true); }
+            set { SetValueByConstant(PropertyIds.IsDynamic, value, true); }
         }
 
         public string ErrorInfo
         {
-            get { return GetInternalValue<string>(PropertyId.ErrorInfo); }
-            set { SetInternalValue(PropertyId.ErrorInfo, value); }
+            get { return GetInternalValue<string>(PropertyIds.ErrorInfo); }
+            set { SetInternalValue(PropertyIds.ErrorInfo, value); }
         }
 
         protected override void CollectPropertyData(List<PropertyData> propertyData)
@@ -81,8 +81,8 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             // Bit arrays have no byte form of their own, so each one is stored as a length prefix
             // followed by its packed bits.
-            propertyData.Add(new PropertyData(PropertyId.Value, GetBytes(Value)));
-            propertyData.Add(new PropertyData(PropertyId.DefaultValue, GetBytes(DefaultValue)));
+            propertyData.Add(new PropertyData(PropertyIds.Value, GetBytes(Value)));
+            propertyData.Add(new PropertyData(PropertyIds.DefaultValue, GetBytes(DefaultValue)));
         }
 
         protected override void ApplyPropertyData(List<PropertyData> propertyData)
@@ -91,11 +91,11 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             // Only the first record with each id is used, and a missing record leaves the current
             // value unchanged.
-            PropertyData value = propertyData.FirstOrDefault(it => it.PropertyId == PropertyId.Value);
+            PropertyData value = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.Value);
             if (value != null)
                 Value = GetBitArray(value.Data);
 
-            PropertyData defaultValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyId.DefaultValue);
+            PropertyData defaultValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.DefaultValue);
             if (defaultValue != null)
                 DefaultValue = GetBitArray(defaultValue.Data);
         }
@@ -116,9 +116,9 @@ namespace SydaRio.DtmManager.Parameter.Types
                 // Property id 0 validates everything, so it takes the same path as changes to the
                 // value or to its allowed set.
                 case 0:
-                case PropertyId.Value:
-                case PropertyId.AllowableDiscreteValues:
-                case PropertyId.ValueSet:
+                case PropertyIds.Value:
+                case PropertyIds.DistinctValues:
+                case PropertyIds.Active:
                     if (IsValidDiscreteValue(Value))
                     {
                         IsValid = true;

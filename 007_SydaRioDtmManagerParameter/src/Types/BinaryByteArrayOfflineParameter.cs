@@ -22,24 +22,24 @@ namespace SydaRio.DtmManager.Parameter.Types
 
         public byte[] Value
         {
-            get { return GetInternalValue<byte[]>(PropertyId.Value); }
-            set { SetInternalValue(PropertyId.Value, value); }
+            get { return GetInternalValue<byte[]>(PropertyIds.Value); }
+            set { SetInternalValue(PropertyIds.Value, value); }
         }
 
         public byte[] DefaultValue
         {
-            get { return GetInternalValue<byte[]>(PropertyId.DefaultValue); }
-            set { SetInternalValue(PropertyId.DefaultValue, value); }
+            get { return GetInternalValue<byte[]>(PropertyIds.DefaultValue); }
+            set { SetInternalValue(PropertyIds.DefaultValue, value); }
         }
 
         public object GetValue()
         {
-            return GetInternalValue<Object>(PropertyId.Value);
+            return GetInternalValue<Object>(PropertyIds.Value);
         }
 
         public void SetValue(object value)
         {
-            SetInternalValue(PropertyId.Value, value);
+            SetInternalValue(PropertyIds.Value, value);
         }
 
         protected override void CollectPropertyData(List<PropertyData> propertyData)
@@ -48,8 +48,8 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             // The byte arrays are stored as they are, with no length prefix, because the record
             // itself bounds the data.
-            propertyData.Add(new PropertyData(PropertyId.Value, Value));
-            propertyData.Add(new PropertyData(PropertyId.DefaultValue, DefaultValue));
+            propertyData.Add(new PropertyData(PropertyIds.Value, Value));
+            propertyData.Add(new PropertyData(PropertyIds.DefaultValue, DefaultValue));
         }
 
         protected override void ApplyPropertyData(List<PropertyData> propertyData)
@@ -58,11 +58,11 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             // A missing record leaves the property unchanged, and only the first record with a
             // given id is read.
-            PropertyData value = propertyData.FirstOrDefault(it => it.PropertyId == PropertyId.Value);
+            PropertyData value = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.Value);
             if (value != null)
                 Value = value.Data;
 
-            PropertyData defaultValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyId.DefaultValue);
+            PropertyData defaultValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.DefaultValue);
             if (defaultValue != null)
                 DefaultValue = defaultValue.Data;
         }
@@ -83,9 +83,9 @@ namespace SydaRio.DtmManager.Parameter.Types
             switch (propertyId)
             {
                 case 0:
-                case PropertyId.Value:
-                case PropertyId.AllowableDiscreteValues:
-                case PropertyId.ValueSet:
+                case PropertyIds.Value:
+                case PropertyIds.DistinctValues:
+                case PropertyIds.Active:
                     if (IsValidDiscreteValue(Value))
                     {
                         IsValid = true;

@@ -22,42 +22,42 @@ namespace SydaRio.DtmManager.Parameter.Types
 
         public byte[] Value
         {
-            get { return GetInternalValue<byte[]>(PropertyId.Value); }
-            set { SetInternalValue(PropertyId.Value, value); }
+            get { return GetInternalValue<byte[]>(PropertyIds.Value); }
+            set { SetInternalValue(PropertyIds.Value, value); }
         }
 
         public byte[] DefaultValue
         {
-            get { return GetInternalValue<byte[]>(PropertyId.DefaultValue); }
-            set { SetInternalValue(PropertyId.DefaultValue, value); }
+            get { return GetInternalValue<byte[]>(PropertyIds.DefaultValue); }
+            set { SetInternalValue(PropertyIds.DefaultValue, value); }
         }
 
         public object GetValue()
         {
-            return GetInternalValue<Object>(PropertyId.Value);
+            return GetInternalValue<Object>(PropertyIds.Value);
         }
 
         public void SetValue(object value)
         {
-            SetInternalValue(PropertyId.Value, value);
+            SetInternalValue(PropertyIds.Value, value);
         }
 
         public bool IsReadable
         {
-            get { return GetInternalValue<bool>(PropertyId.IsReadable); }
-            set { SetInternalValue(PropertyId.IsReadable, value); }
+            get { return GetInternalValue<bool>(PropertyIds.IsReadable); }
+            set { SetInternalValue(PropertyIds.IsReadable, value); }
         }
 
         public bool IsWriteable
         {
-            get { return GetInternalValue<bool>(PropertyId.IsWriteable); }
-            set { SetInternalValue(PropertyId.IsWriteable, value); }
+            get { return GetInternalValue<bool>(PropertyIds.IsWriteable); }
+            set { SetInternalValue(PropertyIds.IsWriteable, value); }
         }
 
         public bool IsInsecure
         {
-            get { return GetInternalValue<bool>(PropertyId.IsInsecure); }
-            set { SetInternalValue(PropertyId.IsInsecure, value); }
+            get { return GetInternalValue<bool>(PropertyIds.IsInsecure); }
+            set { SetInternalValue(PropertyIds.IsInsecure, value); }
         }
 
         /// <summary>
@@ -66,14 +66,14 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public bool IsDynamic
         {
-            get { return GetInternalValue<bool>(PropertyId.IsDynamic); }
-            set { SetValueByConstant(PropertyId.IsDynamic, value, true); }
+            get { return GetInternalValue<bool>(PropertyIds.IsDynamic); }
+            set { SetValueByConstant(PropertyIds.IsDynamic, value, true); }
         }
 
         public string ErrorInfo
         {
-            get { return GetInternalValue<string>(PropertyId.ErrorInfo); }
-            set { SetInternalValue(PropertyId.ErrorInfo, value); }
+            get { return GetInternalValue<string>(PropertyIds.ErrorInfo); }
+            set { SetInternalValue(PropertyIds.ErrorInfo, value); }
         }
 
         protected override void CollectPropertyData(List<PropertyData> propertyData)
@@ -82,8 +82,8 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             // The arrays are stored without a length prefix, because the record itself bounds the
             // data.
-            propertyData.Add(new PropertyData(PropertyId.Value, Value));
-            propertyData.Add(new PropertyData(PropertyId.DefaultValue, DefaultValue));
+            propertyData.Add(new PropertyData(PropertyIds.Value, Value));
+            propertyData.Add(new PropertyData(PropertyIds.DefaultValue, DefaultValue));
         }
 
         protected override void ApplyPropertyData(List<PropertyData> propertyData)
@@ -92,11 +92,11 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             // Only the first record with each id is applied, and a missing record keeps the
             // current value.
-            PropertyData value = propertyData.FirstOrDefault(it => it.PropertyId == PropertyId.Value);
+            PropertyData value = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.Value);
             if (value != null)
                 Value = value.Data;
 
-            PropertyData defaultValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyId.DefaultValue);
+            PropertyData defaultValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.DefaultValue);
             if (defaultValue != null)
                 DefaultValue = defaultValue.Data;
         }
@@ -117,9 +117,9 @@ namespace SydaRio.DtmManager.Parameter.Types
             switch (propertyId)
             {
                 case 0:
-                case PropertyId.Value:
-                case PropertyId.AllowableDiscreteValues:
-                case PropertyId.ValueSet:
+                case PropertyIds.Value:
+                case PropertyIds.DistinctValues:
+                case PropertyIds.Active:
                     if (IsValidDiscreteValue(Value))
                     {
                         IsValid = true;

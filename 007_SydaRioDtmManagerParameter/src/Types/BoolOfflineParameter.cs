@@ -25,36 +25,36 @@ namespace SydaRio.DtmManager.Parameter.Types
 
         public bool Value
         {
-            get { return GetInternalValue<bool>(PropertyId.Value); }
-            set { SetInternalValue(PropertyId.Value, value); }
+            get { return GetInternalValue<bool>(PropertyIds.Value); }
+            set { SetInternalValue(PropertyIds.Value, value); }
         }
 
         public bool DefaultValue
         {
-            get { return GetInternalValue<bool>(PropertyId.DefaultValue); }
-            set { SetInternalValue(PropertyId.DefaultValue, value); }
+            get { return GetInternalValue<bool>(PropertyIds.DefaultValue); }
+            set { SetInternalValue(PropertyIds.DefaultValue, value); }
         }
 
         public ResourceToken LabelForTrue
         {
-            get { return GetInternalValue<ResourceToken>(PropertyId.LabelForTrue); }
-            set { SetInternalValue(PropertyId.LabelForTrue, value); }
+            get { return GetInternalValue<ResourceToken>(PropertyIds.LabelForTrue); }
+            set { SetInternalValue(PropertyIds.LabelForTrue, value); }
         }
 
         public ResourceToken LabelForFalse
         {
-            get { return GetInternalValue<ResourceToken>(PropertyId.LabelForFalse); }
-            set { SetInternalValue(PropertyId.LabelForFalse, value); }
+            get { return GetInternalValue<ResourceToken>(PropertyIds.LabelForFalse); }
+            set { SetInternalValue(PropertyIds.LabelForFalse, value); }
         }
 
         public object GetValue()
         {
-            return GetInternalValue<object>(PropertyId.Value);
+            return GetInternalValue<object>(PropertyIds.Value);
         }
 
         public void SetValue(object value)
         {
-            SetInternalValue(PropertyId.Value, value);
+            SetInternalValue(PropertyIds.Value, value);
         }
 
         protected override void CollectPropertyData(List<PropertyData> propertyData)
@@ -63,8 +63,8 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             // BitConverter writes a bool as a single byte, and ToBoolean reads any nonzero byte as
             // true.
-            propertyData.Add(new PropertyData(PropertyId.Value, BitConverter.GetBytes(Value)));
-            propertyData.Add(new PropertyData(PropertyId.DefaultValue, BitConverter.GetBytes(DefaultValue)));
+            propertyData.Add(new PropertyData(PropertyIds.Value, BitConverter.GetBytes(Value)));
+            propertyData.Add(new PropertyData(PropertyIds.DefaultValue, BitConverter.GetBytes(DefaultValue)));
         }
 
         protected override void ApplyPropertyData(List<PropertyData> propertyData)
@@ -73,12 +73,12 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             // Only the first record with each id is applied, and a missing record leaves the
             // property unchanged.
-            PropertyData value = propertyData.FirstOrDefault(it => it.PropertyId == PropertyId.Value);
+            PropertyData value = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.Value);
             // An empty data array throws here, because ToBoolean needs at least one byte.
             if (value != null)
                 Value = BitConverter.ToBoolean(value.Data, 0);
 
-            PropertyData defaultValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyId.DefaultValue);
+            PropertyData defaultValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.DefaultValue);
             if (defaultValue != null)
                 DefaultValue = BitConverter.ToBoolean(defaultValue.Data, 0);
         }

@@ -24,42 +24,42 @@ namespace SydaRio.DtmManager.Parameter.Types
 
         public bool Value
         {
-            get { return GetInternalValue<bool>(PropertyId.Value); }
-            set { SetInternalValue(PropertyId.Value, value); }
+            get { return GetInternalValue<bool>(PropertyIds.Value); }
+            set { SetInternalValue(PropertyIds.Value, value); }
         }
 
         public bool DefaultValue
         {
-            get { return GetInternalValue<bool>(PropertyId.DefaultValue); }
-            set { SetInternalValue(PropertyId.DefaultValue, value); }
+            get { return GetInternalValue<bool>(PropertyIds.DefaultValue); }
+            set { SetInternalValue(PropertyIds.DefaultValue, value); }
         }
 
         public object GetValue()
         {
-            return GetInternalValue<object>(PropertyId.Value);
+            return GetInternalValue<object>(PropertyIds.Value);
         }
 
         public void SetValue(object value)
         {
-            SetInternalValue(PropertyId.Value, value);
+            SetInternalValue(PropertyIds.Value, value);
         }
 
         public bool IsReadable
         {
-            get { return GetInternalValue<bool>(PropertyId.IsReadable); }
-            set { SetInternalValue(PropertyId.IsReadable, value); }
+            get { return GetInternalValue<bool>(PropertyIds.IsReadable); }
+            set { SetInternalValue(PropertyIds.IsReadable, value); }
         }
 
         public bool IsWriteable
         {
-            get { return GetInternalValue<bool>(PropertyId.IsWriteable); }
-            set { SetInternalValue(PropertyId.IsWriteable, value); }
+            get { return GetInternalValue<bool>(PropertyIds.IsWriteable); }
+            set { SetInternalValue(PropertyIds.IsWriteable, value); }
         }
 
         public bool IsInsecure
         {
-            get { return GetInternalValue<bool>(PropertyId.IsInsecure); }
-            set { SetInternalValue(PropertyId.IsInsecure, value); }
+            get { return GetInternalValue<bool>(PropertyIds.IsInsecure); }
+            set { SetInternalValue(PropertyIds.IsInsecure, value); }
         }
 
         /// <summary>
@@ -67,26 +67,26 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public bool IsDynamic
         {
-            get { return GetInternalValue<bool>(PropertyId.IsDynamic); }
-            set { SetValueByConstant(PropertyId.IsDynamic, value, true); }
+            get { return GetInternalValue<bool>(PropertyIds.IsDynamic); }
+            set { SetValueByConstant(PropertyIds.IsDynamic, value, true); }
         }
 
         public string ErrorInfo
         {
-            get { return GetInternalValue<string>(PropertyId.ErrorInfo); }
-            set { SetInternalValue(PropertyId.ErrorInfo, value); }
+            get { return GetInternalValue<string>(PropertyIds.ErrorInfo); }
+            set { SetInternalValue(PropertyIds.ErrorInfo, value); }
         }
 
         public ResourceToken LabelForTrue
         {
-            get { return GetInternalValue<ResourceToken>(PropertyId.LabelForTrue); }
-            set { SetInternalValue(PropertyId.LabelForTrue, value); }
+            get { return GetInternalValue<ResourceToken>(PropertyIds.LabelForTrue); }
+            set { SetInternalValue(PropertyIds.LabelForTrue, value); }
         }
 
         public ResourceToken LabelForFalse
         {
-            get { return GetInternalValue<ResourceToken>(PropertyId.LabelForFalse); }
-            set { SetInternalValue(PropertyId.LabelForFalse, value); }
+            get { return GetInternalValue<ResourceToken>(PropertyIds.LabelForFalse); }
+            set { SetInternalValue(PropertyIds.LabelForFalse, value); }
         }
 
         protected override void CollectPropertyData(List<PropertyData> propertyData)
@@ -94,8 +94,8 @@ namespace SydaRio.DtmManager.Parameter.Types
             base.CollectPropertyData(propertyData);
 
             // Each bool is stored as one byte, and any nonzero byte reads back as true.
-            propertyData.Add(new PropertyData(PropertyId.Value, BitConverter.GetBytes(Value)));
-            propertyData.Add(new PropertyData(PropertyId.DefaultValue, BitConverter.GetBytes(DefaultValue)));
+            propertyData.Add(new PropertyData(PropertyIds.Value, BitConverter.GetBytes(Value)));
+            propertyData.Add(new PropertyData(PropertyIds.DefaultValue, BitConverter.GetBytes(DefaultValue)));
         }
 
         protected override void ApplyPropertyData(List<PropertyData> propertyData)
@@ -104,12 +104,12 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             // Only the first record with each id is applied, and a missing record keeps the
             // current value.
-            PropertyData value = propertyData.FirstOrDefault(it => it.PropertyId == PropertyId.Value);
+            PropertyData value = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.Value);
             // An empty data array throws, because ToBoolean needs one byte.
             if (value != null)
                 Value = BitConverter.ToBoolean(value.Data, 0);
 
-            PropertyData defaultValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyId.DefaultValue);
+            PropertyData defaultValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.DefaultValue);
             if (defaultValue != null)
                 DefaultValue = BitConverter.ToBoolean(defaultValue.Data, 0);
         }

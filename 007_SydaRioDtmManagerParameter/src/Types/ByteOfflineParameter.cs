@@ -20,36 +20,36 @@ namespace SydaRio.DtmManager.Parameter.Types
 
         public byte Value
         {
-            get { return GetInternalValue<byte>(PropertyId.Value); }
-            set { SetInternalValue(PropertyId.Value, value); }
+            get { return GetInternalValue<byte>(PropertyIds.Value); }
+            set { SetInternalValue(PropertyIds.Value, value); }
         }
 
         public byte DefaultValue
         {
-            get { return GetInternalValue<byte>(PropertyId.DefaultValue); }
-            set { SetInternalValue(PropertyId.DefaultValue, value); }
+            get { return GetInternalValue<byte>(PropertyIds.DefaultValue); }
+            set { SetInternalValue(PropertyIds.DefaultValue, value); }
         }
 
         public object GetValue()
         {
-            return GetInternalValue<object>(PropertyId.Value);
+            return GetInternalValue<object>(PropertyIds.Value);
         }
 
         public void SetValue(object value)
         {
-            SetInternalValue(PropertyId.Value, value);
+            SetInternalValue(PropertyIds.Value, value);
         }
 
         public byte MinimumValue
         {
-            get { return GetInternalValue<byte>(PropertyId.MinimumValue); }
-            set { SetInternalValue(PropertyId.MinimumValue, value); }
+            get { return GetInternalValue<byte>(PropertyIds.MinimumValue); }
+            set { SetInternalValue(PropertyIds.MinimumValue, value); }
         }
 
         public byte MaximumValue
         {
-            get { return GetInternalValue<byte>(PropertyId.MaximumValue); }
-            set { SetInternalValue(PropertyId.MaximumValue, value); }
+            get { return GetInternalValue<byte>(PropertyIds.MaximumValue); }
+            set { SetInternalValue(PropertyIds.MaximumValue, value); }
         }
 
         protected override void CollectPropertyData(List<PropertyData> propertyData)
@@ -57,30 +57,30 @@ namespace SydaRio.DtmManager.Parameter.Types
             base.CollectPropertyData(propertyData);
 
             // Each byte property is stored as a one-byte record, and loading reads only index 0.
-            propertyData.Add(new PropertyData(PropertyId.Value, new[] { Value }));
-            propertyData.Add(new PropertyData(PropertyId.DefaultValue, new[] { DefaultValue }));
-            propertyData.Add(new PropertyData(PropertyId.MinimumValue, new[] { MinimumValue }));
-            propertyData.Add(new PropertyData(PropertyId.MaximumValue, new[] { MaximumValue }));
+            propertyData.Add(new PropertyData(PropertyIds.Value, new[] { Value }));
+            propertyData.Add(new PropertyData(PropertyIds.DefaultValue, new[] { DefaultValue }));
+            propertyData.Add(new PropertyData(PropertyIds.MinimumValue, new[] { MinimumValue }));
+            propertyData.Add(new PropertyData(PropertyIds.MaximumValue, new[] { MaximumValue }));
         }
 
         protected override void ApplyPropertyData(List<PropertyData> propertyData)
         {
             base.ApplyPropertyData(propertyData);
 
-            PropertyData value = propertyData.FirstOrDefault(it => it.PropertyId == PropertyId.Value);
+            PropertyData value = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.Value);
             // An empty record throws here, and any bytes after the first are ignored.
             if (value != null)
                 Value = value.Data[0];
 
-            PropertyData defaultValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyId.DefaultValue);
+            PropertyData defaultValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.DefaultValue);
             if (defaultValue != null)
                 DefaultValue = defaultValue.Data[0];
 
-            PropertyData minimumValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyId.MinimumValue);
+            PropertyData minimumValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.MinimumValue);
             if (minimumValue != null)
                 MinimumValue = minimumValue.Data[0];
 
-            PropertyData maximumValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyId.MaximumValue);
+            PropertyData maximumValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.MaximumValue);
             if (maximumValue != null)
                 MaximumValue = maximumValue.Data[0];
         }
@@ -94,11 +94,11 @@ namespace SydaRio.DtmManager.Parameter.Types
             switch (propertyId)
             {
                 case 0:
-                case PropertyId.Value:
-                case PropertyId.MaximumValue:
-                case PropertyId.MinimumValue:
-                case PropertyId.AllowableDiscreteValues:
-                case PropertyId.ValueSet:
+                case PropertyIds.Value:
+                case PropertyIds.MaximumValue:
+                case PropertyIds.MinimumValue:
+                case PropertyIds.DistinctValues:
+                case PropertyIds.Active:
                     if (!ValidateWithAllowableDiscreteValues())
                     {
                         IsValid = false;

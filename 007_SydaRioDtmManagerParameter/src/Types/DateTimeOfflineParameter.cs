@@ -31,10 +31,10 @@ namespace SydaRio.DtmManager.Parameter.Types
             base.CollectPropertyData(propertyData);
             // ToBinary keeps the DateTimeKind alongside the ticks, so FromBinary restores both;
             // BitConverter gives eight bytes in the machine's byte order.
-            propertyData.Add(new PropertyData((ushort)ParameterProperty.Value, BitConverter.GetBytes(Value.ToBinary())));
-            propertyData.Add(new PropertyData((ushort)ParameterProperty.DefaultValue, BitConverter.GetBytes(DefaultValue.ToBinary())));
-            propertyData.Add(new PropertyData((ushort)ParameterProperty.MinimumValue, BitConverter.GetBytes(MinimumValue.ToBinary())));
-            propertyData.Add(new PropertyData((ushort)ParameterProperty.MaximumValue, BitConverter.GetBytes(MaximumValue.ToBinary())));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.Value, BitConverter.GetBytes(Value.ToBinary())));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.DefaultValue, BitConverter.GetBytes(DefaultValue.ToBinary())));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.MinimumValue, BitConverter.GetBytes(MinimumValue.ToBinary())));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.MaximumValue, BitConverter.GetBytes(MaximumValue.ToBinary())));
         }
 
         protected override void ApplyPropertyData(List<PropertyData> propertyData)
@@ -42,24 +42,24 @@ namespace SydaRio.DtmManager.Parameter.Types
             // Base properties are applied before the typed values.
             base.ApplyPropertyData(propertyData);
 
-            var pd = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)ParameterProperty.Value);
+            var pd = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.Value);
             if (pd != null)
             {
                 // Absent properties leave the current value unchanged; Data needs at least eight
                 // bytes or ToInt64 throws.
                 Value = DateTime.FromBinary(BitConverter.ToInt64(pd.Data, 0));
             }
-            pd = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)ParameterProperty.DefaultValue);
+            pd = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.DefaultValue);
             if (pd != null)
             {
                 DefaultValue = DateTime.FromBinary(BitConverter.ToInt64(pd.Data, 0));
             }
-            pd = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)ParameterProperty.MinimumValue);
+            pd = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.MinimumValue);
             if (pd != null)
             {
                 MinimumValue = DateTime.FromBinary(BitConverter.ToInt64(pd.Data, 0));
             }
-            pd = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)ParameterProperty.MaximumValue);
+            pd = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.MaximumValue);
             if (pd != null)
             {
                 MaximumValue = DateTime.FromBinary(BitConverter.ToInt64(pd.Data, 0));
@@ -67,8 +67,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         }
 
         /// <summary>
-        /// Validation runs only for changes to the value, the allowed list, the limits or the
-        /// rules, or for a full check via BaseProperty.None.
+        /// Validation runs only for changes to the value, the allowed list, the limits or
+        /// Active, or for a full check via PropertyIds.All.
         /// </summary>
         protected override void ValidateInternal(ushort propertyId)
         {
@@ -76,12 +76,12 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             switch (propertyId)
             {
-                case (ushort)Interfaces.Base.BaseProperty.None:
-                case (ushort)ParameterProperty.Value:
-                case (ushort)ParameterProperty.DiscreteValues:
-                case (ushort)ParameterProperty.MinimumValue:
-                case (ushort)ParameterProperty.MaximumValue:
-                case (ushort)ParameterProperty.ValidationRules:
+                case (ushort)PropertyIds.All:
+                case (ushort)PropertyIds.Value:
+                case (ushort)PropertyIds.DistinctValues:
+                case (ushort)PropertyIds.MinimumValue:
+                case (ushort)PropertyIds.MaximumValue:
+                case (ushort)PropertyIds.Active:
                     {
                         // The allowed-value check runs first, so its error wins when both checks
                         // fail.
@@ -146,36 +146,36 @@ namespace SydaRio.DtmManager.Parameter.Types
 
         public DateTime Value
         {
-            get { return GetInternalValue<DateTime>((ushort)ParameterProperty.Value); }
-            set { SetInternalValue((ushort)ParameterProperty.Value, value); }
+            get { return GetInternalValue<DateTime>((ushort)PropertyIds.Value); }
+            set { SetInternalValue((ushort)PropertyIds.Value, value); }
         }
 
         public DateTime DefaultValue
         {
-            get { return GetInternalValue<DateTime>((ushort)ParameterProperty.DefaultValue); }
-            set { SetInternalValue((ushort)ParameterProperty.DefaultValue, value); }
+            get { return GetInternalValue<DateTime>((ushort)PropertyIds.DefaultValue); }
+            set { SetInternalValue((ushort)PropertyIds.DefaultValue, value); }
         }
 
         public object GetValue()
         {
-            return GetInternalValue<object>((ushort)ParameterProperty.Value);
+            return GetInternalValue<object>((ushort)PropertyIds.Value);
         }
 
         public void SetValue(object value)
         {
-            SetInternalValue((ushort)ParameterProperty.Value, value);
+            SetInternalValue((ushort)PropertyIds.Value, value);
         }
 
         public DateTime MinimumValue
         {
-            get { return GetInternalValue<DateTime>((ushort)ParameterProperty.MinimumValue); }
-            set { SetInternalValue((ushort)ParameterProperty.MinimumValue, value); }
+            get { return GetInternalValue<DateTime>((ushort)PropertyIds.MinimumValue); }
+            set { SetInternalValue((ushort)PropertyIds.MinimumValue, value); }
         }
 
         public DateTime MaximumValue
         {
-            get { return GetInternalValue<DateTime>((ushort)ParameterProperty.MaximumValue); }
-            set { SetInternalValue((ushort)ParameterProperty.MaximumValue, value); }
+            get { return GetInternalValue<DateTime>((ushort)PropertyIds.MaximumValue); }
+            set { SetInternalValue((ushort)PropertyIds.MaximumValue, value); }
         }
 
         #endregion // IDateTimeParameter implementation

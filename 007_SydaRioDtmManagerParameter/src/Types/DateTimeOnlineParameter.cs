@@ -31,10 +31,10 @@ namespace SydaRio.DtmManager.Parameter.Types
             base.CollectPropertyData(propertyData);
             // Each DateTime is written as the eight bytes of its ToBinary form, which keeps the
             // DateTimeKind so a round trip restores it.
-            propertyData.Add(new PropertyData((ushort)ParameterProperty.Value, BitConverter.GetBytes(Value.ToBinary())));
-            propertyData.Add(new PropertyData((ushort)ParameterProperty.DefaultValue, BitConverter.GetBytes(DefaultValue.ToBinary())));
-            propertyData.Add(new PropertyData((ushort)ParameterProperty.MinimumValue, BitConverter.GetBytes(MinimumValue.ToBinary())));
-            propertyData.Add(new PropertyData((ushort)ParameterProperty.MaximumValue, BitConverter.GetBytes(MaximumValue.ToBinary())));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.Value, BitConverter.GetBytes(Value.ToBinary())));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.DefaultValue, BitConverter.GetBytes(DefaultValue.ToBinary())));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.MinimumValue, BitConverter.GetBytes(MinimumValue.ToBinary())));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.MaximumValue, BitConverter.GetBytes(MaximumValue.ToBinary())));
         }
 
         /// <summary>
@@ -44,24 +44,24 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             base.ApplyPropertyData(propertyData);
 
-            var pd = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)ParameterProperty.Value);
+            var pd = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.Value);
             if (pd != null)
             {
                 // ToInt64 reads the first eight bytes; shorter Data throws instead of falling back
                 // to a default.
                 Value = DateTime.FromBinary(BitConverter.ToInt64(pd.Data, 0));
             }
-            pd = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)ParameterProperty.DefaultValue);
+            pd = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.DefaultValue);
             if (pd != null)
             {
                 DefaultValue = DateTime.FromBinary(BitConverter.ToInt64(pd.Data, 0));
             }
-            pd = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)ParameterProperty.MinimumValue);
+            pd = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.MinimumValue);
             if (pd != null)
             {
                 MinimumValue = DateTime.FromBinary(BitConverter.ToInt64(pd.Data, 0));
             }
-            pd = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)ParameterProperty.MaximumValue);
+            pd = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.MaximumValue);
             if (pd != null)
             {
                 MaximumValue = DateTime.FromBinary(BitConverter.ToInt64(pd.Data, 0));
@@ -69,7 +69,7 @@ namespace SydaRio.DtmManager.Parameter.Types
         }
 
         /// <summary>
-        /// Only properties that can change the outcome trigger the check; BaseProperty.None
+        /// Only properties that can change the outcome trigger the check; PropertyIds.All
         /// requests a full validation.
         /// </summary>
         protected override void ValidateInternal(ushort propertyId)
@@ -78,12 +78,12 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             switch (propertyId)
             {
-                case (ushort)Interfaces.Base.BaseProperty.None:
-                case (ushort)ParameterProperty.Value:
-                case (ushort)ParameterProperty.DiscreteValues:
-                case (ushort)ParameterProperty.MinimumValue:
-                case (ushort)ParameterProperty.MaximumValue:
-                case (ushort)ParameterProperty.ValidationRules:
+                case (ushort)PropertyIds.All:
+                case (ushort)PropertyIds.Value:
+                case (ushort)PropertyIds.DistinctValues:
+                case (ushort)PropertyIds.MinimumValue:
+                case (ushort)PropertyIds.MaximumValue:
+                case (ushort)PropertyIds.Active:
                     {
                         // Allowed values are checked before the limits, so a value outside both
                         // reports the discrete-value error.
@@ -146,70 +146,70 @@ namespace SydaRio.DtmManager.Parameter.Types
 
         public DateTime Value
         {
-            get { return GetInternalValue<DateTime>((ushort)ParameterProperty.Value); }
-            set { SetInternalValue((ushort)ParameterProperty.Value, value); }
+            get { return GetInternalValue<DateTime>((ushort)PropertyIds.Value); }
+            set { SetInternalValue((ushort)PropertyIds.Value, value); }
         }
 
         public DateTime DefaultValue
         {
-            get { return GetInternalValue<DateTime>((ushort)ParameterProperty.DefaultValue); }
-            set { SetInternalValue((ushort)ParameterProperty.DefaultValue, value); }
+            get { return GetInternalValue<DateTime>((ushort)PropertyIds.DefaultValue); }
+            set { SetInternalValue((ushort)PropertyIds.DefaultValue, value); }
         }
 
         public object GetValue()
         {
-            return GetInternalValue<object>((ushort)ParameterProperty.Value);
+            return GetInternalValue<object>((ushort)PropertyIds.Value);
         }
 
         public void SetValue(object value)
         {
-            SetInternalValue((ushort)ParameterProperty.Value, value);
+            SetInternalValue((ushort)PropertyIds.Value, value);
         }
 
         // Online Properties:
 
         public bool IsReadable
         {
-            get { return GetInternalValue<bool>((ushort)ParameterProperty.IsReadable); }
-            set { SetInternalValue((ushort)ParameterProperty.IsReadable, value); }
+            get { return GetInternalValue<bool>((ushort)PropertyIds.IsReadable); }
+            set { SetInternalValue((ushort)PropertyIds.IsReadable, value); }
         }
 
         public bool IsWriteable
         {
-            get { return GetInternalValue<bool>((ushort)ParameterProperty.IsWriteable); }
-            set { SetInternalValue((ushort)ParameterProperty.IsWriteable, value); }
+            get { return GetInternalValue<bool>((ushort)PropertyIds.IsWriteable); }
+            set { SetInternalValue((ushort)PropertyIds.IsWriteable, value); }
         }
 
         public bool IsInsecure
         {
-            get { return GetInternalValue<bool>((ushort)ParameterProperty.IsInsecure); }
-            set { SetInternalValue((ushort)ParameterProperty.IsInsecure, value); }
+            get { return GetInternalValue<bool>((ushort)PropertyIds.IsInsecure); }
+            set { SetInternalValue((ushort)PropertyIds.IsInsecure, value); }
         }
 
         public bool IsDynamic
         {
-            get { return GetInternalValue<bool>((ushort)ParameterProperty.IsDynamic); }
+            get { return GetInternalValue<bool>((ushort)PropertyIds.IsDynamic); }
             // Unlike the other flags, IsDynamic is set via SetValueByConstant with true as the
             // third argument.
-            set { SetValueByConstant((ushort)ParameterProperty.IsDynamic, value, true); }
+            set { SetValueByConstant((ushort)PropertyIds.IsDynamic, value, true); }
         }
 
         public string ErrorInfo
         {
-            get { return GetInternalValue<string>((ushort)ParameterProperty.ErrorInformation); }
-            set { SetInternalValue((ushort)ParameterProperty.ErrorInformation, value); }
+            get { return GetInternalValue<string>((ushort)PropertyIds.ErrorInfo); }
+            set { SetInternalValue((ushort)PropertyIds.ErrorInfo, value); }
         }
 
         public DateTime MinimumValue
         {
-            get { return GetInternalValue<DateTime>((ushort)ParameterProperty.MinimumValue); }
-            set { SetInternalValue((ushort)ParameterProperty.MinimumValue, value); }
+            get { return GetInternalValue<DateTime>((ushort)PropertyIds.MinimumValue); }
+            set { SetInternalValue((ushort)PropertyIds.MinimumValue, value); }
         }
 
         public DateTime MaximumValue
         {
-            get { return GetInternalValue<DateTime>((ushort)ParameterProperty.MaximumValue); }
-            set { SetInternalValue((ushort)ParameterProperty.MaximumValue, value); }
+            get { return GetInternalValue<DateTime>((ushort)PropertyIds.MaximumValue); }
+            set { SetInternalValue((ushort)PropertyIds.MaximumValue, value); }
         }
 
         #endregion // IDateTimeParameter implementation

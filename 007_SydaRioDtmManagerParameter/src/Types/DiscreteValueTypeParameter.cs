@@ -60,7 +60,7 @@ namespace SydaRio.DtmManager.Parameter.Types
 
         public IEnumerable<DistinctValue<TValue>> DistinctValues
         {
-            get { return GetInternalValue<IEnumerable<DistinctValue<TValue>>>((ushort)ParameterProperty.DiscreteValues); }
+            get { return GetInternalValue<IEnumerable<DistinctValue<TValue>>>((ushort)PropertyIds.DistinctValues); }
             set
             {
                 ReadOnlyCollection<DistinctValue<TValue>> collection = null;
@@ -74,7 +74,7 @@ namespace SydaRio.DtmManager.Parameter.Types
                 }
 
                 // Setting null stores null, which SupportDiscreteValue treats as no restriction.
-                SetInternalValue((ushort)ParameterProperty.DiscreteValues, collection);
+                SetInternalValue((ushort)PropertyIds.DistinctValues, collection);
             }
         }
 

@@ -39,10 +39,10 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             // Reads the stored value with no range or allowed-value check; validity is reported
             // through IsValid and ValidationError instead.
-            get { return GetInternalValue<double>((ushort)Property.Value); }
+            get { return GetInternalValue<double>((ushort)PropertyIds.Value); }
             set
             {
-                SetInternalValue((ushort)Property.Value, value);
+                SetInternalValue((ushort)PropertyIds.Value, value);
             }
         }
 
@@ -51,8 +51,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public double DefaultValue
         {
-            get { return GetInternalValue<double>((ushort)Property.DefaultValue); }
-            set { SetInternalValue((ushort)Property.DefaultValue, value); }
+            get { return GetInternalValue<double>((ushort)PropertyIds.DefaultValue); }
+            set { SetInternalValue((ushort)PropertyIds.DefaultValue, value); }
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// <returns></returns>
         public object GetValue()
         {
-            return GetInternalValue<object>((ushort)Property.Value);
+            return GetInternalValue<object>((ushort)PropertyIds.Value);
         }
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// <param name="value">The value.</param>
         public void SetValue(object value)
         {
-            SetInternalValue<object>((ushort)Property.Value, value);
+            SetInternalValue<object>((ushort)PropertyIds.Value, value);
         }
 
         /// <summary>
@@ -78,8 +78,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public double MinimumValue
         {
-            get { return GetInternalValue<double>((ushort)Property.MinimumValue); }
-            set { SetInternalValue((ushort)Property.MinimumValue, value); }
+            get { return GetInternalValue<double>((ushort)PropertyIds.MinimumValue); }
+            set { SetInternalValue((ushort)PropertyIds.MinimumValue, value); }
         }
 
         /// <summary>
@@ -87,8 +87,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public double MaximumValue
         {
-            get { return GetInternalValue<double>((ushort)Property.MaximumValue); }
-            set { SetInternalValue((ushort)Property.MaximumValue, value); }
+            get { return GetInternalValue<double>((ushort)PropertyIds.MaximumValue); }
+            set { SetInternalValue((ushort)PropertyIds.MaximumValue, value); }
         }
 
         /// <summary>
@@ -96,8 +96,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public string DisplayFormat
         {
-            get { return GetInternalValue<string>((ushort)Property.DisplayFormat); }
-            set { SetValueByConstant((ushort)Property.DisplayFormat, value, true); }
+            get { return GetInternalValue<string>((ushort)PropertyIds.DisplayFormat); }
+            set { SetValueByConstant((ushort)PropertyIds.DisplayFormat, value, true); }
         }
 
         /// <summary>
@@ -105,8 +105,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public string EditFormat
         {
-            get { return GetInternalValue<string>((ushort)Property.EditFormat); }
-            set { SetValueByConstant((ushort)Property.EditFormat, value, true); }
+            get { return GetInternalValue<string>((ushort)PropertyIds.EditFormat); }
+            set { SetValueByConstant((ushort)PropertyIds.EditFormat, value, true); }
         }
 
         /// <summary>
@@ -114,8 +114,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public bool AllowNaN
         {
-            get { return GetInternalValue<bool>((ushort)Property.AllowNaN); }
-            set { SetValueByConstant((ushort)Property.AllowNaN, value, true); }
+            get { return GetInternalValue<bool>((ushort)PropertyIds.AllowNaN); }
+            set { SetValueByConstant((ushort)PropertyIds.AllowNaN, value, true); }
         }
 
         /// <summary>
@@ -123,16 +123,16 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public bool AllowNegativeInfinity
         {
-            get { return GetInternalValue<bool>((ushort)Property.AllowNegativeInfinity); }
-            set { SetValueByConstant((ushort)Property.AllowNegativeInfinity, value, true); }
+            get { return GetInternalValue<bool>((ushort)PropertyIds.AllowNegativeInfinity); }
+            set { SetValueByConstant((ushort)PropertyIds.AllowNegativeInfinity, value, true); }
         }
         /// <summary>
         /// Gets or sets a value indicating whether is it allowable to set <see cref="IDoubleOfflineParameter.Value"/> property depending on <see cref="double.IsPositiveInfinity"/> result.
         /// </summary>
         public bool AllowPositiveInfinity
         {
-            get { return GetInternalValue<bool>((ushort)Property.AllowPositiveInfinity); }
-            set { SetValueByConstant((ushort)Property.AllowPositiveInfinity, value, true); }
+            get { return GetInternalValue<bool>((ushort)PropertyIds.AllowPositiveInfinity); }
+            set { SetValueByConstant((ushort)PropertyIds.AllowPositiveInfinity, value, true); }
         }
 
         /// <summary>
@@ -141,8 +141,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public short Precision
         {
-            get { return GetInternalValue<short>((ushort)Property.Precision); }
-            set { SetValueByConstant((ushort)Property.Precision, value, true); }
+            get { return GetInternalValue<short>((ushort)PropertyIds.Precision); }
+            set { SetValueByConstant((ushort)PropertyIds.Precision, value, true); }
         }
 
         /// <summary>
@@ -157,14 +157,14 @@ namespace SydaRio.DtmManager.Parameter.Types
             // Each double takes 8 bytes, each bool 1 byte and the short 2 bytes, all in the
             // machine's byte order as BitConverter writes them; ApplyPropertyData must read them
             // back with the same widths.
-            propertyData.Add(new Serialization.PropertyData((ushort)Property.Value, BitConverter.GetBytes(Value)));
-            propertyData.Add(new Serialization.PropertyData((ushort)Property.DefaultValue, BitConverter.GetBytes(DefaultValue)));
-            propertyData.Add(new Serialization.PropertyData((ushort)Property.MinimumValue, BitConverter.GetBytes(MinimumValue)));
-            propertyData.Add(new Serialization.PropertyData((ushort)Property.MaximumValue, BitConverter.GetBytes(MaximumValue)));
-            propertyData.Add(new Serialization.PropertyData((ushort)Property.AllowNaN, BitConverter.GetBytes(AllowNaN)));
-            propertyData.Add(new Serialization.PropertyData((ushort)Property.AllowNegativeInfinity, BitConverter.GetBytes(AllowNegativeInfinity)));
-            propertyData.Add(new Serialization.PropertyData((ushort)Property.AllowPositiveInfinity, BitConverter.GetBytes(AllowPositiveInfinity)));
-            propertyData.Add(new Serialization.PropertyData((ushort)Property.Precision, BitConverter.GetBytes(Precision)));
+            propertyData.Add(new Serialization.PropertyData((ushort)PropertyIds.Value, BitConverter.GetBytes(Value)));
+            propertyData.Add(new Serialization.PropertyData((ushort)PropertyIds.DefaultValue, BitConverter.GetBytes(DefaultValue)));
+            propertyData.Add(new Serialization.PropertyData((ushort)PropertyIds.MinimumValue, BitConverter.GetBytes(MinimumValue)));
+            propertyData.Add(new Serialization.PropertyData((ushort)PropertyIds.MaximumValue, BitConverter.GetBytes(MaximumValue)));
+            propertyData.Add(new Serialization.PropertyData((ushort)PropertyIds.AllowNaN, BitConverter.GetBytes(AllowNaN)));
+            propertyData.Add(new Serialization.PropertyData((ushort)PropertyIds.AllowNegativeInfinity, BitConverter.GetBytes(AllowNegativeInfinity)));
+            propertyData.Add(new Serialization.PropertyData((ushort)PropertyIds.AllowPositiveInfinity, BitConverter.GetBytes(AllowPositiveInfinity)));
+            propertyData.Add(new Serialization.PropertyData((ushort)PropertyIds.Precision, BitConverter.GetBytes(Precision)));
         }
 
         /// <summary>
@@ -179,25 +179,25 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             // FirstOrDefault means a missing id leaves the property unchanged, and if an id
             // appears twice only the first entry is used.
-            Serialization.PropertyData value = propertyData.FirstOrDefault(it => it.PropertyId == (int)Property.Value);
+            Serialization.PropertyData value = propertyData.FirstOrDefault(it => it.PropertyId == (int)PropertyIds.Value);
             if (value != null) Value = BitConverter.ToDouble(value.Data, 0);
 
-            Serialization.PropertyData defaultValue = propertyData.FirstOrDefault(it => it.PropertyId == (int)Property.DefaultValue);
+            Serialization.PropertyData defaultValue = propertyData.FirstOrDefault(it => it.PropertyId == (int)PropertyIds.DefaultValue);
             if (defaultValue != null) DefaultValue = BitConverter.ToDouble(defaultValue.Data, 0);
 
-            Serialization.PropertyData minimumValue = propertyData.FirstOrDefault(it => it.PropertyId == (int)Property.MinimumValue);
+            Serialization.PropertyData minimumValue = propertyData.FirstOrDefault(it => it.PropertyId == (int)PropertyIds.MinimumValue);
             if (minimumValue != null) MinimumValue = BitConverter.ToDouble(minimumValue.Data, 0);
 
-            Serialization.PropertyData maximumValue = propertyData.FirstOrDefault(it => it.PropertyId == (int)Property.MaximumValue);
+            Serialization.PropertyData maximumValue = propertyData.FirstOrDefault(it => it.PropertyId == (int)PropertyIds.MaximumValue);
             if (maximumValue != null) MaximumValue = BitConverter.ToDouble(maximumValue.Data, 0);
 
-            Serialization.PropertyData allowNan = propertyData.FirstOrDefault(it => it.PropertyId == (int)Property.AllowNaN);
+            Serialization.PropertyData allowNan = propertyData.FirstOrDefault(it => it.PropertyId == (int)PropertyIds.AllowNaN);
             if (allowNan != null) AllowNaN = BitConverter.ToBoolean(allowNan.Data, 0);
 
-            Serialization.PropertyData allowNeg = propertyData.FirstOrDefault(it => it.PropertyId == (int)Property.AllowPositiveInfinity);
+            Serialization.PropertyData allowNeg = propertyData.FirstOrDefault(it => it.PropertyId == (int)PropertyIds.AllowPositiveInfinity);
             if (allowNeg != null) AllowPositiveInfinity = BitConverter.ToBoolean(allowNeg.Data, 0);
 
-            Serialization.PropertyData allowPos = propertyData.FirstOrDefault(it => it.PropertyId == (int)Property.AllowNegativeInfinity);
+            Serialization.PropertyData allowPos = propertyData.FirstOrDefault(it => it.PropertyId == (int)PropertyIds.AllowNegativeInfinity);
             if (allowPos != null) AllowNegativeInfinity = BitConverter.ToBoolean(allowPos.Data, 0);
         }
 
@@ -210,19 +210,19 @@ namespace SydaRio.DtmManager.Parameter.Types
             base.ValidateInternal(propertyId);
 
             // Only the listed ids trigger this value check; any other id keeps whatever IsValid
-            // and ValidationError the base validation left. Empty is included so that a general
+            // and ValidationError the base validation left. All (id 0) is included so that a general
             // revalidation also runs it.
-            switch ((Property)propertyId)
+            switch (propertyId)
             {
-                case Property.Empty:
-                case Property.Value:
-                case Property.MaximumValue:
-                case Property.MinimumValue:
-                case Property.AllowNaN:
-                case Property.AllowPositiveInfinity:
-                case Property.AllowNegativeInfinity:
-                case Property.DistinctValues:
-                case Property.ValueSource:
+                case PropertyIds.All:
+                case PropertyIds.Value:
+                case PropertyIds.MaximumValue:
+                case PropertyIds.MinimumValue:
+                case PropertyIds.AllowNaN:
+                case PropertyIds.AllowPositiveInfinity:
+                case PropertyIds.AllowNegativeInfinity:
+                case PropertyIds.DistinctValues:
+                case PropertyIds.Active:
                     // Order matters: the first check that recognises the value decides the result
                     // and the later checks are skipped. So an allowed NaN or infinity is valid
                     // even outside the range, and once distinct values are supported they replace

@@ -31,8 +31,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public int Value
         {
-            get { return GetInternalValue<int>((ushort)Property.Value); }
-            set { SetInternalValue((ushort)Property.Value, value); }
+            get { return GetInternalValue<int>((ushort)PropertyIds.Value); }
+            set { SetInternalValue((ushort)PropertyIds.Value, value); }
         }
 
         /// <summary>
@@ -40,8 +40,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public int DefaultValue
         {
-            get { return GetInternalValue<int>((ushort)Property.DefaultValue); }
-            set { SetInternalValue((ushort)Property.DefaultValue, value); }
+            get { return GetInternalValue<int>((ushort)PropertyIds.DefaultValue); }
+            set { SetInternalValue((ushort)PropertyIds.DefaultValue, value); }
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// <returns></returns>
         public object GetValue()
         {
-            return GetInternalValue<object>((ushort)Property.Value);
+            return GetInternalValue<object>((ushort)PropertyIds.Value);
         }
 
         /// <summary>
@@ -59,7 +59,7 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// <param name="value">The value.</param>
         public void SetValue(object value)
         {
-            SetInternalValue<object>((ushort)Property.Value, value);
+            SetInternalValue<object>((ushort)PropertyIds.Value, value);
         }
 
         /// <summary>
@@ -74,9 +74,9 @@ namespace SydaRio.DtmManager.Parameter.Types
             // Value and DefaultValue are written as 4-byte integers in the machine's byte order.
             // The entries use the Serializer format, which ApplyPropertyData must read back the
             // same way.
-            propertyData.Add(new Serialization.PropertyData((ushort)Property.Value, BitConverter.GetBytes(Value)));
-            propertyData.Add(new Serialization.PropertyData((ushort)Property.DefaultValue, BitConverter.GetBytes(DefaultValue)));
-            propertyData.Add(new Serialization.PropertyData((ushort)Property.Entries, Serializer.GetBytesFromEnumerationEntries(Entries)));
+            propertyData.Add(new Serialization.PropertyData((ushort)PropertyIds.Value, BitConverter.GetBytes(Value)));
+            propertyData.Add(new Serialization.PropertyData((ushort)PropertyIds.DefaultValue, BitConverter.GetBytes(DefaultValue)));
+            propertyData.Add(new Serialization.PropertyData((ushort)PropertyIds.Entries, Serializer.GetBytesFromEnumerationEntries(Entries)));
         }
 
         /// <summary>
@@ -89,13 +89,13 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             // FirstOrDefault means a missing id leaves the property unchanged, and if an id
             // appears twice only the first entry is used.
-            Serialization.PropertyData value = propertyData.FirstOrDefault(it => it.PropertyId == (int)Property.Value);
+            Serialization.PropertyData value = propertyData.FirstOrDefault(it => it.PropertyId == (int)PropertyIds.Value);
             if (value != null) Value = BitConverter.ToInt32(value.Data, 0);
 
-            Serialization.PropertyData defaultValue = propertyData.FirstOrDefault(it => it.PropertyId == (int)Property.DefaultValue);
+            Serialization.PropertyData defaultValue = propertyData.FirstOrDefault(it => it.PropertyId == (int)PropertyIds.DefaultValue);
             if (defaultValue != null) DefaultValue = BitConverter.ToInt32(defaultValue.Data, 0);
 
-            Serialization.PropertyData entriesData = propertyData.FirstOrDefault(it => it.PropertyId == (int)Property.Entries);
+            Serialization.PropertyData entriesData = propertyData.FirstOrDefault(it => it.PropertyId == (int)PropertyIds.Entries);
             // The restored list replaces the current entries as a whole rather than being merged
             // with them.
             if (entriesData != null) Entries = Serializer.GetEnumerationEntriesFromBytes(entriesData.Data);
@@ -109,14 +109,14 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             base.ValidateInternal(propertyId);
 
-            // Only Value, Entries, ValueSource and a general revalidation (Empty) run this check;
+            // Only Value, Entries, Active and a general revalidation (All) run this check;
             // other ids keep the result the base validation set.
-            switch ((Property)propertyId)
+            switch (propertyId)
             {
-                case Property.Empty:
-                case Property.Value:
-                case Property.Entries:
-                case Property.ValueSource:
+                case PropertyIds.All:
+                case PropertyIds.Value:
+                case PropertyIds.Entries:
+                case PropertyIds.Active:
                     // A null or empty list is checked first, so with no entries the error is
                     // always Validation_EmptyElementList, whatever Value holds.
                     if (Entries == null || !Entries.Any())

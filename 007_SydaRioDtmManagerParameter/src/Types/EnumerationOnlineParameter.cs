@@ -164,7 +164,7 @@ namespace SydaRio.DtmManager.Parameter.Types
             }
 
             // Entries are applied after Value, so Value is set before the list it is checked
-            // against is replaced; validation by property id or Serialization covers both
+            // against is replaced; a full validation (id 0) covers both
             // together.
             item = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.Entries);
             if (item != null)
@@ -186,18 +186,18 @@ namespace SydaRio.DtmManager.Parameter.Types
                 case PropertyIds.All:
                 case PropertyIds.Value:
                 case PropertyIds.Entries:
-                case PropertyIds.Serialization:
+                case PropertyIds.Active:
                     // An empty or absent list is reported before the value check, which would
                     // otherwise call Any on a null list.
                     if ((Entries == null) || !Entries.Any())
                     {
                         this.IsValid = false;
-                        this.ValidationError = new Globalization.ResourceToken(ParameterDescriptionResource.CoreResourceFile, ParameterDescriptionResource.Validation_EmptyElementList);
+                        this.ValidationError = new Globalization.ResourceToken(Globalization.ResourceToken.ParameterCoreModule, "Validation_EmptyElementList");
                     }
                     else if (!IsValidEnumerationValue(Value))
                     {
                         this.IsValid = false;
-                        this.ValidationError = new Globalization.ResourceToken(ParameterDescriptionResource.CoreResourceFile, ParameterDescriptionResource.Validation_InvalidEnumerationValue);
+                        this.ValidationError = new Globalization.ResourceToken(Globalization.ResourceToken.ParameterCoreModule, "Validation_InvalidEnumerationValue");
                     }
                     else
                     {

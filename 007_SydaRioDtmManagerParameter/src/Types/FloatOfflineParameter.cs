@@ -265,7 +265,7 @@ namespace SydaRio.DtmManager.Parameter.Types
                 case PropertyIds.AllowPositiveInfinity:
                 case PropertyIds.AllowNegativeInfinity:
                 case PropertyIds.DistinctValues:
-                case PropertyIds.Serialization:
+                case PropertyIds.Active:
                     // NaN must be checked first, because a range comparison involving NaN would
                     // not reach a meaningful result.
                     if (!ValidateNaN())
@@ -318,7 +318,7 @@ namespace SydaRio.DtmManager.Parameter.Types
                 else
                 {
                     this.IsValid = false;
-                    this.ValidationError = new Globalization.ResourceToken(ParameterDescriptionResource.CoreResourceFile, ParameterDescriptionResource.Validation_NaNNotAllowed);
+                    this.ValidationError = new Globalization.ResourceToken(Globalization.ResourceToken.ParameterCoreModule, "Validation_NaNNotAllowed");
                 }
 
                 return true;
@@ -339,7 +339,7 @@ namespace SydaRio.DtmManager.Parameter.Types
                 else
                 {
                     this.IsValid = false;
-                    this.ValidationError = new Globalization.ResourceToken(ParameterDescriptionResource.CoreResourceFile, ParameterDescriptionResource.Validation_NegativeInfinityNotAllowed);
+                    this.ValidationError = new Globalization.ResourceToken(Globalization.ResourceToken.ParameterCoreModule, "Validation_NegativeInfinityNotAllowed");
                 }
 
                 return true;
@@ -360,7 +360,7 @@ namespace SydaRio.DtmManager.Parameter.Types
                 else
                 {
                     this.IsValid = false;
-                    this.ValidationError = new Globalization.ResourceToken(ParameterDescriptionResource.CoreResourceFile, ParameterDescriptionResource.Validation_PositiveInfinityNotAllowed);
+                    this.ValidationError = new Globalization.ResourceToken(Globalization.ResourceToken.ParameterCoreModule, "Validation_PositiveInfinityNotAllowed");
                 }
 
                 return true;
@@ -387,7 +387,7 @@ namespace SydaRio.DtmManager.Parameter.Types
             else
             {
                 this.IsValid = false;
-                this.ValidationError = new Globalization.ResourceToken(ParameterDescriptionResource.CoreResourceFile, ParameterDescriptionResource.Validation_ValueOutOfRange,
+                this.ValidationError = new Globalization.ResourceToken(Globalization.ResourceToken.ParameterCoreModule, "Validation_ValueOutOfRange",
                     new object[2] { this.MinimumValue, this.MaximumValue });
             }
         }
@@ -407,7 +407,7 @@ namespace SydaRio.DtmManager.Parameter.Types
                 else
                 {
                     this.IsValid = false;
-                    this.ValidationError = new Globalization.ResourceToken(ParameterDescriptionResource.CoreResourceFile, ParameterDescriptionResource.Validation_InvalidDiscreteValue);
+                    this.ValidationError = new Globalization.ResourceToken(Globalization.ResourceToken.ParameterCoreModule, "Validation_InvalidDiscreteValue");
                 }
 
                 return true;

@@ -8,7 +8,6 @@ namespace SydaRio.DtmManager.Parameter.Types
     using Interfaces.Base;
     using Serialization;
     using Rules;
-    using Validation;
 
     /// <summary>
     /// Online float parameter whose value must pass, in order, the NaN and infinity rules, the
@@ -33,12 +32,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<float>(ValueId);
+                return GetInternalValue<float>(PropertyIds.Value);
             }
 
             set
             {
-                SetInternalValue(ValueId, value);
+                SetInternalValue(PropertyIds.Value, value);
             }
         }
 
@@ -46,35 +45,35 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<float>(DefaultValueId);
+                return GetInternalValue<float>(PropertyIds.DefaultValue);
             }
 
             set
             {
-                SetInternalValue(DefaultValueId, value);
+                SetInternalValue(PropertyIds.DefaultValue, value);
             }
         }
 
         public object GetValue()
         {
-            return GetInternalValue<object>(ValueId);
+            return GetInternalValue<object>(PropertyIds.Value);
         }
 
         public void SetValue(object value)
         {
-            SetInternalValue<object>(ValueId, value);
+            SetInternalValue<object>(PropertyIds.Value, value);
         }
 
         public bool IsReadable
         {
             get
             {
-                return GetInternalValue<bool>(IsReadableId);
+                return GetInternalValue<bool>(PropertyIds.IsReadable);
             }
 
             set
             {
-                SetInternalValue(IsReadableId, value);
+                SetInternalValue(PropertyIds.IsReadable, value);
             }
         }
 
@@ -82,12 +81,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<bool>(IsWriteableId);
+                return GetInternalValue<bool>(PropertyIds.IsWriteable);
             }
 
             set
             {
-                SetInternalValue(IsWriteableId, value);
+                SetInternalValue(PropertyIds.IsWriteable, value);
             }
         }
 
@@ -95,12 +94,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<bool>(IsInsecureId);
+                return GetInternalValue<bool>(PropertyIds.IsInsecure);
             }
 
             set
             {
-                SetInternalValue(IsInsecureId, value);
+                SetInternalValue(PropertyIds.IsInsecure, value);
             }
         }
 
@@ -108,14 +107,14 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<bool>(IsDynamicId);
+                return GetInternalValue<bool>(PropertyIds.IsDynamic);
             }
 
             set
             {
                 // Set through SetValueByConstant with true rather than SetInternalValue, as the
                 // other format and NaN flags are.
-                SetValueByConstant(IsDynamicId, value, true);
+                SetValueByConstant(PropertyIds.IsDynamic, value, true);
             }
         }
 
@@ -123,12 +122,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<string>(ErrorInfoId);
+                return GetInternalValue<string>(PropertyIds.ErrorInfo);
             }
 
             set
             {
-                SetInternalValue(ErrorInfoId, value);
+                SetInternalValue(PropertyIds.ErrorInfo, value);
             }
         }
 
@@ -136,12 +135,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<float>(MinimumValueId);
+                return GetInternalValue<float>(PropertyIds.MinimumValue);
             }
 
             set
             {
-                SetInternalValue(MinimumValueId, value);
+                SetInternalValue(PropertyIds.MinimumValue, value);
             }
         }
 
@@ -149,12 +148,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<float>(MaximumValueId);
+                return GetInternalValue<float>(PropertyIds.MaximumValue);
             }
 
             set
             {
-                SetInternalValue(MaximumValueId, value);
+                SetInternalValue(PropertyIds.MaximumValue, value);
             }
         }
 
@@ -162,12 +161,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<string>(DisplayFormatId);
+                return GetInternalValue<string>(PropertyIds.DisplayFormat);
             }
 
             set
             {
-                SetValueByConstant(DisplayFormatId, value, true);
+                SetValueByConstant(PropertyIds.DisplayFormat, value, true);
             }
         }
 
@@ -175,12 +174,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<string>(EditFormatId);
+                return GetInternalValue<string>(PropertyIds.EditFormat);
             }
 
             set
             {
-                SetValueByConstant(EditFormatId, value, true);
+                SetValueByConstant(PropertyIds.EditFormat, value, true);
             }
         }
 
@@ -188,12 +187,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<bool>(AllowNaNId);
+                return GetInternalValue<bool>(PropertyIds.AllowNaN);
             }
 
             set
             {
-                SetValueByConstant(AllowNaNId, value, true);
+                SetValueByConstant(PropertyIds.AllowNaN, value, true);
             }
         }
 
@@ -201,12 +200,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<bool>(AllowNegativeInfinityId);
+                return GetInternalValue<bool>(PropertyIds.AllowNegativeInfinity);
             }
 
             set
             {
-                SetValueByConstant(AllowNegativeInfinityId, value, true);
+                SetValueByConstant(PropertyIds.AllowNegativeInfinity, value, true);
             }
         }
 
@@ -214,12 +213,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<bool>(AllowPositiveInfinityId);
+                return GetInternalValue<bool>(PropertyIds.AllowPositiveInfinity);
             }
 
             set
             {
-                SetValueByConstant(AllowPositiveInfinityId, value, true);
+                SetValueByConstant(PropertyIds.AllowPositiveInfinity, value, true);
             }
         }
 
@@ -227,12 +226,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<short>(PrecisionId);
+                return GetInternalValue<short>(PropertyIds.Precision);
             }
 
             set
             {
-                SetValueByConstant(PrecisionId, value, true);
+                SetValueByConstant(PropertyIds.Precision, value, true);
             }
         }
 
@@ -249,14 +248,14 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             base.CollectPropertyData(propertyData);
 
-            propertyData.Add(new PropertyData(ValueId, BitConverter.GetBytes(Value)));
-            propertyData.Add(new PropertyData(DefaultValueId, BitConverter.GetBytes(DefaultValue)));
-            propertyData.Add(new PropertyData(MinimumValueId, BitConverter.GetBytes(MinimumValue)));
-            propertyData.Add(new PropertyData(MaximumValueId, BitConverter.GetBytes(MaximumValue)));
-            propertyData.Add(new PropertyData(AllowNaNId, BitConverter.GetBytes(AllowNaN)));
-            propertyData.Add(new PropertyData(AllowNegativeInfinityId, BitConverter.GetBytes(AllowNegativeInfinity)));
-            propertyData.Add(new PropertyData(AllowPositiveInfinityId, BitConverter.GetBytes(AllowPositiveInfinity)));
-            propertyData.Add(new PropertyData(PrecisionId, BitConverter.GetBytes(Precision)));
+            propertyData.Add(new PropertyData(PropertyIds.Value, BitConverter.GetBytes(Value)));
+            propertyData.Add(new PropertyData(PropertyIds.DefaultValue, BitConverter.GetBytes(DefaultValue)));
+            propertyData.Add(new PropertyData(PropertyIds.MinimumValue, BitConverter.GetBytes(MinimumValue)));
+            propertyData.Add(new PropertyData(PropertyIds.MaximumValue, BitConverter.GetBytes(MaximumValue)));
+            propertyData.Add(new PropertyData(PropertyIds.AllowNaN, BitConverter.GetBytes(AllowNaN)));
+            propertyData.Add(new PropertyData(PropertyIds.AllowNegativeInfinity, BitConverter.GetBytes(AllowNegativeInfinity)));
+            propertyData.Add(new PropertyData(PropertyIds.AllowPositiveInfinity, BitConverter.GetBytes(AllowPositiveInfinity)));
+            propertyData.Add(new PropertyData(PropertyIds.Precision, BitConverter.GetBytes(Precision)));
         }
 
         /// <summary>
@@ -268,7 +267,7 @@ namespace SydaRio.DtmManager.Parameter.Types
             base.ApplyPropertyData(propertyData);
 
             // Only the first record with a given id is used; later duplicates are ignored.
-            var propertyValue = propertyData.FirstOrDefault(it => it.PropertyId == ValueId);
+            var propertyValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.Value);
             if(propertyValue != null)
             {
                 // Reads 4 bytes from offset 0, so a record with fewer bytes makes BitConverter
@@ -276,43 +275,43 @@ namespace SydaRio.DtmManager.Parameter.Types
                 Value = BitConverter.ToSingle(propertyValue.Data, 0);
             }
 
-            var propertyDefaultValue = propertyData.FirstOrDefault(it => it.PropertyId == DefaultValueId);
+            var propertyDefaultValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.DefaultValue);
             if(propertyDefaultValue != null)
             {
                 DefaultValue = BitConverter.ToSingle(propertyDefaultValue.Data, 0);
             }
 
-            var propertyMinimumValue = propertyData.FirstOrDefault(it => it.PropertyId == MinimumValueId);
+            var propertyMinimumValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.MinimumValue);
             if (propertyMinimumValue != null)
             {
                 MinimumValue = BitConverter.ToSingle(propertyMinimumValue.Data, 0);
             }
 
-            var propertyMaximumValue = propertyData.FirstOrDefault(it => it.PropertyId == MaximumValueId);
+            var propertyMaximumValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.MaximumValue);
             if (propertyMaximumValue != null)
             {
                 MaximumValue = BitConverter.ToSingle(propertyMaximumValue.Data, 0);
             }
 
-            var propertyAllowNaN = propertyData.FirstOrDefault(it => it.PropertyId == AllowNaNId);
+            var propertyAllowNaN = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.AllowNaN);
             if (propertyAllowNaN != null)
             {
                 AllowNaN = BitConverter.ToBoolean(propertyAllowNaN.Data, 0);
             }
 
-            var propertyPositiveInfinityValue = propertyData.FirstOrDefault(it => it.PropertyId == AllowPositiveInfinityId);
+            var propertyPositiveInfinityValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.AllowPositiveInfinity);
             if (propertyPositiveInfinityValue != null)
             {
                 AllowPositiveInfinity = BitConverter.ToBoolean(propertyPositiveInfinityValue.Data, 0);
             }
 
-            var propertyNegativeInfinityValue = propertyData.FirstOrDefault(it => it.PropertyId == AllowNegativeInfinityId);
+            var propertyNegativeInfinityValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.AllowNegativeInfinity);
             if (propertyNegativeInfinityValue != null)
             {
                 AllowNegativeInfinity = BitConverter.ToBoolean(propertyNegativeInfinityValue.Data, 0);
             }
 
-            var propertyPrecision = propertyData.FirstOrDefault(it => it.PropertyId == PrecisionId);
+            var propertyPrecision = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.Precision);
             if (propertyPrecision != null)
             {
                 // Precision was written as 2 bytes, so it must be read back with ToInt16 and not a
@@ -331,15 +330,15 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             switch (propertyId)
             {
-                case ParameterTypeMetadata.ParameterNamePropertyId:
-                case ValueId:
-                case MinimumValueId:
-                case MaximumValueId:
-                case AllowNaNId:
-                case AllowPositiveInfinityId:
-                case AllowNegativeInfinityId:
-                case ActiveId:
-                case DefinedDiscreteValueId:
+                case PropertyIds.All:
+                case PropertyIds.Value:
+                case PropertyIds.MinimumValue:
+                case PropertyIds.MaximumValue:
+                case PropertyIds.AllowNaN:
+                case PropertyIds.AllowPositiveInfinity:
+                case PropertyIds.AllowNegativeInfinity:
+                case PropertyIds.Active:
+                case PropertyIds.DistinctValues:
                     {
                         // Each step returns true when it has decided the result; the chain stops
                         // there, so a NaN or infinity never reaches the discrete or range check.

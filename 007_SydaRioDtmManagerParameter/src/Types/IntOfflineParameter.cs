@@ -32,24 +32,24 @@ namespace SydaRio.DtmManager.Parameter.Types
     {
       // Every getter and setter goes through the property store, so this class holds no fields of
       // its own.
-      get { return GetInternalValue<Int32>(PropertyIds.VALUE); }
-      set { SetInternalValue(PropertyIds.VALUE, value); }
+      get { return GetInternalValue<Int32>(PropertyIds.Value); }
+      set { SetInternalValue(PropertyIds.Value, value); }
     }
 
     public Int32 DefaultValue
     {
-      get { return GetInternalValue<Int32>(PropertyIds.DEFAULT_VALUE); }
-      set { SetInternalValue(PropertyIds.DEFAULT_VALUE, value); }
+      get { return GetInternalValue<Int32>(PropertyIds.DefaultValue); }
+      set { SetInternalValue(PropertyIds.DefaultValue, value); }
     }
 
     public object GetValue()
     {
-      return GetInternalValue<object>(PropertyIds.VALUE);
+      return GetInternalValue<object>(PropertyIds.Value);
     }
 
     public void SetValue(object value)
     {
-      SetInternalValue(PropertyIds.VALUE, value);
+      SetInternalValue(PropertyIds.Value, value);
     }
 
     #endregion IValueProperties Members
@@ -59,14 +59,14 @@ namespace SydaRio.DtmManager.Parameter.Types
 
     public int MinimumValue
     {
-      get { return GetInternalValue<Int32>(PropertyIds.MINIMUM_VALUE); }
-      set { SetInternalValue(PropertyIds.MINIMUM_VALUE, value); }
+      get { return GetInternalValue<Int32>(PropertyIds.MinimumValue); }
+      set { SetInternalValue(PropertyIds.MinimumValue, value); }
     }
 
     public int MaximumValue
     {
-      get { return GetInternalValue<Int32>(PropertyIds.MAXIMUM_VALUE); }
-      set { SetInternalValue(PropertyIds.MAXIMUM_VALUE, value); }
+      get { return GetInternalValue<Int32>(PropertyIds.MaximumValue); }
+      set { SetInternalValue(PropertyIds.MaximumValue, value); }
     }
 
     #endregion ISingleValueProperties Members
@@ -76,16 +76,16 @@ namespace SydaRio.DtmManager.Parameter.Types
 
     public string DisplayFormat
     {
-      get { return GetInternalValue<string>(PropertyIds.DISPLAY_FORMAT); }
+      get { return GetInternalValue<string>(PropertyIds.DisplayFormat); }
       // Formats go through SetValueByConstant rather than SetInternalValue, unlike the numeric
       // properties.
-      set { SetValueByConstant(PropertyIds.DISPLAY_FORMAT, value, true); }
+      set { SetValueByConstant(PropertyIds.DisplayFormat, value, true); }
     }
 
     public string EditFormat
     {
-      get { return GetInternalValue<string>(PropertyIds.EDIT_FORMAT); }
-      set { SetValueByConstant(PropertyIds.EDIT_FORMAT, value, true); }
+      get { return GetInternalValue<string>(PropertyIds.EditFormat); }
+      set { SetValueByConstant(PropertyIds.EditFormat, value, true); }
     }
 
     #endregion IFormatProperties Members
@@ -106,10 +106,10 @@ namespace SydaRio.DtmManager.Parameter.Types
       // Each record holds the four bytes BitConverter writes in machine byte order. For example, 5
       // becomes 05 00 00 00 on a little-endian machine, so reading it back assumes the same byte
       // order.
-      propertyData.Add(new PropertyData(PropertyIds.VALUE, BitConverter.GetBytes(this.Value)));
-      propertyData.Add(new PropertyData(PropertyIds.DEFAULT_VALUE, BitConverter.GetBytes(this.DefaultValue)));
-      propertyData.Add(new PropertyData(PropertyIds.MINIMUM_VALUE, BitConverter.GetBytes(this.MinimumValue)));
-      propertyData.Add(new PropertyData(PropertyIds.MAXIMUM_VALUE, BitConverter.GetBytes(this.MaximumValue)));
+      propertyData.Add(new PropertyData(PropertyIds.Value, BitConverter.GetBytes(this.Value)));
+      propertyData.Add(new PropertyData(PropertyIds.DefaultValue, BitConverter.GetBytes(this.DefaultValue)));
+      propertyData.Add(new PropertyData(PropertyIds.MinimumValue, BitConverter.GetBytes(this.MinimumValue)));
+      propertyData.Add(new PropertyData(PropertyIds.MaximumValue, BitConverter.GetBytes(this.MaximumValue)));
     }
 
 
@@ -123,7 +123,7 @@ namespace SydaRio.DtmManager.Parameter.Types
       base.ApplyPropertyData(propertyData);
 
       // Add property value.
-      PropertyData pdValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.VALUE));
+      PropertyData pdValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.Value));
       // A missing record leaves the current value in place, so a partial record list updates only
       // what it contains. With duplicate ids, FirstOrDefault uses the first match.
       if (pdValueProperty != null)
@@ -133,19 +133,19 @@ namespace SydaRio.DtmManager.Parameter.Types
         this.Value = (Int32)BitConverter.ToInt32(pdValueProperty.Data, 0);
       }
       // Add default value property.
-      PropertyData pdDefaultValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.DEFAULT_VALUE));
+      PropertyData pdDefaultValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.DefaultValue));
       if (pdDefaultValueProperty != null)
       {
         this.DefaultValue = (Int32)BitConverter.ToInt32(pdDefaultValueProperty.Data, 0);
       }
       // Add minimum value property.
-      PropertyData pdMinimumValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.MINIMUM_VALUE));
+      PropertyData pdMinimumValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.MinimumValue));
       if (pdMinimumValueProperty != null)
       {
         this.MinimumValue = BitConverter.ToInt32(pdMinimumValueProperty.Data, 0);
       }
       // Add maximum value propery.
-      PropertyData pdMaximumValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.MAXIMUM_VALUE));
+      PropertyData pdMaximumValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.MaximumValue));
       if (pdMaximumValueProperty != null)
       {
         this.MaximumValue = (Int32)BitConverter.ToInt32(pdMaximumValueProperty.Data, 0);
@@ -165,10 +165,10 @@ namespace SydaRio.DtmManager.Parameter.Types
       // leave IsValid and ValidationError as the base call set them.
       switch (propertyId)
       {
-        case (PropertyIds.PARAMETER_ID):
-        case (PropertyIds.VALUE):
-        case (PropertyIds.MAXIMUM_VALUE):
-        case (PropertyIds.MINIMUM_VALUE):
+        case (PropertyIds.All):
+        case (PropertyIds.Value):
+        case (PropertyIds.MaximumValue):
+        case (PropertyIds.MinimumValue):
         case 22:
         case 29:
           {

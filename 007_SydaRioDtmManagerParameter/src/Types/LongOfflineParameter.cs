@@ -32,24 +32,24 @@ namespace SydaRio.DtmManager.Parameter.Types
     {
       // Reads and writes go through the property store. The getter asks the store for an Int64
       // under this id.
-      get { return GetInternalValue<Int64>(PropertyIds.VALUE); }
-      set { SetInternalValue(PropertyIds.VALUE, value); }
+      get { return GetInternalValue<Int64>(PropertyIds.Value); }
+      set { SetInternalValue(PropertyIds.Value, value); }
     }
 
     public Int64 DefaultValue
     {
-      get { return GetInternalValue<Int64>(PropertyIds.DEFAULT_VALUE); }
-      set { SetInternalValue(PropertyIds.DEFAULT_VALUE, value); }
+      get { return GetInternalValue<Int64>(PropertyIds.DefaultValue); }
+      set { SetInternalValue(PropertyIds.DefaultValue, value); }
     }
 
     public object GetValue()
     {
-      return GetInternalValue<object>(PropertyIds.VALUE);
+      return GetInternalValue<object>(PropertyIds.Value);
     }
 
     public void SetValue(object value)
     {
-      SetInternalValue(PropertyIds.VALUE, value);
+      SetInternalValue(PropertyIds.Value, value);
     }
 
     #endregion IValueProperties Members
@@ -59,14 +59,14 @@ namespace SydaRio.DtmManager.Parameter.Types
 
     public long MinimumValue
     {
-      get { return GetInternalValue<Int64>(PropertyIds.MINIMUM_VALUE); }
-      set { SetInternalValue(PropertyIds.MINIMUM_VALUE, value); }
+      get { return GetInternalValue<Int64>(PropertyIds.MinimumValue); }
+      set { SetInternalValue(PropertyIds.MinimumValue, value); }
     }
 
     public long MaximumValue
     {
-      get { return GetInternalValue<Int64>(PropertyIds.MAXIMUM_VALUE); }
-      set { SetInternalValue(PropertyIds.MAXIMUM_VALUE, value); }
+      get { return GetInternalValue<Int64>(PropertyIds.MaximumValue); }
+      set { SetInternalValue(PropertyIds.MaximumValue, value); }
     }
 
     #endregion ISingleValueProperties Members
@@ -76,15 +76,15 @@ namespace SydaRio.DtmManager.Parameter.Types
 
     public string DisplayFormat
     {
-      get { return GetInternalValue<string>(PropertyIds.DISPLAY_FORMAT); }
+      get { return GetInternalValue<string>(PropertyIds.DisplayFormat); }
       // Formats use SetValueByConstant, while the numeric properties use SetInternalValue.
-      set { SetValueByConstant(PropertyIds.DISPLAY_FORMAT, value, true); }
+      set { SetValueByConstant(PropertyIds.DisplayFormat, value, true); }
     }
 
     public string EditFormat
     {
-      get { return GetInternalValue<string>(PropertyIds.EDIT_FORMAT); }
-      set { SetValueByConstant(PropertyIds.EDIT_FORMAT, value, true); }
+      get { return GetInternalValue<string>(PropertyIds.EditFormat); }
+      set { SetValueByConstant(PropertyIds.EditFormat, value, true); }
     }
 
     #endregion IFormatProperties Members
@@ -104,10 +104,10 @@ namespace SydaRio.DtmManager.Parameter.Types
 
       // Each value becomes eight machine-order bytes. For example, 1 becomes 01 followed by seven
       // 00 bytes on a little-endian machine.
-      propertyData.Add(new PropertyData(PropertyIds.VALUE, BitConverter.GetBytes(this.Value)));
-      propertyData.Add(new PropertyData(PropertyIds.DEFAULT_VALUE, BitConverter.GetBytes(this.DefaultValue)));
-      propertyData.Add(new PropertyData(PropertyIds.MINIMUM_VALUE, BitConverter.GetBytes(this.MinimumValue)));
-      propertyData.Add(new PropertyData(PropertyIds.MAXIMUM_VALUE, BitConverter.GetBytes(this.MaximumValue)));
+      propertyData.Add(new PropertyData(PropertyIds.Value, BitConverter.GetBytes(this.Value)));
+      propertyData.Add(new PropertyData(PropertyIds.DefaultValue, BitConverter.GetBytes(this.DefaultValue)));
+      propertyData.Add(new PropertyData(PropertyIds.MinimumValue, BitConverter.GetBytes(this.MinimumValue)));
+      propertyData.Add(new PropertyData(PropertyIds.MaximumValue, BitConverter.GetBytes(this.MaximumValue)));
     }
 
 
@@ -121,7 +121,7 @@ namespace SydaRio.DtmManager.Parameter.Types
       base.ApplyPropertyData(propertyData);
 
       // Add property value.
-      PropertyData pdValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.VALUE));
+      PropertyData pdValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.Value));
       // An absent record leaves the current value unchanged. With duplicate ids, only the first
       // record counts.
       if (pdValueProperty != null)
@@ -131,19 +131,19 @@ namespace SydaRio.DtmManager.Parameter.Types
         this.Value = (Int64)BitConverter.ToInt64(pdValueProperty.Data, 0);
       }
       // Add default value property.
-      PropertyData pdDefaultValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.DEFAULT_VALUE));
+      PropertyData pdDefaultValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.DefaultValue));
       if (pdDefaultValueProperty != null)
       {
         this.DefaultValue = (Int64)BitConverter.ToInt64(pdDefaultValueProperty.Data, 0);
       }
       // Add minimum value property.
-      PropertyData pdMinimumValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.MINIMUM_VALUE));
+      PropertyData pdMinimumValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.MinimumValue));
       if (pdMinimumValueProperty != null)
       {
         this.MinimumValue = BitConverter.ToInt64(pdMinimumValueProperty.Data, 0);
       }
       // Add maximum value propery.
-      PropertyData pdMaximumValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.MAXIMUM_VALUE));
+      PropertyData pdMaximumValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.MaximumValue));
       if (pdMaximumValueProperty != null)
       {
         this.MaximumValue = (Int64)BitConverter.ToInt64(pdMaximumValueProperty.Data, 0);
@@ -163,10 +163,10 @@ namespace SydaRio.DtmManager.Parameter.Types
       // call set.
       switch (propertyId)
       {
-        case (PropertyIds.PARAMETER_ID):
-        case (PropertyIds.VALUE):
-        case (PropertyIds.MAXIMUM_VALUE):
-        case (PropertyIds.MINIMUM_VALUE):
+        case (PropertyIds.All):
+        case (PropertyIds.Value):
+        case (PropertyIds.MaximumValue):
+        case (PropertyIds.MinimumValue):
         case 22:
         case 29:
           {

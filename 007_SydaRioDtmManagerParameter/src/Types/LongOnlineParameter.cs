@@ -32,24 +32,24 @@ namespace SydaRio.DtmManager.Parameter.Types
     {
       // All values are kept in the base property store under their ids, and this class holds no
       // fields of its own.
-      get { return GetInternalValue<Int64>(PropertyIds.VALUE); }
-      set { SetInternalValue(PropertyIds.VALUE, value); }
+      get { return GetInternalValue<Int64>(PropertyIds.Value); }
+      set { SetInternalValue(PropertyIds.Value, value); }
     }
 
     public Int64 DefaultValue
     {
-      get { return GetInternalValue<Int64>(PropertyIds.DEFAULT_VALUE); }
-      set { SetInternalValue(PropertyIds.DEFAULT_VALUE, value); }
+      get { return GetInternalValue<Int64>(PropertyIds.DefaultValue); }
+      set { SetInternalValue(PropertyIds.DefaultValue, value); }
     }
 
     public object GetValue()
     {
-      return GetInternalValue<object>(PropertyIds.VALUE);
+      return GetInternalValue<object>(PropertyIds.Value);
     }
 
     public void SetValue(object value)
     {
-      SetInternalValue(PropertyIds.VALUE, value);
+      SetInternalValue(PropertyIds.Value, value);
     }
 
     #endregion IValueProperties Members
@@ -61,33 +61,33 @@ namespace SydaRio.DtmManager.Parameter.Types
     {
       // The online flags are not added in CollectPropertyData here. Whether they are stored at all
       // depends on the base class.
-      get { return GetInternalValue<Boolean>(PropertyIds.IS_READABLE); }
-      set { SetInternalValue(PropertyIds.IS_READABLE, value); }
+      get { return GetInternalValue<Boolean>(PropertyIds.IsReadable); }
+      set { SetInternalValue(PropertyIds.IsReadable, value); }
     }
 
     public bool IsWriteable
     {
-      get { return GetInternalValue<Boolean>(PropertyIds.IS_WRITABLE); }
-      set { SetInternalValue(PropertyIds.IS_WRITABLE, value); }
+      get { return GetInternalValue<Boolean>(PropertyIds.IsWriteable); }
+      set { SetInternalValue(PropertyIds.IsWriteable, value); }
     }
 
     public Boolean IsInsecure
     {
-      get { return GetInternalValue<Boolean>(PropertyIds.IS_INSECURE); }
-      set { SetInternalValue(PropertyIds.IS_INSECURE, value); }
+      get { return GetInternalValue<Boolean>(PropertyIds.IsInsecure); }
+      set { SetInternalValue(PropertyIds.IsInsecure, value); }
     }
 
     public bool IsDynamic
     {
-      get { return GetInternalValue<Boolean>(PropertyIds.IS_DYNAMIC); }
+      get { return GetInternalValue<Boolean>(PropertyIds.IsDynamic); }
       // IsDynamic is set through SetValueByConstant, while the other flags use SetInternalValue.
-      set { SetValueByConstant(PropertyIds.IS_DYNAMIC, value, true); }
+      set { SetValueByConstant(PropertyIds.IsDynamic, value, true); }
     }
 
     public string ErrorInfo
     {
-      get { return GetInternalValue<string>(PropertyIds.ERROR_INFO); }
-      set { SetInternalValue(PropertyIds.ERROR_INFO, value); }
+      get { return GetInternalValue<string>(PropertyIds.ErrorInfo); }
+      set { SetInternalValue(PropertyIds.ErrorInfo, value); }
     }
 
     #endregion
@@ -97,14 +97,14 @@ namespace SydaRio.DtmManager.Parameter.Types
 
     public long MinimumValue
     {
-      get { return GetInternalValue<Int64>(PropertyIds.MINIMUM_VALUE); }
-      set { SetInternalValue(PropertyIds.MINIMUM_VALUE, value); }
+      get { return GetInternalValue<Int64>(PropertyIds.MinimumValue); }
+      set { SetInternalValue(PropertyIds.MinimumValue, value); }
     }
 
     public long MaximumValue
     {
-      get { return GetInternalValue<Int64>(PropertyIds.MAXIMUM_VALUE); }
-      set { SetInternalValue(PropertyIds.MAXIMUM_VALUE, value); }
+      get { return GetInternalValue<Int64>(PropertyIds.MaximumValue); }
+      set { SetInternalValue(PropertyIds.MaximumValue, value); }
     }
 
     #endregion ISingleValueProperties Members
@@ -114,14 +114,14 @@ namespace SydaRio.DtmManager.Parameter.Types
 
     public string DisplayFormat
     {
-      get { return GetInternalValue<string>(PropertyIds.DISPLAY_FORMAT); }
-      set { SetValueByConstant(PropertyIds.DISPLAY_FORMAT, value, true); }
+      get { return GetInternalValue<string>(PropertyIds.DisplayFormat); }
+      set { SetValueByConstant(PropertyIds.DisplayFormat, value, true); }
     }
 
     public string EditFormat
     {
-      get { return GetInternalValue<string>(PropertyIds.EDIT_FORMAT); }
-      set { SetValueByConstant(PropertyIds.EDIT_FORMAT, value, true); }
+      get { return GetInternalValue<string>(PropertyIds.EditFormat); }
+      set { SetValueByConstant(PropertyIds.EditFormat, value, true); }
     }
 
     #endregion IFormatProperties Members
@@ -141,10 +141,10 @@ namespace SydaRio.DtmManager.Parameter.Types
 
       // Each value becomes eight machine-order bytes. For example, -2 becomes FE followed by seven
       // FF bytes on a little-endian machine.
-      propertyData.Add(new PropertyData(PropertyIds.VALUE, BitConverter.GetBytes(this.Value)));
-      propertyData.Add(new PropertyData(PropertyIds.DEFAULT_VALUE, BitConverter.GetBytes(this.DefaultValue)));
-      propertyData.Add(new PropertyData(PropertyIds.MINIMUM_VALUE, BitConverter.GetBytes(this.MinimumValue)));
-      propertyData.Add(new PropertyData(PropertyIds.MAXIMUM_VALUE, BitConverter.GetBytes(this.MaximumValue)));
+      propertyData.Add(new PropertyData(PropertyIds.Value, BitConverter.GetBytes(this.Value)));
+      propertyData.Add(new PropertyData(PropertyIds.DefaultValue, BitConverter.GetBytes(this.DefaultValue)));
+      propertyData.Add(new PropertyData(PropertyIds.MinimumValue, BitConverter.GetBytes(this.MinimumValue)));
+      propertyData.Add(new PropertyData(PropertyIds.MaximumValue, BitConverter.GetBytes(this.MaximumValue)));
     }
 
 
@@ -158,7 +158,7 @@ namespace SydaRio.DtmManager.Parameter.Types
       base.ApplyPropertyData(propertyData);
 
       // Add property value.
-      PropertyData pdValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.VALUE));
+      PropertyData pdValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.Value));
       // A missing record keeps the existing value. When an id repeats, only the first record is
       // applied.
       if (pdValueProperty != null)
@@ -168,19 +168,19 @@ namespace SydaRio.DtmManager.Parameter.Types
         this.Value = (Int64)BitConverter.ToInt64(pdValueProperty.Data, 0);
       }
       // Add default value property.
-      PropertyData pdDefaultValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.DEFAULT_VALUE));
+      PropertyData pdDefaultValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.DefaultValue));
       if (pdDefaultValueProperty != null)
       {
         this.DefaultValue = (Int64)BitConverter.ToInt64(pdDefaultValueProperty.Data, 0);
       }
       // Add minimum value property.
-      PropertyData pdMinimumValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.MINIMUM_VALUE));
+      PropertyData pdMinimumValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.MinimumValue));
       if (pdMinimumValueProperty != null)
       {
         this.MinimumValue = BitConverter.ToInt64(pdMinimumValueProperty.Data, 0);
       }
       // Add maximum value propery.
-      PropertyData pdMaximumValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.MAXIMUM_VALUE));
+      PropertyData pdMaximumValueProperty = propertyData.FirstOrDefault(it => it.PropertyId == (PropertyIds.MaximumValue));
       if (pdMaximumValueProperty != null)
       {
         this.MaximumValue = (Int64)BitConverter.ToInt64(pdMaximumValueProperty.Data, 0);
@@ -200,10 +200,10 @@ namespace SydaRio.DtmManager.Parameter.Types
       // base call.
       switch (propertyId)
       {
-        case (PropertyIds.PARAMETER_ID):
-        case (PropertyIds.VALUE):
-        case (PropertyIds.MAXIMUM_VALUE):
-        case (PropertyIds.MINIMUM_VALUE):
+        case (PropertyIds.All):
+        case (PropertyIds.Value):
+        case (PropertyIds.MaximumValue):
+        case (PropertyIds.MinimumValue):
         case 22:
         case 29:
           {

@@ -4,7 +4,6 @@ namespace SydaRio.DtmManager.Parameter.Types
     using Interfaces.Base;
     using Serialization;
     using Rules;
-    using Validation;
 
     /// <summary>
     /// Base for parameter types that keeps the shared label, description, unit, editing, validation
@@ -22,12 +21,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<ResourceToken>(LabelId);
+                return GetInternalValue<ResourceToken>(PropertyIds.Label);
             }
 
             set
             {
-                SetInternalValue(LabelId, value);
+                SetInternalValue(PropertyIds.Label, value);
             }
         }
 
@@ -35,12 +34,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<ResourceToken>(DescriptionId);
+                return GetInternalValue<ResourceToken>(PropertyIds.Description);
             }
 
             set
             {
-                SetInternalValue(DescriptionId, value);
+                SetInternalValue(PropertyIds.Description, value);
             }
         }
 
@@ -48,12 +47,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<ResourceToken>(UnitId);
+                return GetInternalValue<ResourceToken>(PropertyIds.Unit);
             }
 
             set
             {
-                SetInternalValue(UnitId, value);
+                SetInternalValue(PropertyIds.Unit, value);
             }
         }
 
@@ -61,12 +60,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<bool>(IsEditableId);
+                return GetInternalValue<bool>(PropertyIds.IsEditable);
             }
 
             set
             {
-                SetInternalValue(IsEditableId, value);
+                SetInternalValue(PropertyIds.IsEditable, value);
             }
         }
 
@@ -78,12 +77,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<bool>(IsValidId);
+                return GetInternalValue<bool>(PropertyIds.IsValid);
             }
 
             set
             {
-                SetInternalValue(IsValidId, value);
+                SetInternalValue(PropertyIds.IsValid, value);
             }
         }
 
@@ -94,12 +93,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<ResourceToken>(ValidationErrorId);
+                return GetInternalValue<ResourceToken>(PropertyIds.ValidationError);
             }
 
             set
             {
-                SetInternalValue(ValidationErrorId, value);
+                SetInternalValue(PropertyIds.ValidationError, value);
             }
         }
 
@@ -107,12 +106,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<bool>(VisibleId);
+                return GetInternalValue<bool>(PropertyIds.Visible);
             }
 
             set
             {
-                SetInternalValue(VisibleId, value);
+                SetInternalValue(PropertyIds.Visible, value);
             }
         }
 
@@ -120,12 +119,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<bool>(ActiveId);
+                return GetInternalValue<bool>(PropertyIds.Active);
             }
 
             set
             {
-                SetInternalValue(ActiveId, value);
+                SetInternalValue(PropertyIds.Active, value);
             }
         }
         #endregion Base properties

@@ -28,8 +28,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// <value>The value of this parameter.</value>
         public sbyte Value
         {
-            get { return GetInternalValue<sbyte>(OnlinePropertyIds.Value); }
-            set { SetInternalValue(OnlinePropertyIds.Value, value); }
+            get { return GetInternalValue<sbyte>(PropertyIds.Value); }
+            set { SetInternalValue(PropertyIds.Value, value); }
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// <returns>The value of this parameter as <see cref="Object"/>.</returns>
         public object GetValue()
         {
-            return GetInternalValue<object>(OnlinePropertyIds.Value);
+            return GetInternalValue<object>(PropertyIds.Value);
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// <param name="value">The new value. May be <c>null</c>.</param>
         public void SetValue(object value)
         {
-            SetInternalValue(OnlinePropertyIds.Value, value);
+            SetInternalValue(PropertyIds.Value, value);
         }
 
         /// <summary>
@@ -136,8 +136,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// <value><c>true</c> if readable; otherwise, <c>false</c>.</value>
         public bool IsReadable
         {
-            get { return GetInternalValue<bool>(OnlinePropertyIds.IsReadable); }
-            set { SetInternalValue(OnlinePropertyIds.IsReadable, value); }
+            get { return GetInternalValue<bool>(PropertyIds.IsReadable); }
+            set { SetInternalValue(PropertyIds.IsReadable, value); }
         }
 
         /// <summary>
@@ -146,8 +146,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// <value><c>true</c> if writeable; otherwise, <c>false</c>.</value>
         public bool IsWriteable
         {
-            get { return GetInternalValue<bool>(OnlinePropertyIds.IsWriteable); }
-            set { SetInternalValue(OnlinePropertyIds.IsWriteable, value); }
+            get { return GetInternalValue<bool>(PropertyIds.IsWriteable); }
+            set { SetInternalValue(PropertyIds.IsWriteable, value); }
         }
 
         /// <summary>
@@ -246,7 +246,7 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             base.CollectPropertyData(propertyData);
 
-            propertyData.Add(new PropertyData(OnlinePropertyIds.Value, BitConverter.GetBytes((Int16)Value)));
+            propertyData.Add(new PropertyData(PropertyIds.Value, BitConverter.GetBytes((Int16)Value)));
             propertyData.Add(new PropertyData(PropertyIds.DefaultValue, BitConverter.GetBytes((Int16)DefaultValue)));
             propertyData.Add(new PropertyData(PropertyIds.MinimumValue, BitConverter.GetBytes((Int16)MinimumValue)));
             propertyData.Add(new PropertyData(PropertyIds.MaximumValue, BitConverter.GetBytes((Int16)MaximumValue)));
@@ -256,7 +256,7 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             base.ApplyPropertyData(propertyData);
 
-            var valueData = propertyData.FirstOrDefault(it => it.PropertyId == OnlinePropertyIds.Value);
+            var valueData = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.Value);
             if (valueData != null)
             {
                 this.Value = (sbyte)valueData.Data[0];
@@ -288,7 +288,7 @@ namespace SydaRio.DtmManager.Parameter.Types
             switch (propertyId)
             {
                 case 0:
-                case (OnlinePropertyIds.Value):
+                case (PropertyIds.Value):
                 case (PropertyIds.MaximumValue):
                 case (PropertyIds.MinimumValue):
                 case 12:

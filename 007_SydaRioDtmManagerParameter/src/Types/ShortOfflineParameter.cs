@@ -8,7 +8,6 @@ namespace SydaRio.DtmManager.Parameter.Types
     using Interfaces.Base;
     using Serialization;
     using Rules;
-    using Validation;
 
     /// <summary>
     /// Offline short parameter; its value must be in the discrete set and within the inclusive
@@ -27,12 +26,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<short>(ValueId);
+                return GetInternalValue<short>(PropertyIds.Value);
             }
 
             set
             {
-                SetInternalValue(ValueId, value);
+                SetInternalValue(PropertyIds.Value, value);
             }
         }
 
@@ -40,35 +39,35 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<short>(DefaultValueId);
+                return GetInternalValue<short>(PropertyIds.DefaultValue);
             }
 
             set
             {
-                SetInternalValue(DefaultValueId, value);
+                SetInternalValue(PropertyIds.DefaultValue, value);
             }
         }
 
         public object GetValue()
         {
-            return GetInternalValue<object>(ValueId);
+            return GetInternalValue<object>(PropertyIds.Value);
         }
 
         public void SetValue(object value)
         {
-            SetInternalValue<object>(ValueId, value);
+            SetInternalValue<object>(PropertyIds.Value, value);
         }
 
         public short MinimumValue
         {
             get
             {
-                return GetInternalValue<short>(MinimumValueId);
+                return GetInternalValue<short>(PropertyIds.MinimumValue);
             }
 
             set
             {
-                SetInternalValue(MinimumValueId, value);
+                SetInternalValue(PropertyIds.MinimumValue, value);
             }
         }
 
@@ -76,12 +75,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<short>(MaximumValueId);
+                return GetInternalValue<short>(PropertyIds.MaximumValue);
             }
 
             set
             {
-                SetInternalValue(MaximumValueId, value);
+                SetInternalValue(PropertyIds.MaximumValue, value);
             }
         }
 
@@ -89,12 +88,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<string>(DisplayFormatId);
+                return GetInternalValue<string>(PropertyIds.DisplayFormat);
             }
 
             set
             {
-                SetValueByConstant(DisplayFormatId, value, true);
+                SetValueByConstant(PropertyIds.DisplayFormat, value, true);
             }
         }
 
@@ -102,12 +101,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<string>(EditFormatId);
+                return GetInternalValue<string>(PropertyIds.EditFormat);
             }
 
             set
             {
-                SetValueByConstant(EditFormatId, value, true);
+                SetValueByConstant(PropertyIds.EditFormat, value, true);
             }
         }
 
@@ -123,10 +122,10 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             base.CollectPropertyData(propertyData);
 
-            propertyData.Add(new PropertyData(ValueId, BitConverter.GetBytes(Value)));
-            propertyData.Add(new PropertyData(DefaultValueId, BitConverter.GetBytes(DefaultValue)));
-            propertyData.Add(new PropertyData(MinimumValueId, BitConverter.GetBytes(MinimumValue)));
-            propertyData.Add(new PropertyData(MaximumValueId, BitConverter.GetBytes(MaximumValue)));
+            propertyData.Add(new PropertyData(PropertyIds.Value, BitConverter.GetBytes(Value)));
+            propertyData.Add(new PropertyData(PropertyIds.DefaultValue, BitConverter.GetBytes(DefaultValue)));
+            propertyData.Add(new PropertyData(PropertyIds.MinimumValue, BitConverter.GetBytes(MinimumValue)));
+            propertyData.Add(new PropertyData(PropertyIds.MaximumValue, BitConverter.GetBytes(MaximumValue)));
         }
 
         /// <summary>
@@ -137,25 +136,25 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             base.ApplyPropertyData(propertyData);
 
-            var propertyValue = propertyData.FirstOrDefault(it => it.PropertyId == ValueId);
+            var propertyValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.Value);
             if(propertyValue != null)
             {
                 Value = BitConverter.ToInt16(propertyValue.Data, 0);
             }
 
-            var propertyDefaultValue = propertyData.FirstOrDefault(it => it.PropertyId == DefaultValueId);
+            var propertyDefaultValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.DefaultValue);
             if(propertyDefaultValue != null)
             {
                 DefaultValue = BitConverter.ToInt16(propertyDefaultValue.Data, 0);
             }
 
-            var propertyMinimumValue = propertyData.FirstOrDefault(it => it.PropertyId == MinimumValueId);
+            var propertyMinimumValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.MinimumValue);
             if (propertyMinimumValue != null)
             {
                 MinimumValue = BitConverter.ToInt16(propertyMinimumValue.Data, 0);
             }
 
-            var propertyMaximumValue = propertyData.FirstOrDefault(it => it.PropertyId == MaximumValueId);
+            var propertyMaximumValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.MaximumValue);
             if (propertyMaximumValue != null)
             {
                 MaximumValue = BitConverter.ToInt16(propertyMaximumValue.Data, 0);
@@ -172,12 +171,12 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             switch (propertyId)
             {
-                case ParameterTypeMetadata.ParameterNamePropertyId:
-                case ValueId:
-                case MinimumValueId:
-                case MaximumValueId:
-                case ActiveId:
-                case DefinedDiscreteValueId:
+                case PropertyIds.All:
+                case PropertyIds.Value:
+                case PropertyIds.MinimumValue:
+                case PropertyIds.MaximumValue:
+                case PropertyIds.Active:
+                case PropertyIds.DistinctValues:
                     {
                         // The discrete check comes first, so a value outside both the discrete set
                         // and the range reports the discrete error.

@@ -8,7 +8,6 @@ namespace SydaRio.DtmManager.Parameter.Types
     using Interfaces.Base;
     using Serialization;
     using Rules;
-    using Validation;
 
     /// <summary>
     /// Online short parameter: the offline fields plus read, write, insecure, dynamic and
@@ -27,12 +26,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<short>(ValueId);
+                return GetInternalValue<short>(PropertyIds.Value);
             }
 
             set
             {
-                SetInternalValue(ValueId, value);
+                SetInternalValue(PropertyIds.Value, value);
             }
         }
 
@@ -40,35 +39,35 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<short>(DefaultValueId);
+                return GetInternalValue<short>(PropertyIds.DefaultValue);
             }
 
             set
             {
-                SetInternalValue(DefaultValueId, value);
+                SetInternalValue(PropertyIds.DefaultValue, value);
             }
         }
 
         public object GetValue()
         {
-            return GetInternalValue<object>(ValueId);
+            return GetInternalValue<object>(PropertyIds.Value);
         }
 
         public void SetValue(object value)
         {
-            SetInternalValue<object>(ValueId, value);
+            SetInternalValue<object>(PropertyIds.Value, value);
         }
 
         public bool IsReadable
         {
             get
             {
-                return GetInternalValue<bool>(IsReadableId);
+                return GetInternalValue<bool>(PropertyIds.IsReadable);
             }
 
             set
             {
-                SetInternalValue(IsReadableId, value);
+                SetInternalValue(PropertyIds.IsReadable, value);
             }
         }
 
@@ -76,12 +75,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<bool>(IsWriteableId);
+                return GetInternalValue<bool>(PropertyIds.IsWriteable);
             }
 
             set
             {
-                SetInternalValue(IsWriteableId, value);
+                SetInternalValue(PropertyIds.IsWriteable, value);
             }
         }
 
@@ -89,12 +88,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<bool>(IsInsecureId);
+                return GetInternalValue<bool>(PropertyIds.IsInsecure);
             }
 
             set
             {
-                SetInternalValue(IsInsecureId, value);
+                SetInternalValue(PropertyIds.IsInsecure, value);
             }
         }
 
@@ -102,13 +101,13 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<bool>(IsDynamicId);
+                return GetInternalValue<bool>(PropertyIds.IsDynamic);
             }
 
             set
             {
                 // Set through SetValueByConstant with true, as DisplayFormat and EditFormat are.
-                SetValueByConstant(IsDynamicId, value, true);
+                SetValueByConstant(PropertyIds.IsDynamic, value, true);
             }
         }
 
@@ -116,12 +115,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<string>(ErrorInfoId);
+                return GetInternalValue<string>(PropertyIds.ErrorInfo);
             }
 
             set
             {
-                SetInternalValue(ErrorInfoId, value);
+                SetInternalValue(PropertyIds.ErrorInfo, value);
             }
         }
 
@@ -129,12 +128,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<short>(MinimumValueId);
+                return GetInternalValue<short>(PropertyIds.MinimumValue);
             }
 
             set
             {
-                SetInternalValue(MinimumValueId, value);
+                SetInternalValue(PropertyIds.MinimumValue, value);
             }
         }
 
@@ -142,12 +141,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<short>(MaximumValueId);
+                return GetInternalValue<short>(PropertyIds.MaximumValue);
             }
 
             set
             {
-                SetInternalValue(MaximumValueId, value);
+                SetInternalValue(PropertyIds.MaximumValue, value);
             }
         }
 
@@ -155,12 +154,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<string>(DisplayFormatId);
+                return GetInternalValue<string>(PropertyIds.DisplayFormat);
             }
 
             set
             {
-                SetValueByConstant(DisplayFormatId, value, true);
+                SetValueByConstant(PropertyIds.DisplayFormat, value, true);
             }
         }
 
@@ -168,12 +167,12 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             get
             {
-                return GetInternalValue<string>(EditFormatId);
+                return GetInternalValue<string>(PropertyIds.EditFormat);
             }
 
             set
             {
-                SetValueByConstant(EditFormatId, value, true);
+                SetValueByConstant(PropertyIds.EditFormat, value, true);
             }
         }
 
@@ -189,10 +188,10 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             base.CollectPropertyData(propertyData);
 
-            propertyData.Add(new PropertyData(ValueId, BitConverter.GetBytes(Value)));
-            propertyData.Add(new PropertyData(DefaultValueId, BitConverter.GetBytes(DefaultValue)));
-            propertyData.Add(new PropertyData(MinimumValueId, BitConverter.GetBytes(MinimumValue)));
-            propertyData.Add(new PropertyData(MaximumValueId, BitConverter.GetBytes(MaximumValue)));
+            propertyData.Add(new PropertyData(PropertyIds.Value, BitConverter.GetBytes(Value)));
+            propertyData.Add(new PropertyData(PropertyIds.DefaultValue, BitConverter.GetBytes(DefaultValue)));
+            propertyData.Add(new PropertyData(PropertyIds.MinimumValue, BitConverter.GetBytes(MinimumValue)));
+            propertyData.Add(new PropertyData(PropertyIds.MaximumValue, BitConverter.GetBytes(MaximumValue)));
         }
 
         /// <summary>
@@ -203,25 +202,25 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             base.ApplyPropertyData(propertyData);
 
-            var propertyValue = propertyData.FirstOrDefault(it => it.PropertyId == ValueId);
+            var propertyValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.Value);
             if(propertyValue != null)
             {
                 Value = BitConverter.ToInt16(propertyValue.Data, 0);
             }
 
-            var propertyDefaultValue = propertyData.FirstOrDefault(it => it.PropertyId == DefaultValueId);
+            var propertyDefaultValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.DefaultValue);
             if(propertyDefaultValue != null)
             {
                 DefaultValue = BitConverter.ToInt16(propertyDefaultValue.Data, 0);
             }
 
-            var propertyMinimumValue = propertyData.FirstOrDefault(it => it.PropertyId == MinimumValueId);
+            var propertyMinimumValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.MinimumValue);
             if (propertyMinimumValue != null)
             {
                 MinimumValue = BitConverter.ToInt16(propertyMinimumValue.Data, 0);
             }
 
-            var propertyMaximumValue = propertyData.FirstOrDefault(it => it.PropertyId == MaximumValueId);
+            var propertyMaximumValue = propertyData.FirstOrDefault(it => it.PropertyId == PropertyIds.MaximumValue);
             if (propertyMaximumValue != null)
             {
                 MaximumValue = BitConverter.ToInt16(propertyMaximumValue.Data, 0);
@@ -238,12 +237,12 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             switch (propertyId)
             {
-                case ParameterTypeMetadata.ParameterNamePropertyId:
-                case ValueId:
-                case MinimumValueId:
-                case MaximumValueId:
-                case ActiveId:
-                case DefinedDiscreteValueId:
+                case PropertyIds.All:
+                case PropertyIds.Value:
+                case PropertyIds.MinimumValue:
+                case PropertyIds.MaximumValue:
+                case PropertyIds.Active:
+                case PropertyIds.DistinctValues:
                     {
                         // The discrete check comes first, so a value failing both checks reports
                         // the discrete error rather than the range.

@@ -23,37 +23,37 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             // Value and DefaultValue share one internal store keyed by property id, so each setter
             // goes through SetInternalValue rather than a field.
-            get { return GetInternalValue<string>(SpecificPropertyId.Value); }
-            set { SetInternalValue(SpecificPropertyId.Value, value); }
+            get { return GetInternalValue<string>(PropertyIds.Value); }
+            set { SetInternalValue(PropertyIds.Value, value); }
         }
 
         public string DefaultValue
         {
-            get { return GetInternalValue<string>(SpecificPropertyId.DefaultValue); }
-            set { SetInternalValue(SpecificPropertyId.DefaultValue, value); }
+            get { return GetInternalValue<string>(PropertyIds.DefaultValue); }
+            set { SetInternalValue(PropertyIds.DefaultValue, value); }
         }
 
         public object GetValue()
         {
             // Reads the same slot as Value but untyped, for callers that only hold the interface.
-            return GetInternalValue<object>(SpecificPropertyId.Value);
+            return GetInternalValue<object>(PropertyIds.Value);
         }
 
         public void SetValue(object value)
         {
-            SetInternalValue(SpecificPropertyId.Value, value);
+            SetInternalValue(PropertyIds.Value, value);
         }
 
         public uint MinimumLength
         {
-            get { return GetInternalValue<uint>(SpecificPropertyId.MinLength); }
-            set { SetInternalValue(SpecificPropertyId.MinLength, value); }
+            get { return GetInternalValue<uint>(PropertyIds.MinimumLength); }
+            set { SetInternalValue(PropertyIds.MinimumLength, value); }
         }
 
         public uint MaximumLength
         {
-            get { return GetInternalValue<uint>(SpecificPropertyId.MaxLength); }
-            set { SetInternalValue(SpecificPropertyId.MaxLength, value); }
+            get { return GetInternalValue<uint>(PropertyIds.MaximumLength); }
+            set { SetInternalValue(PropertyIds.MaximumLength, value); }
         }
 
         /*Serialization*/
@@ -62,13 +62,13 @@ namespace SydaRio.DtmManager.Parameter.Types
             base.CollectPropertyData(propertyData);
             // Each setting goes out as its own id-tagged entry, so ApplyPropertyData can restore
             // any subset in any order.
-            propertyData.Add(new PropertyData((ushort)SpecificPropertyId.Value, Serializer.GetBytesFromString(Value)));
-            propertyData.Add(new PropertyData((ushort)SpecificPropertyId.DefaultValue,
+            propertyData.Add(new PropertyData((ushort)PropertyIds.Value, Serializer.GetBytesFromString(Value)));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.DefaultValue,
                 Serializer.GetBytesFromString(DefaultValue)));
             // BitConverter writes the four bytes of the uint in machine byte order;
             // ApplyPropertyData reads them back the same way.
-            propertyData.Add(new PropertyData((ushort)SpecificPropertyId.MinLength, BitConverter.GetBytes(MinimumLength)));
-            propertyData.Add(new PropertyData((ushort)SpecificPropertyId.MaxLength, BitConverter.GetBytes(MaximumLength)));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.MinimumLength, BitConverter.GetBytes(MinimumLength)));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.MaximumLength, BitConverter.GetBytes(MaximumLength)));
         }
 
         protected override void ApplyPropertyData(List<PropertyData> propertyData)
@@ -78,25 +78,25 @@ namespace SydaRio.DtmManager.Parameter.Types
             base.ApplyPropertyData(propertyData);
             // A missing entry leaves the current value as it is; when an id appears twice, only
             // the first entry is used.
-            var valueData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)SpecificPropertyId.Value);
+            var valueData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.Value);
             if (valueData != null)
             {
                 Value = Serializer.GetStringFromBytes(valueData.Data);
             }
             var defaultValueData =
-                propertyData.FirstOrDefault(it => it.PropertyId == (ushort)SpecificPropertyId.DefaultValue);
+                propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.DefaultValue);
             if (defaultValueData != null)
             {
                 DefaultValue = Serializer.GetStringFromBytes(defaultValueData.Data);
             }
-            var minLengthData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)SpecificPropertyId.MinLength);
+            var minLengthData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.MinimumLength);
             if (minLengthData != null)
             {
                 // ToUInt32 reads the first four bytes from offset 0 and throws if fewer than four
                 // are present.
                 MinimumLength = BitConverter.ToUInt32(minLengthData.Data, 0);
             }
-            var maxLengthData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)SpecificPropertyId.MaxLength);
+            var maxLengthData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.MaximumLength);
             if (maxLengthData != null)
             {
                 MaximumLength = BitConverter.ToUInt32(maxLengthData.Data, 0);
@@ -111,12 +111,12 @@ namespace SydaRio.DtmManager.Parameter.Types
             // check, because each of them can make the current value valid or invalid.
             switch (propertyId)
             {
-                case (ushort)BasePropertyId.Value:
-                case (ushort)SpecificPropertyId.Value:
-                case (ushort)SpecificPropertyId.MaxLength:
-                case (ushort)SpecificPropertyId.MinLength:
-                case (ushort)SpecificPropertyId.AllowedValues:
-                case (ushort)SpecificPropertyId.DiscreteValues:
+                case (ushort)PropertyIds.All:
+                case (ushort)PropertyIds.Value:
+                case (ushort)PropertyIds.MaximumLength:
+                case (ushort)PropertyIds.MinimumLength:
+                case (ushort)PropertyIds.DistinctValues:
+                case (ushort)PropertyIds.Active:
                     // The allowed-value check runs first, so a value that fails both checks
                     // reports only the discrete-value error.
                     if (!ValidateWithAllowableDiscreteValues())

@@ -24,71 +24,71 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             // Same internal-store access as the offline string parameter. This class adds device
             // access flags and error info on top of it.
-            get { return GetInternalValue<string>(SpecificPropertyId.Value); }
-            set { SetInternalValue(SpecificPropertyId.Value, value); }
+            get { return GetInternalValue<string>(PropertyIds.Value); }
+            set { SetInternalValue(PropertyIds.Value, value); }
         }
 
         public string DefaultValue
         {
-            get { return GetInternalValue<string>(SpecificPropertyId.DefaultValue); }
-            set { SetInternalValue(SpecificPropertyId.DefaultValue, value); }
+            get { return GetInternalValue<string>(PropertyIds.DefaultValue); }
+            set { SetInternalValue(PropertyIds.DefaultValue, value); }
         }
 
         public object GetValue()
         {
-            return GetInternalValue<object>(SpecificPropertyId.Value);
+            return GetInternalValue<object>(PropertyIds.Value);
         }
 
         public void SetValue(object value)
         {
-            SetInternalValue(SpecificPropertyId.Value, value);
+            SetInternalValue(PropertyIds.Value, value);
         }
 
         public bool IsReadable
         {
             // The access flags are kept under base property ids, not specific ones, so they are
             // stored and serialized by the base class.
-            get { return GetInternalValue<bool>(BasePropertyId.IsReadable); }
-            set { SetInternalValue(BasePropertyId.IsReadable, value); }
+            get { return GetInternalValue<bool>(PropertyIds.IsReadable); }
+            set { SetInternalValue(PropertyIds.IsReadable, value); }
         }
 
         public bool IsWriteable
         {
-            get { return GetInternalValue<bool>(BasePropertyId.IsWriteable); }
-            set { SetInternalValue(BasePropertyId.IsWriteable, value); }
+            get { return GetInternalValue<bool>(PropertyIds.IsWriteable); }
+            set { SetInternalValue(PropertyIds.IsWriteable, value); }
         }
 
         public bool IsInsecure
         {
-            get { return GetInternalValue<bool>(BasePropertyId.IsInsecure); }
-            set { SetInternalValue(BasePropertyId.IsInsecure, value); }
+            get { return GetInternalValue<bool>(PropertyIds.IsInsecure); }
+            set { SetInternalValue(PropertyIds.IsInsecure, value); }
         }
 
         public bool IsDynamic
         {
-            get { return GetInternalValue<bool>(SpecificPropertyId.IsDynamic); }
+            get { return GetInternalValue<bool>(PropertyIds.IsDynamic); }
             // IsDynamic goes through SetValueByConstant with true, unlike the other setters, which
             // use SetInternalValue.
-            set { SetValueByConstant(SpecificPropertyId.IsDynamic, value, true); }
+            set { SetValueByConstant(PropertyIds.IsDynamic, value, true); }
         }
 
         public string ErrorInfo
         {
             // ErrorInfo is stored like the other values but takes no part in validation below.
-            get { return GetInternalValue<string>(BasePropertyId.ErrorInfo); }
-            set { SetInternalValue(BasePropertyId.ErrorInfo, value); }
+            get { return GetInternalValue<string>(PropertyIds.ErrorInfo); }
+            set { SetInternalValue(PropertyIds.ErrorInfo, value); }
         }
 
         public uint MinimumLength
         {
-            get { return GetInternalValue<uint>(SpecificPropertyId.MinLength); }
-            set { SetInternalValue(SpecificPropertyId.MinLength, value); }
+            get { return GetInternalValue<uint>(PropertyIds.MinimumLength); }
+            set { SetInternalValue(PropertyIds.MinimumLength, value); }
         }
 
         public uint MaximumLength
         {
-            get { return GetInternalValue<uint>(SpecificPropertyId.MaxLength); }
-            set { SetInternalValue(SpecificPropertyId.MaxLength, value); }
+            get { return GetInternalValue<uint>(PropertyIds.MaximumLength); }
+            set { SetInternalValue(PropertyIds.MaximumLength, value); }
         }
 
         /*Serialization*/
@@ -97,13 +97,13 @@ namespace SydaRio.DtmManager.Parameter.Types
             base.CollectPropertyData(propertyData);
             // Only the string-specific settings are added here; the flags and ErrorInfo are left
             // to base.CollectPropertyData.
-            propertyData.Add(new PropertyData((ushort)SpecificPropertyId.Value, Serializer.GetBytesFromString(Value)));
-            propertyData.Add(new PropertyData((ushort)SpecificPropertyId.DefaultValue,
+            propertyData.Add(new PropertyData((ushort)PropertyIds.Value, Serializer.GetBytesFromString(Value)));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.DefaultValue,
                 Serializer.GetBytesFromString(DefaultValue)));
             // The length limits are four-byte uints in machine byte order and must be read back
             // with ToUInt32.
-            propertyData.Add(new PropertyData((ushort)SpecificPropertyId.MinLength, BitConverter.GetBytes(MinimumLength)));
-            propertyData.Add(new PropertyData((ushort)SpecificPropertyId.MaxLength, BitConverter.GetBytes(MaximumLength)));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.MinimumLength, BitConverter.GetBytes(MinimumLength)));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.MaximumLength, BitConverter.GetBytes(MaximumLength)));
         }
 
         protected override void ApplyPropertyData(List<PropertyData> propertyData)
@@ -112,23 +112,23 @@ namespace SydaRio.DtmManager.Parameter.Types
             // for shared ids.
             base.ApplyPropertyData(propertyData);
             // Absent entries keep their current values, and duplicate ids use the first match.
-            var valueData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)SpecificPropertyId.Value);
+            var valueData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.Value);
             if (valueData != null)
             {
                 Value = Serializer.GetStringFromBytes(valueData.Data);
             }
             var defaultValueData =
-                propertyData.FirstOrDefault(it => it.PropertyId == (ushort)SpecificPropertyId.DefaultValue);
+                propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.DefaultValue);
             if (defaultValueData != null)
             {
                 DefaultValue = Serializer.GetStringFromBytes(defaultValueData.Data);
             }
-            var minLengthData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)SpecificPropertyId.MinLength);
+            var minLengthData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.MinimumLength);
             if (minLengthData != null)
             {
                 MinimumLength = BitConverter.ToUInt32(minLengthData.Data, 0);
             }
-            var maxLengthData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)SpecificPropertyId.MaxLength);
+            var maxLengthData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.MaximumLength);
             if (maxLengthData != null)
             {
                 MaximumLength = BitConverter.ToUInt32(maxLengthData.Data, 0);
@@ -143,12 +143,12 @@ namespace SydaRio.DtmManager.Parameter.Types
             // which sets IsValid and ValidationError together.
             switch (propertyId)
             {
-                case (ushort)BasePropertyId.Value:
-                case (ushort)SpecificPropertyId.Value:
-                case (ushort)SpecificPropertyId.MaxLength:
-                case (ushort)SpecificPropertyId.MinLength:
-                case (ushort)SpecificPropertyId.AllowedValues:
-                case (ushort)SpecificPropertyId.DiscreteValues:
+                case (ushort)PropertyIds.All:
+                case (ushort)PropertyIds.Value:
+                case (ushort)PropertyIds.MaximumLength:
+                case (ushort)PropertyIds.MinimumLength:
+                case (ushort)PropertyIds.DistinctValues:
+                case (ushort)PropertyIds.Active:
                     // Discrete-value failure takes priority over a length failure when both apply.
                     if (!ValidateWithAllowableDiscreteValues())
                     {

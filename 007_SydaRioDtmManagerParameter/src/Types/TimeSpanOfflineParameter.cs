@@ -22,36 +22,36 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             // TimeSpan is a value type, so an unset slot reads as whatever GetInternalValue
             // returns for it.
-            get { return GetInternalValue<TimeSpan>(SpecificPropertyId.Value); }
-            set { SetInternalValue(SpecificPropertyId.Value, value); }
+            get { return GetInternalValue<TimeSpan>(PropertyIds.Value); }
+            set { SetInternalValue(PropertyIds.Value, value); }
         }
 
         public TimeSpan DefaultValue
         {
-            get { return GetInternalValue<TimeSpan>(SpecificPropertyId.DefaultValue); }
-            set { SetInternalValue(SpecificPropertyId.DefaultValue, value); }
+            get { return GetInternalValue<TimeSpan>(PropertyIds.DefaultValue); }
+            set { SetInternalValue(PropertyIds.DefaultValue, value); }
         }
 
         public object GetValue()
         {
-            return GetInternalValue<object>(SpecificPropertyId.Value);
+            return GetInternalValue<object>(PropertyIds.Value);
         }
 
         public void SetValue(object value)
         {
-            SetInternalValue(SpecificPropertyId.Value, value);
+            SetInternalValue(PropertyIds.Value, value);
         }
 
         public TimeSpan MinimumValue
         {
-            get { return GetInternalValue<TimeSpan>(SpecificPropertyId.MinValue); }
-            set { SetInternalValue(SpecificPropertyId.MinValue, value); }
+            get { return GetInternalValue<TimeSpan>(PropertyIds.MinimumValue); }
+            set { SetInternalValue(PropertyIds.MinimumValue, value); }
         }
 
         public TimeSpan MaximumValue
         {
-            get { return GetInternalValue<TimeSpan>(SpecificPropertyId.MaxValue); }
-            set { SetInternalValue(SpecificPropertyId.MaxValue, value); }
+            get { return GetInternalValue<TimeSpan>(PropertyIds.MaximumValue); }
+            set { SetInternalValue(PropertyIds.MaximumValue, value); }
         }
 
         /*Serialization*/
@@ -60,17 +60,17 @@ namespace SydaRio.DtmManager.Parameter.Types
             base.CollectPropertyData(propertyData);
             // Each TimeSpan is stored as its signed 64-bit Ticks count in eight bytes. For
             // example, 1 second is 10,000,000 ticks.
-            propertyData.Add(new PropertyData((ushort)SpecificPropertyId.Value, BitConverter.GetBytes(Value.Ticks)));
-            propertyData.Add(new PropertyData((ushort)SpecificPropertyId.DefaultValue, BitConverter.GetBytes(DefaultValue.Ticks)));
-            propertyData.Add(new PropertyData((ushort)SpecificPropertyId.MinValue, BitConverter.GetBytes(MinimumValue.Ticks)));
-            propertyData.Add(new PropertyData((ushort)SpecificPropertyId.MaxValue, BitConverter.GetBytes(MaximumValue.Ticks)));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.Value, BitConverter.GetBytes(Value.Ticks)));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.DefaultValue, BitConverter.GetBytes(DefaultValue.Ticks)));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.MinimumValue, BitConverter.GetBytes(MinimumValue.Ticks)));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.MaximumValue, BitConverter.GetBytes(MaximumValue.Ticks)));
         }
 
         protected override void ApplyPropertyData(List<PropertyData> propertyData)
         {
             // Base data is applied first, and the specific entries below overwrite it.
             base.ApplyPropertyData(propertyData);
-            var valueData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)SpecificPropertyId.Value);
+            var valueData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.Value);
             if (valueData != null)
             {
                 // FromTicks restores the exact value with no rounding. ToInt64 needs at least
@@ -78,17 +78,17 @@ namespace SydaRio.DtmManager.Parameter.Types
                 Value = TimeSpan.FromTicks(BitConverter.ToInt64(valueData.Data, 0));
             }
             var defaultValueData =
-                propertyData.FirstOrDefault(it => it.PropertyId == (ushort)SpecificPropertyId.DefaultValue);
+                propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.DefaultValue);
             if (defaultValueData != null)
             {
                 DefaultValue = TimeSpan.FromTicks(BitConverter.ToInt64(defaultValueData.Data, 0));
             }
-            var minValueData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)SpecificPropertyId.MinValue);
+            var minValueData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.MinimumValue);
             if (minValueData != null)
             {
                 MinimumValue = TimeSpan.FromTicks(BitConverter.ToInt64(minValueData.Data, 0));
             }
-            var maxValueData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)SpecificPropertyId.MaxValue);
+            var maxValueData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.MaximumValue);
             if (maxValueData != null)
             {
                 MaximumValue = TimeSpan.FromTicks(BitConverter.ToInt64(maxValueData.Data, 0));
@@ -103,12 +103,12 @@ namespace SydaRio.DtmManager.Parameter.Types
             // consistent with the current limits.
             switch (propertyId)
             {
-                case (ushort)BasePropertyId.Value:
-                case (ushort)SpecificPropertyId.Value:
-                case (ushort)SpecificPropertyId.MaxValue:
-                case (ushort)SpecificPropertyId.MinValue:
-                case (ushort)SpecificPropertyId.AllowedValues:
-                case (ushort)SpecificPropertyId.DiscreteValues:
+                case (ushort)PropertyIds.All:
+                case (ushort)PropertyIds.Value:
+                case (ushort)PropertyIds.MaximumValue:
+                case (ushort)PropertyIds.MinimumValue:
+                case (ushort)PropertyIds.DistinctValues:
+                case (ushort)PropertyIds.Active:
                     // The allowed-value check comes before the range check, so only one error is
                     // reported at a time.
                     if (!ValidateWithAllowableDiscreteValues())

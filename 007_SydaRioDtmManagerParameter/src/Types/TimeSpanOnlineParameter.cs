@@ -23,70 +23,70 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             // Same internal-store access as the offline TimeSpan parameter, plus the device access
             // flags and error info.
-            get { return GetInternalValue<TimeSpan>(SpecificPropertyId.Value); }
-            set { SetInternalValue(SpecificPropertyId.Value, value); }
+            get { return GetInternalValue<TimeSpan>(PropertyIds.Value); }
+            set { SetInternalValue(PropertyIds.Value, value); }
         }
 
         public TimeSpan DefaultValue
         {
-            get { return GetInternalValue<TimeSpan>(SpecificPropertyId.DefaultValue); }
-            set { SetInternalValue(SpecificPropertyId.DefaultValue, value); }
+            get { return GetInternalValue<TimeSpan>(PropertyIds.DefaultValue); }
+            set { SetInternalValue(PropertyIds.DefaultValue, value); }
         }
 
         public object GetValue()
         {
-            return GetInternalValue<object>(SpecificPropertyId.Value);
+            return GetInternalValue<object>(PropertyIds.Value);
         }
 
         public void SetValue(object value)
         {
-            SetInternalValue(SpecificPropertyId.Value, value);
+            SetInternalValue(PropertyIds.Value, value);
         }
 
         public bool IsReadable
         {
             // The flags are kept under base property ids, so the base class serializes them and
             // they are not written here.
-            get { return GetInternalValue<bool>(BasePropertyId.IsReadable); }
-            set { SetInternalValue(BasePropertyId.IsReadable, value); }
+            get { return GetInternalValue<bool>(PropertyIds.IsReadable); }
+            set { SetInternalValue(PropertyIds.IsReadable, value); }
         }
 
         public bool IsWriteable
         {
-            get { return GetInternalValue<bool>(BasePropertyId.IsWriteable); }
-            set { SetInternalValue(BasePropertyId.IsWriteable, value); }
+            get { return GetInternalValue<bool>(PropertyIds.IsWriteable); }
+            set { SetInternalValue(PropertyIds.IsWriteable, value); }
         }
 
         public bool IsInsecure
         {
-            get { return GetInternalValue<bool>(BasePropertyId.IsInsecure); }
-            set { SetInternalValue(BasePropertyId.IsInsecure, value); }
+            get { return GetInternalValue<bool>(PropertyIds.IsInsecure); }
+            set { SetInternalValue(PropertyIds.IsInsecure, value); }
         }
 
         public bool IsDynamic
         {
-            get { return GetInternalValue<bool>(SpecificPropertyId.IsDynamic); }
+            get { return GetInternalValue<bool>(PropertyIds.IsDynamic); }
             // Unlike the other setters, IsDynamic is set through SetValueByConstant with true.
-            set { SetValueByConstant(SpecificPropertyId.IsDynamic, value, true); }
+            set { SetValueByConstant(PropertyIds.IsDynamic, value, true); }
         }
 
         public string ErrorInfo
         {
             // ErrorInfo is stored but not validated.
-            get { return GetInternalValue<string>(BasePropertyId.ErrorInfo); }
-            set { SetInternalValue(BasePropertyId.ErrorInfo, value); }
+            get { return GetInternalValue<string>(PropertyIds.ErrorInfo); }
+            set { SetInternalValue(PropertyIds.ErrorInfo, value); }
         }
 
         public TimeSpan MinimumValue
         {
-            get { return GetInternalValue<TimeSpan>(SpecificPropertyId.MinValue); }
-            set { SetInternalValue(SpecificPropertyId.MinValue, value); }
+            get { return GetInternalValue<TimeSpan>(PropertyIds.MinimumValue); }
+            set { SetInternalValue(PropertyIds.MinimumValue, value); }
         }
 
         public TimeSpan MaximumValue
         {
-            get { return GetInternalValue<TimeSpan>(SpecificPropertyId.MaxValue); }
-            set { SetInternalValue(SpecificPropertyId.MaxValue, value); }
+            get { return GetInternalValue<TimeSpan>(PropertyIds.MaximumValue); }
+            set { SetInternalValue(PropertyIds.MaximumValue, value); }
         }
 
         /*Serialization*/
@@ -95,10 +95,10 @@ namespace SydaRio.DtmManager.Parameter.Types
             base.CollectPropertyData(propertyData);
             // Ticks are written as eight bytes in machine byte order. For example, 250 ms is
             // 2,500,000 ticks.
-            propertyData.Add(new PropertyData((ushort)SpecificPropertyId.Value, BitConverter.GetBytes(Value.Ticks)));
-            propertyData.Add(new PropertyData((ushort)SpecificPropertyId.DefaultValue, BitConverter.GetBytes(DefaultValue.Ticks)));
-            propertyData.Add(new PropertyData((ushort)SpecificPropertyId.MinValue, BitConverter.GetBytes(MinimumValue.Ticks)));
-            propertyData.Add(new PropertyData((ushort)SpecificPropertyId.MaxValue, BitConverter.GetBytes(MaximumValue.Ticks)));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.Value, BitConverter.GetBytes(Value.Ticks)));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.DefaultValue, BitConverter.GetBytes(DefaultValue.Ticks)));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.MinimumValue, BitConverter.GetBytes(MinimumValue.Ticks)));
+            propertyData.Add(new PropertyData((ushort)PropertyIds.MaximumValue, BitConverter.GetBytes(MaximumValue.Ticks)));
         }
 
         protected override void ApplyPropertyData(List<PropertyData> propertyData)
@@ -106,24 +106,24 @@ namespace SydaRio.DtmManager.Parameter.Types
             // Base entries are applied first, and the specific entries override them.
             base.ApplyPropertyData(propertyData);
             // A missing entry keeps the current value, and duplicate ids use the first match.
-            var valueData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)SpecificPropertyId.Value);
+            var valueData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.Value);
             if (valueData != null)
             {
                 // ToInt64 throws if the entry holds fewer than eight bytes.
                 Value = TimeSpan.FromTicks(BitConverter.ToInt64(valueData.Data, 0));
             }
             var defaultValueData =
-                propertyData.FirstOrDefault(it => it.PropertyId == (ushort)SpecificPropertyId.DefaultValue);
+                propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.DefaultValue);
             if (defaultValueData != null)
             {
                 DefaultValue = TimeSpan.FromTicks(BitConverter.ToInt64(defaultValueData.Data, 0));
             }
-            var minValueData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)SpecificPropertyId.MinValue);
+            var minValueData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.MinimumValue);
             if (minValueData != null)
             {
                 MinimumValue = TimeSpan.FromTicks(BitConverter.ToInt64(minValueData.Data, 0));
             }
-            var maxValueData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)SpecificPropertyId.MaxValue);
+            var maxValueData = propertyData.FirstOrDefault(it => it.PropertyId == (ushort)PropertyIds.MaximumValue);
             if (maxValueData != null)
             {
                 MaximumValue = TimeSpan.FromTicks(BitConverter.ToInt64(maxValueData.Data, 0));
@@ -138,12 +138,12 @@ namespace SydaRio.DtmManager.Parameter.Types
             // ValidationError.
             switch (propertyId)
             {
-                case (ushort)BasePropertyId.Value:
-                case (ushort)SpecificPropertyId.Value:
-                case (ushort)SpecificPropertyId.MaxValue:
-                case (ushort)SpecificPropertyId.MinValue:
-                case (ushort)SpecificPropertyId.AllowedValues:
-                case (ushort)SpecificPropertyId.DiscreteValues:
+                case (ushort)PropertyIds.All:
+                case (ushort)PropertyIds.Value:
+                case (ushort)PropertyIds.MaximumValue:
+                case (ushort)PropertyIds.MinimumValue:
+                case (ushort)PropertyIds.DistinctValues:
+                case (ushort)PropertyIds.Active:
                     // A discrete-value failure is reported ahead of a range failure.
                     if (!ValidateWithAllowableDiscreteValues())
                     {

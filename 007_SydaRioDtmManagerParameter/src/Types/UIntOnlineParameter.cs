@@ -28,8 +28,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             // The value is kept in the shared property store under the Value id, not in a field,
             // so the boxed accessors and the serializer see the same value.
-            get { return this.GetInternalValue<UInt32>((UInt16)MawWellknownPropertyId.Value); }
-            set { this.SetInternalValue<UInt32>((UInt16)MawWellknownPropertyId.Value, value); }
+            get { return this.GetInternalValue<UInt32>((UInt16)PropertyIds.Value); }
+            set { this.SetInternalValue<UInt32>((UInt16)PropertyIds.Value, value); }
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace SydaRio.DtmManager.Parameter.Types
         public object GetValue()
         {
             // This reads the same store entry as Value, so GetValue and Value always agree.
-            return this.GetInternalValue<object>((UInt16)MawWellknownPropertyId.Value);
+            return this.GetInternalValue<object>((UInt16)PropertyIds.Value);
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             // This writes through the same Value id as the typed setter, so validation for Value
             // is handled the same way on both paths.
-            this.SetInternalValue<object>((UInt16)MawWellknownPropertyId.Value, value);
+            this.SetInternalValue<object>((UInt16)PropertyIds.Value, value);
         }
 
         /// <summary>
@@ -58,8 +58,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public UInt32 DefaultValue
         {
-            get { return this.GetInternalValue<UInt32>((UInt16)MawWellknownPropertyId.DefaultValue); }
-            set { this.SetInternalValue<UInt32>((UInt16)MawWellknownPropertyId.DefaultValue, value); }
+            get { return this.GetInternalValue<UInt32>((UInt16)PropertyIds.DefaultValue); }
+            set { this.SetInternalValue<UInt32>((UInt16)PropertyIds.DefaultValue, value); }
         }
 
         /// <summary>
@@ -67,8 +67,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public bool IsReadable
         {
-            get { return this.GetInternalValue<System.Boolean>((UInt16)MawWellknownPropertyId.IsReadable); }
-            set { this.SetInternalValue<System.Boolean>((UInt16)MawWellknownPropertyId.IsReadable, value); }
+            get { return this.GetInternalValue<System.Boolean>((UInt16)PropertyIds.IsReadable); }
+            set { this.SetInternalValue<System.Boolean>((UInt16)PropertyIds.IsReadable, value); }
         }
 
         /// <summary>
@@ -76,8 +76,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public bool IsWriteable
         {
-            get { return this.GetInternalValue<System.Boolean>((UInt16)MawWellknownPropertyId.IsWritable); }
-            set { this.SetInternalValue<System.Boolean>((UInt16)MawWellknownPropertyId.IsWritable, value); }
+            get { return this.GetInternalValue<System.Boolean>((UInt16)PropertyIds.IsWriteable); }
+            set { this.SetInternalValue<System.Boolean>((UInt16)PropertyIds.IsWriteable, value); }
         }
 
         /// <summary>
@@ -85,8 +85,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public bool IsInsecure
         {
-            get { return this.GetInternalValue<System.Boolean>((UInt16)MawWellknownPropertyId.IsInsecure); }
-            set { this.SetInternalValue<System.Boolean>((UInt16)MawWellknownPropertyId.IsInsecure, value); }
+            get { return this.GetInternalValue<System.Boolean>((UInt16)PropertyIds.IsInsecure); }
+            set { this.SetInternalValue<System.Boolean>((UInt16)PropertyIds.IsInsecure, value); }
         }
 
         /// <summary>
@@ -94,10 +94,10 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public bool IsDynamic
         {
-            get { return this.GetInternalValue<System.Boolean>((UInt16)MawWellknownPropertyId.IsDynamic); }
+            get { return this.GetInternalValue<System.Boolean>((UInt16)PropertyIds.IsDynamic); }
             // Unlike the plain flags, this setter goes through SetValueByConstant with true, so
             // keep it that way if the flag is edited.
-            set { this.SetValueByConstant<System.Boolean>((UInt16)MawWellknownPropertyId.IsDynamic, value, true); }
+            set { this.SetValueByConstant<System.Boolean>((UInt16)PropertyIds.IsDynamic, value, true); }
         }
 
         /// <summary>
@@ -105,8 +105,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public string ErrorInfo
         {
-            get { return this.GetInternalValue<String>((UInt16)MawWellknownPropertyId.ErrorInfo); }
-            set { this.SetInternalValue<String>((UInt16)MawWellknownPropertyId.ErrorInfo, value); }
+            get { return this.GetInternalValue<String>((UInt16)PropertyIds.ErrorInfo); }
+            set { this.SetInternalValue<String>((UInt16)PropertyIds.ErrorInfo, value); }
         }
 
         /// <summary>
@@ -114,8 +114,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public UInt32 MinimumValue
         {
-            get { return this.GetInternalValue<UInt32>((UInt16)MawWellknownPropertyId.MinValue); }
-            set { this.SetInternalValue<UInt32>((UInt16)MawWellknownPropertyId.MinValue, value); }
+            get { return this.GetInternalValue<UInt32>((UInt16)PropertyIds.MinimumValue); }
+            set { this.SetInternalValue<UInt32>((UInt16)PropertyIds.MinimumValue, value); }
         }
 
         /// <summary>
@@ -123,8 +123,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public UInt32 MaximumValue
         {
-            get { return this.GetInternalValue<UInt32>((UInt16)MawWellknownPropertyId.MaxValue); }
-            set { this.SetInternalValue<UInt32>((UInt16)MawWellknownPropertyId.MaxValue, value); }
+            get { return this.GetInternalValue<UInt32>((UInt16)PropertyIds.MaximumValue); }
+            set { this.SetInternalValue<UInt32>((UInt16)PropertyIds.MaximumValue, value); }
         }
 
         /// <summary>
@@ -132,10 +132,10 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public string DisplayFormat
         {
-            get { return this.GetInternalValue<String>((UInt16)MawWellknownPropertyId.DisplayFormat); }
+            get { return this.GetInternalValue<String>((UInt16)PropertyIds.DisplayFormat); }
             // This uses SetValueByConstant, like EditFormat and IsDynamic, and not
             // SetInternalValue.
-            set { this.SetValueByConstant<String>((UInt16)MawWellknownPropertyId.DisplayFormat, value, true); }
+            set { this.SetValueByConstant<String>((UInt16)PropertyIds.DisplayFormat, value, true); }
         }
 
         /// <summary>
@@ -143,8 +143,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public string EditFormat
         {
-            get { return this.GetInternalValue<String>((UInt16)MawWellknownPropertyId.EditFormat); }
-            set { this.SetValueByConstant<String>((UInt16)MawWellknownPropertyId.EditFormat, value, true); }
+            get { return this.GetInternalValue<String>((UInt16)PropertyIds.EditFormat); }
+            set { this.SetValueByConstant<String>((UInt16)PropertyIds.EditFormat, value, true); }
         }
 
         /// <summary>
@@ -159,10 +159,10 @@ namespace SydaRio.DtmManager.Parameter.Types
             // BitConverter writes the four bytes of a UInt32 in machine byte order. For example,
             // 258 becomes {2,1,0,0} on a little-endian machine, so the saved data must be read
             // back on a machine with the same byte order.
-            propertyData.Add(new PropertyData((UInt16)MawWellknownPropertyId.Value, BitConverter.GetBytes(this.Value)));
-            propertyData.Add(new PropertyData((UInt16)MawWellknownPropertyId.DefaultValue, BitConverter.GetBytes(this.DefaultValue)));
-            propertyData.Add(new PropertyData((UInt16)MawWellknownPropertyId.MinValue, BitConverter.GetBytes(this.MinimumValue)));
-            propertyData.Add(new PropertyData((UInt16)MawWellknownPropertyId.MaxValue, BitConverter.GetBytes(this.MaximumValue)));
+            propertyData.Add(new PropertyData((UInt16)PropertyIds.Value, BitConverter.GetBytes(this.Value)));
+            propertyData.Add(new PropertyData((UInt16)PropertyIds.DefaultValue, BitConverter.GetBytes(this.DefaultValue)));
+            propertyData.Add(new PropertyData((UInt16)PropertyIds.MinimumValue, BitConverter.GetBytes(this.MinimumValue)));
+            propertyData.Add(new PropertyData((UInt16)PropertyIds.MaximumValue, BitConverter.GetBytes(this.MaximumValue)));
         }
 
         /// <summary>
@@ -176,14 +176,14 @@ namespace SydaRio.DtmManager.Parameter.Types
             base.ApplyPropertyData(propertyData);
             // If an id appears more than once, only the first entry is used. If the id is missing,
             // Value keeps its current content.
-            var valueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.Value);
+            var valueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.Value);
             if (valueData != null)
             {
                 // ToUInt32 needs at least four bytes from index 0. A shorter array throws, and the
                 // later properties are then not applied.
                 this.Value = BitConverter.ToUInt32(valueData.Data, 0);
             }
-            var defaultValueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.DefaultValue);
+            var defaultValueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.DefaultValue);
             if (defaultValueData != null)
             {
                 this.DefaultValue = BitConverter.ToUInt32(defaultValueData.Data, 0);
@@ -191,12 +191,12 @@ namespace SydaRio.DtmManager.Parameter.Types
             // Value is restored before the limits, so a range check started by this setter may
             // still see the old limits. The final state is correct only after MinValue and
             // MaxValue have also been applied.
-            var minValueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.MinValue);
+            var minValueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.MinimumValue);
             if (minValueData != null)
             {
                 this.MinimumValue = BitConverter.ToUInt32(minValueData.Data, 0);
             }
-            var maxValueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.MaxValue);
+            var maxValueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.MaximumValue);
             if (maxValueData != null)
             {
                 this.MaximumValue = BitConverter.ToUInt32(maxValueData.Data, 0);
@@ -216,15 +216,15 @@ namespace SydaRio.DtmManager.Parameter.Types
             // Ids that are not listed leave the result of the base validation unchanged.
             switch (propertyId)
             {
-                case (UInt16)MawWellknownPropertyId.Value:
-                // A change to any limit, to the allowed or disallowed set, or to ResetValue
+                case (UInt16)PropertyIds.Value:
+                // A change to any limit, to the allowed set, to Active or to DefaultValue
                 // re-checks the current Value. Otherwise, tightening a limit could leave an
                 // out-of-range value marked valid.
-                case (UInt16)MawWellknownPropertyId.ResetValue:
-                case (UInt16)MawWellknownPropertyId.MaxValue:
-                case (UInt16)MawWellknownPropertyId.MinValue:
-                case (UInt16)MawWellknownPropertyId.DisallowedValues:
-                case (UInt16)MawWellknownPropertyId.AllowedValues:
+                case (UInt16)PropertyIds.DefaultValue:
+                case (UInt16)PropertyIds.MaximumValue:
+                case (UInt16)PropertyIds.MinimumValue:
+                case (UInt16)PropertyIds.Active:
+                case (UInt16)PropertyIds.DistinctValues:
                     // The discrete check comes first, so a value that is both disallowed and out
                     // of range reports the discrete-value error and not the range error.
                     if (!ValidateWithAllowableDiscreteValues())

@@ -28,8 +28,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             // The value is stored under the shared Value id, which the boxed accessors and the
             // serializer also use.
-            get { return this.GetInternalValue<UInt64>((UInt16)MawWellknownPropertyId.Value); }
-            set { this.SetInternalValue<UInt64>((UInt16)MawWellknownPropertyId.Value, value); }
+            get { return this.GetInternalValue<UInt64>((UInt16)PropertyIds.Value); }
+            set { this.SetInternalValue<UInt64>((UInt16)PropertyIds.Value, value); }
         }
 
         /// <summary>
@@ -37,8 +37,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public UInt64 DefaultValue
         {
-            get { return this.GetInternalValue<UInt64>((UInt16)MawWellknownPropertyId.DefaultValue); }
-            set { this.SetInternalValue<UInt64>((UInt16)MawWellknownPropertyId.DefaultValue, value); }
+            get { return this.GetInternalValue<UInt64>((UInt16)PropertyIds.DefaultValue); }
+            set { this.SetInternalValue<UInt64>((UInt16)PropertyIds.DefaultValue, value); }
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace SydaRio.DtmManager.Parameter.Types
         public object GetValue()
         {
             // This returns the same store entry as Value, in boxed form.
-            return this.GetInternalValue<object>((UInt16)MawWellknownPropertyId.Value);
+            return this.GetInternalValue<object>((UInt16)PropertyIds.Value);
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace SydaRio.DtmManager.Parameter.Types
         public void SetValue(object value)
         {
             // This writes the same Value id as the typed setter.
-            this.SetInternalValue<object>((UInt16)MawWellknownPropertyId.Value, value);
+            this.SetInternalValue<object>((UInt16)PropertyIds.Value, value);
         }
 
         /// <summary>
@@ -66,8 +66,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public UInt64 MinimumValue
         {
-            get { return this.GetInternalValue<UInt64>((UInt16)MawWellknownPropertyId.MinValue); }
-            set { this.SetInternalValue<UInt64>((UInt16)MawWellknownPropertyId.MinValue, value); }
+            get { return this.GetInternalValue<UInt64>((UInt16)PropertyIds.MinimumValue); }
+            set { this.SetInternalValue<UInt64>((UInt16)PropertyIds.MinimumValue, value); }
         }
 
         /// <summary>
@@ -75,8 +75,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public UInt64 MaximumValue
         {
-            get { return this.GetInternalValue<UInt64>((UInt16)MawWellknownPropertyId.MaxValue); }
-            set { this.SetInternalValue<UInt64>((UInt16)MawWellknownPropertyId.MaxValue, value); }
+            get { return this.GetInternalValue<UInt64>((UInt16)PropertyIds.MaximumValue); }
+            set { this.SetInternalValue<UInt64>((UInt16)PropertyIds.MaximumValue, value); }
         }
 
         /// <summary>
@@ -84,9 +84,9 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public string DisplayFormat
         {
-            get { return this.GetInternalValue<String>((UInt16)MawWellknownPropertyId.DisplayFormat); }
+            get { return this.GetInternalValue<String>((UInt16)PropertyIds.DisplayFormat); }
             // This uses SetValueByConstant with true, like EditFormat.
-            set { this.SetValueByConstant<String>((UInt16)MawWellknownPropertyId.DisplayFormat, value, true); }
+            set { this.SetValueByConstant<String>((UInt16)PropertyIds.DisplayFormat, value, true); }
         }
 
         /// <summary>
@@ -94,8 +94,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public string EditFormat
         {
-            get { return this.GetInternalValue<String>((UInt16)MawWellknownPropertyId.EditFormat); }
-            set { this.SetValueByConstant<String>((UInt16)MawWellknownPropertyId.EditFormat, value, true); }
+            get { return this.GetInternalValue<String>((UInt16)PropertyIds.EditFormat); }
+            set { this.SetValueByConstant<String>((UInt16)PropertyIds.EditFormat, value, true); }
         }
 
         /// <summary>
@@ -108,10 +108,10 @@ namespace SydaRio.DtmManager.Parameter.Types
             base.CollectPropertyData(propertyData);
             // A UInt64 gives eight bytes in machine byte order. For example, 1 becomes
             // {1,0,0,0,0,0,0,0} on a little-endian machine.
-            propertyData.Add(new PropertyData((UInt16)MawWellknownPropertyId.Value, BitConverter.GetBytes(this.Value)));
-            propertyData.Add(new PropertyData((UInt16)MawWellknownPropertyId.DefaultValue, BitConverter.GetBytes(this.DefaultValue)));
-            propertyData.Add(new PropertyData((UInt16)MawWellknownPropertyId.MinValue, BitConverter.GetBytes(this.MinimumValue)));
-            propertyData.Add(new PropertyData((UInt16)MawWellknownPropertyId.MaxValue, BitConverter.GetBytes(this.MaximumValue)));
+            propertyData.Add(new PropertyData((UInt16)PropertyIds.Value, BitConverter.GetBytes(this.Value)));
+            propertyData.Add(new PropertyData((UInt16)PropertyIds.DefaultValue, BitConverter.GetBytes(this.DefaultValue)));
+            propertyData.Add(new PropertyData((UInt16)PropertyIds.MinimumValue, BitConverter.GetBytes(this.MinimumValue)));
+            propertyData.Add(new PropertyData((UInt16)PropertyIds.MaximumValue, BitConverter.GetBytes(this.MaximumValue)));
         }
 
         /// <summary>
@@ -124,26 +124,26 @@ namespace SydaRio.DtmManager.Parameter.Types
             // is present.
             base.ApplyPropertyData(propertyData);
             // For a duplicate id the first entry wins. A missing id keeps the current value.
-            var valueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.Value);
+            var valueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.Value);
             if (valueData != null)
             {
                 // ToUInt64 needs at least eight bytes from index 0. A four-byte entry from a
                 // 32-bit type throws here.
                 this.Value = BitConverter.ToUInt64(valueData.Data, 0);
             }
-            var defaultValueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.DefaultValue);
+            var defaultValueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.DefaultValue);
             if (defaultValueData != null)
             {
                 this.DefaultValue = BitConverter.ToUInt64(defaultValueData.Data, 0);
             }
             // The limits are restored after Value, so only the state after the last assignment has
             // been checked against the restored limits.
-            var minValueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.MinValue);
+            var minValueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.MinimumValue);
             if (minValueData != null)
             {
                 this.MinimumValue = BitConverter.ToUInt64(minValueData.Data, 0);
             }
-            var maxValueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.MaxValue);
+            var maxValueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.MaximumValue);
             if (maxValueData != null)
             {
                 this.MaximumValue = BitConverter.ToUInt64(maxValueData.Data, 0);
@@ -161,14 +161,14 @@ namespace SydaRio.DtmManager.Parameter.Types
             base.ValidateInternal(propertyId);
             switch (propertyId)
             {
-                case (UInt16)MawWellknownPropertyId.Value:
-                case (UInt16)MawWellknownPropertyId.ResetValue:
-                case (UInt16)MawWellknownPropertyId.MaxValue:
-                case (UInt16)MawWellknownPropertyId.MinValue:
-                case (UInt16)MawWellknownPropertyId.DisallowedValues:
+                case (UInt16)PropertyIds.Value:
+                case (UInt16)PropertyIds.DefaultValue:
+                case (UInt16)PropertyIds.MaximumValue:
+                case (UInt16)PropertyIds.MinimumValue:
+                case (UInt16)PropertyIds.Active:
                 // A change to the set of allowed or disallowed values re-checks the current Value
                 // as well.
-                case (UInt16)MawWellknownPropertyId.AllowedValues:
+                case (UInt16)PropertyIds.DistinctValues:
                     // The discrete-value error takes priority over the range error.
                     if (!ValidateWithAllowableDiscreteValues())
                     {

@@ -28,8 +28,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         {
             // The value is stored under the shared Value id, which the boxed accessors and the
             // serializer also use.
-            get { return this.GetInternalValue<UInt64>((UInt16)MawWellknownPropertyId.Value); }
-            set { this.SetInternalValue<UInt64>((UInt16)MawWellknownPropertyId.Value, value); }
+            get { return this.GetInternalValue<UInt64>((UInt16)PropertyIds.Value); }
+            set { this.SetInternalValue<UInt64>((UInt16)PropertyIds.Value, value); }
         }
 
         /// <summary>
@@ -37,8 +37,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public UInt64 DefaultValue
         {
-            get { return this.GetInternalValue<UInt64>((UInt16)MawWellknownPropertyId.DefaultValue); }
-            set { this.SetInternalValue<UInt64>((UInt16)MawWellknownPropertyId.DefaultValue, value); }
+            get { return this.GetInternalValue<UInt64>((UInt16)PropertyIds.DefaultValue); }
+            set { this.SetInternalValue<UInt64>((UInt16)PropertyIds.DefaultValue, value); }
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace SydaRio.DtmManager.Parameter.Types
         public object GetValue()
         {
             // This reads the same entry as Value, in boxed form.
-            return this.GetInternalValue<object>((UInt16)MawWellknownPropertyId.Value);
+            return this.GetInternalValue<object>((UInt16)PropertyIds.Value);
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace SydaRio.DtmManager.Parameter.Types
         public void SetValue(object value)
         {
             // This writes through the same Value id as the typed setter.
-            this.SetInternalValue<object>((UInt16)MawWellknownPropertyId.Value, value);
+            this.SetInternalValue<object>((UInt16)PropertyIds.Value, value);
         }
 
         /// <summary>
@@ -66,8 +66,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public bool IsReadable
         {
-            get { return this.GetInternalValue<System.Boolean>((UInt16)MawWellknownPropertyId.IsReadable); }
-            set { this.SetInternalValue<System.Boolean>((UInt16)MawWellknownPropertyId.IsReadable, value); }
+            get { return this.GetInternalValue<System.Boolean>((UInt16)PropertyIds.IsReadable); }
+            set { this.SetInternalValue<System.Boolean>((UInt16)PropertyIds.IsReadable, value); }
         }
 
         /// <summary>
@@ -75,8 +75,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public bool IsWriteable
         {
-            get { return this.GetInternalValue<System.Boolean>((UInt16)MawWellknownPropertyId.IsWritable); }
-            set { this.SetInternalValue<System.Boolean>((UInt16)MawWellknownPropertyId.IsWritable, value); }
+            get { return this.GetInternalValue<System.Boolean>((UInt16)PropertyIds.IsWriteable); }
+            set { this.SetInternalValue<System.Boolean>((UInt16)PropertyIds.IsWriteable, value); }
         }
 
         /// <summary>
@@ -84,8 +84,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public bool IsInsecure
         {
-            get { return this.GetInternalValue<System.Boolean>((UInt16)MawWellknownPropertyId.IsInsecure); }
-            set { this.SetInternalValue<System.Boolean>((UInt16)MawWellknownPropertyId.IsInsecure, value); }
+            get { return this.GetInternalValue<System.Boolean>((UInt16)PropertyIds.IsInsecure); }
+            set { this.SetInternalValue<System.Boolean>((UInt16)PropertyIds.IsInsecure, value); }
         }
 
         /// <summary>
@@ -93,9 +93,9 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public bool IsDynamic
         {
-            get { return this.GetInternalValue<System.Boolean>((UInt16)MawWellknownPropertyId.IsDynamic); }
+            get { return this.GetInternalValue<System.Boolean>((UInt16)PropertyIds.IsDynamic); }
             // Unlike the access flags, this setter goes through SetValueByConstant with true.
-            set { this.SetValueByConstant<System.Boolean>((UInt16)MawWellknownPropertyId.IsDynamic, value, true); }
+            set { this.SetValueByConstant<System.Boolean>((UInt16)PropertyIds.IsDynamic, value, true); }
         }
 
         /// <summary>
@@ -103,8 +103,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public string ErrorInfo
         {
-            get { return this.GetInternalValue<String>((UInt16)MawWellknownPropertyId.ErrorInfo); }
-            set { this.SetInternalValue<String>((UInt16)MawWellknownPropertyId.ErrorInfo, value); }
+            get { return this.GetInternalValue<String>((UInt16)PropertyIds.ErrorInfo); }
+            set { this.SetInternalValue<String>((UInt16)PropertyIds.ErrorInfo, value); }
         }
 
         /// <summary>
@@ -112,8 +112,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public UInt64 MinimumValue
         {
-            get { return this.GetInternalValue<UInt64>((UInt16)MawWellknownPropertyId.MinValue); }
-            set { this.SetInternalValue<UInt64>((UInt16)MawWellknownPropertyId.MinValue, value); }
+            get { return this.GetInternalValue<UInt64>((UInt16)PropertyIds.MinimumValue); }
+            set { this.SetInternalValue<UInt64>((UInt16)PropertyIds.MinimumValue, value); }
         }
 
         /// <summary>
@@ -121,8 +121,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public UInt64 MaximumValue
         {
-            get { return this.GetInternalValue<UInt64>((UInt16)MawWellknownPropertyId.MaxValue); }
-            set { this.SetInternalValue<UInt64>((UInt16)MawWellknownPropertyId.MaxValue, value); }
+            get { return this.GetInternalValue<UInt64>((UInt16)PropertyIds.MaximumValue); }
+            set { this.SetInternalValue<UInt64>((UInt16)PropertyIds.MaximumValue, value); }
         }
 
         /// <summary>
@@ -130,9 +130,9 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public string DisplayFormat
         {
-            get { return this.GetInternalValue<String>((UInt16)MawWellknownPropertyId.DisplayFormat); }
+            get { return this.GetInternalValue<String>((UInt16)PropertyIds.DisplayFormat); }
             // The format setters use SetValueByConstant, not SetInternalValue.
-            set { this.SetValueByConstant<String>((UInt16)MawWellknownPropertyId.DisplayFormat, value, true); }
+            set { this.SetValueByConstant<String>((UInt16)PropertyIds.DisplayFormat, value, true); }
         }
 
         /// <summary>
@@ -140,8 +140,8 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// </summary>
         public string EditFormat
         {
-            get { return this.GetInternalValue<String>((UInt16)MawWellknownPropertyId.EditFormat); }
-            set { this.SetValueByConstant<String>((UInt16)MawWellknownPropertyId.EditFormat, value, true); }
+            get { return this.GetInternalValue<String>((UInt16)PropertyIds.EditFormat); }
+            set { this.SetValueByConstant<String>((UInt16)PropertyIds.EditFormat, value, true); }
         }
 
         /// <summary>
@@ -154,10 +154,10 @@ namespace SydaRio.DtmManager.Parameter.Types
             base.CollectPropertyData(propertyData);
             // Eight bytes are written in machine byte order, so reading them back assumes the same
             // byte order.
-            propertyData.Add(new PropertyData((UInt16)MawWellknownPropertyId.Value, BitConverter.GetBytes(this.Value)));
-            propertyData.Add(new PropertyData((UInt16)MawWellknownPropertyId.DefaultValue, BitConverter.GetBytes(this.DefaultValue)));
-            propertyData.Add(new PropertyData((UInt16)MawWellknownPropertyId.MinValue, BitConverter.GetBytes(this.MinimumValue)));
-            propertyData.Add(new PropertyData((UInt16)MawWellknownPropertyId.MaxValue, BitConverter.GetBytes(this.MaximumValue)));
+            propertyData.Add(new PropertyData((UInt16)PropertyIds.Value, BitConverter.GetBytes(this.Value)));
+            propertyData.Add(new PropertyData((UInt16)PropertyIds.DefaultValue, BitConverter.GetBytes(this.DefaultValue)));
+            propertyData.Add(new PropertyData((UInt16)PropertyIds.MinimumValue, BitConverter.GetBytes(this.MinimumValue)));
+            propertyData.Add(new PropertyData((UInt16)PropertyIds.MaximumValue, BitConverter.GetBytes(this.MaximumValue)));
         }
 
         /// <summary>
@@ -169,26 +169,26 @@ namespace SydaRio.DtmManager.Parameter.Types
             // The base entries are applied first, then only the numeric entries that are present.
             base.ApplyPropertyData(propertyData);
             // For a duplicate id the first entry wins. A missing id keeps the current value.
-            var valueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.Value);
+            var valueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.Value);
             if (valueData != null)
             {
                 // Fewer than eight bytes make ToUInt64 throw, and the remaining properties are
                 // then not applied.
                 this.Value = BitConverter.ToUInt64(valueData.Data, 0);
             }
-            var defaultValueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.DefaultValue);
+            var defaultValueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.DefaultValue);
             if (defaultValueData != null)
             {
                 this.DefaultValue = BitConverter.ToUInt64(defaultValueData.Data, 0);
             }
             // The limits are applied after Value, so the state is fully checked only after
             // MaxValue has been applied.
-            var minValueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.MinValue);
+            var minValueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.MinimumValue);
             if (minValueData != null)
             {
                 this.MinimumValue = BitConverter.ToUInt64(minValueData.Data, 0);
             }
-            var maxValueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)MawWellknownPropertyId.MaxValue);
+            var maxValueData = propertyData.FirstOrDefault(it => it.PropertyId == (UInt16)PropertyIds.MaximumValue);
             if (maxValueData != null)
             {
                 this.MaximumValue = BitConverter.ToUInt64(maxValueData.Data, 0);
@@ -207,12 +207,12 @@ namespace SydaRio.DtmManager.Parameter.Types
             base.ValidateInternal(propertyId);
             switch (propertyId)
             {
-                case (UInt16)MawWellknownPropertyId.Value:
-                case (UInt16)MawWellknownPropertyId.ResetValue:
-                case (UInt16)MawWellknownPropertyId.MaxValue:
-                case (UInt16)MawWellknownPropertyId.MinValue:
-                case (UInt16)MawWellknownPropertyId.DisallowedValues:
-                case (UInt16)MawWellknownPropertyId.AllowedValues:
+                case (UInt16)PropertyIds.Value:
+                case (UInt16)PropertyIds.DefaultValue:
+                case (UInt16)PropertyIds.MaximumValue:
+                case (UInt16)PropertyIds.MinimumValue:
+                case (UInt16)PropertyIds.Active:
+                case (UInt16)PropertyIds.DistinctValues:
                     // The discrete check takes priority over the range check.
                     if (!ValidateWithAllowableDiscreteValues())
                     {

@@ -160,8 +160,8 @@ namespace SydaRio.DtmManager.Parameter.Types
                 case PropertyIds.Value:
                 case PropertyIds.MaximumValue:
                 case PropertyIds.MinimumValue:
-                case PropertyIds.AllowableDiscreteValues:
-                case PropertyIds.DiscreteValues:
+                case PropertyIds.DistinctValues:
+                case PropertyIds.Active:
                     // validate with member variables
                     if (!ValidateWithAllowableDiscreteValues())
                     {

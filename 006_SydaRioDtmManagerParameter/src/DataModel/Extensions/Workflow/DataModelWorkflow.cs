@@ -39,7 +39,7 @@ namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.Workflow
         /// Transaction manager used internally in DataModelWorkflow.
         /// Itprovides functions for transactions and is itself a DataModel that injects rules when reading and writing.
         /// </summary>
-        internal class TransactionManager : IDataModel
+        internal class TransactionManager : IDataModel, IReadAccess, IWriteAccess
         {
             /// <summary>
             /// Every read and write goes through this working copy, which is reset before each call

@@ -15,5 +15,10 @@ namespace SydaRio.DtmManager.Utilities
       return (Convert.ToInt32(enumValue) & flags) == flags;
     }
 
+    public static bool CheckForFlags(this Enum enumValue, Enum flags)
+    {
+      return CheckForFlags(enumValue, Convert.ToInt32(flags));
+    }
+
   }
 }
