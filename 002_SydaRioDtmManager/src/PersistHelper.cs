@@ -137,8 +137,8 @@ namespace SydaRio.DtmManager
                 }
             };
 
-            // With any value other than Auto, the caller must already hold an open transaction.
-            if (openTransaction == OpenTransaction.Auto)
+            // With any value other than Yes, the caller must already hold an open transaction.
+            if (openTransaction == OpenTransaction.Yes)
             {
                 DatasetTransactionScope(dataset, persistAction);
             }

@@ -5,7 +5,6 @@ using Fdt.Dtm.CommonComponent.Contract.DtmOperations;
 using Fdt.Dtm.CommonComponent.Infrastructure.DtmOperations;
 using Fdt.Dtm.DataAccess;
 using Fdt.Frame.AuditTrail;
-using SydaRio.DtmManager.Diagnostics;
 using SydaRio.DtmManager.FdtIntegration;
 using SydaRio.DtmManager.Globalization;
 using SydaRio.DtmManager.ParameterExposure;

@@ -5,6 +5,7 @@ using Fdt;
 using Fdt.Communication;
 using Fdt.Dtm;
 using Fdt.Dtm.CommonComponent.Contract;
+using Fdt.Dtm.CommonComponent.Contract.DtmOperations;
 using Fdt.Dtm.CommonComponent.Infrastructure.DtmOperations;
 using Fdt.Dtm.IO;
 using Fdt.Frame.Storage;

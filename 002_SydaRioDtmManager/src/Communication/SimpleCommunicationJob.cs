@@ -126,7 +126,7 @@ namespace SydaRio.DtmManager.Communication
                     IParameter parameter = _workingCopy.ParameterAccess.GetParameter(parameterId);
                     // The second argument of TryGetValue is passed as true. Its meaning depends on
                     // IParameter and is not shown in this file.
-                    if (parameter != null && parameter.TryGetValue(PropertyId.VariableType, true))
+                    if (parameter != null && parameter.TryGetValue(PropertyIds.IsReadable, true))
                     {
                         _parameterReadRequests.Add(new ParameterReadRequest {ParameterId = parameterId});
                     }
@@ -593,14 +593,14 @@ namespace SydaRio.DtmManager.Communication
         {
             if (parameter != null)
             {
-                if (parameter.HasProperty(PropertyId.ParameterError))
+                if (parameter.HasProperty(PropertyIds.IsInsecure))
                 {
-                    parameter.SetProperty(PropertyId.ParameterError, true);
+                    parameter.SetProperty(PropertyIds.IsInsecure, true);
                 }
 
-                if (parameter.HasProperty(PropertyId.ParameterErrorDescription))
+                if (parameter.HasProperty(PropertyIds.ErrorInfo))
                 {
-                    parameter.SetProperty(PropertyId.ParameterErrorDescription, errorInfo);
+                    parameter.SetProperty(PropertyIds.ErrorInfo, errorInfo);
                 }
             }
         }

@@ -19,6 +19,9 @@ namespace SydaRio.DtmManager.DtmUiMessages
         DateTime,
         TimeSpan,
         ByteArray,
-        BitArray
+        BitArray,
+        Short,
+        UShort,
+        SByte
     }
 }

@@ -1944,7 +1944,7 @@ namespace SydaRio.DtmManager.FdtIntegration
 
 		public bool IsSupportedAuditTrail()
 		{
-			return (_supportedAuditTrail == SupportedAuditTrail.Supported);
+			return (_supportedAuditTrail != SupportedAuditTrail.NotSupported);
 		}
 
 		protected void SetSupportedAuditTrail(SupportedAuditTrail supportedAuditTrail)

@@ -6,6 +6,7 @@ namespace SydaRio.DtmManager.FdtIntegration
   public enum SupportedAuditTrail
   {
     NotSupported,
-    Supported
+    Supported,
+    AuditChangesBeforeSendingContinueWithoutAux
   }
 }

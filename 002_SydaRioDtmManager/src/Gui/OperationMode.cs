@@ -9,6 +9,10 @@ namespace SydaRio.DtmManager.Gui
 
     BlockMode,
 
-    PageOrientedBlockMode
+    PageOrientedBlockMode,
+
+    Offline,
+
+    ParameterOrientedMode
   }
 }

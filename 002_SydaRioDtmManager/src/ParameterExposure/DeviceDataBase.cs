@@ -342,7 +342,7 @@ namespace SydaRio.DtmManager.ParameterExposure
                 if (parameter != null)
                 {
                     // A parameter with no Accessible property is treated as accessible.
-                    if (parameter.TryGetValue(PropertyIds.Accessible, true))
+                    if (parameter.TryGetValue(PropertyIds.IsReadable, true))
                     {
                         responseInfo = ReadParameter(parameter);
                     }
@@ -409,7 +409,7 @@ namespace SydaRio.DtmManager.ParameterExposure
                 // The same accessibility filter as ReadData is applied here, so inaccessible or
                 // unknown ids are never sent to the device. ReadData then answers them with
                 // Permission or DataId errors.
-                if (parameter != null && parameter.TryGetValue(PropertyIds.Accessible, true))
+                if (parameter != null && parameter.TryGetValue(PropertyIds.IsReadable, true))
                 {
                     communicationJob.AddReadRequest(new ParameterReadRequest()
                     {
@@ -438,7 +438,7 @@ namespace SydaRio.DtmManager.ParameterExposure
             try
             {
                 // Check whether the DTM parameter was read from the device without errors.
-                if (parameter.TryGetValue(PropertyIds.InErrorState, false))
+                if (parameter.TryGetValue(PropertyIds.IsInsecure, false))
                 {
                     QualityInfo qualityInfo = new QualityInfo(QualityIndicator.Bad)
                     {
@@ -450,7 +450,7 @@ namespace SydaRio.DtmManager.ParameterExposure
                         DataValue = null,
                         ErrorInfo = new DataAccessErrorInfo(DataAccessError.CommunicationError)
                         {
-                            Descriptor = parameter.TryGetValue(PropertyIds.ErrorState, string.Empty),
+                            Descriptor = parameter.TryGetValue(PropertyIds.ErrorInfo, string.Empty),
                         },
                     };
                 }
@@ -585,7 +585,7 @@ namespace SydaRio.DtmManager.ParameterExposure
                 IParameter parameter = deviceWorkingCopy.ParameterAccess.GetParameter(parameterDescription.Name);
                 // Parameters without a Writeable property are treated as writeable. Read-only ones
                 // are silently skipped here.
-                if (parameter != null && parameter.TryGetValue(PropertyIds.Writeable, true))
+                if (parameter != null && parameter.TryGetValue(PropertyIds.IsWriteable, true))
                 {
                     communicationJob.AddWriteRequest(new ParameterWriteRequest()
                     {
@@ -647,7 +647,7 @@ namespace SydaRio.DtmManager.ParameterExposure
                             Descriptor = descriptor,
                         };
                     }
-                    else if (!parameter.TryGetValue(PropertyIds.Writeable, true))
+                    else if (!parameter.TryGetValue(PropertyIds.IsWriteable, true))
                     {
                         string descriptor = string.Format("The Parameter {0} is read only.", parameter.Id);
                         responseInfo.DataValue = null;
@@ -657,7 +657,7 @@ namespace SydaRio.DtmManager.ParameterExposure
                             Descriptor = descriptor,
                         };
                     }
-                    else if (parameter.GetProperty<object>(PropertyIds.ValueAsine).Equals(writeRequest.DataValue.Value))
+                    else if (parameter.GetProperty<object>(PropertyIds.Value).Equals(writeRequest.DataValue.Value))
                     {
                         string descriptor = string.Format("Parameter value of {0} is equal to write request Data value.", parameter.Id);
                         responseInfo.DataValue = null;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-
+using Fdt;
 using Fdt.Communication;
 using Fdt.Datatypes;
 using Fdt.Dtm;
@@ -20,7 +20,6 @@ using SydaRio.DtmManager.FdtIntegration;
 using SydaRio.DtmManager.Gui;
 using SydaRio.DtmManager.Parameter;
 using SydaRio.DtmManager.Parameter.Exceptions;
-using SydaRio.DtmManager.Parameter.Extensions;
 using SydaRio.DtmManager.Parameter.Groups;
 using SydaRio.DtmManager.Parameter.Rules;
 using SydaRio.DtmManager.UserManagement;

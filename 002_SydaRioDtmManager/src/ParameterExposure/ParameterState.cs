@@ -13,6 +13,10 @@ namespace SydaRio.DtmManager.ParameterExposure
     [EnumMember(Value = "Refreshing")] Refreshing,
     [EnumMember(Value = "Unavailable")] Unavailable,
     [EnumMember(Value = "Modified")] Modified,
-    [EnumMember(Value = "Invalid")] Invalid
+    [EnumMember(Value = "Invalid")] Invalid,
+    // Other names of Modified, Refreshing and Unavailable (no EnumMember, so the contract keeps one name each).
+    Changed = Modified,
+    Dynamic = Refreshing,
+    Insecure = Unavailable
   }
 }

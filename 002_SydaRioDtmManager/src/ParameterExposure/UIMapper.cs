@@ -122,12 +122,12 @@ namespace SydaRio.DtmManager.ParameterExposure
 
             // Only parameters that have a current value take writes. For any other parameter the
             // UI value is dropped without error.
-            if(parameter.HasProperty(PropertyId.CURRENT_VALUE))
+            if(parameter.HasProperty(PropertyIds.Value))
             {
                 // The value is deserialized as an untyped object. Any conversion to the
                 // parameter's own type is left to SetProperty.
                 var val = parameterUiInfo.SerializedValue.Deserialize<object>();
-                parameter.SetProperty(PropertyId.CURRENT_VALUE, val);
+                parameter.SetProperty(PropertyIds.Value, val);
             }
         }
 
@@ -142,7 +142,7 @@ namespace SydaRio.DtmManager.ParameterExposure
             parameterUiInfo.Id = parameter.Id;
             // A hidden parameter (UI_VISIBLE present and false) is forced to be unmodified,
             // disabled and invisible, whatever the permissions say.
-            if(parameter.HasProperty(PropertyId.UI_VISIBLE) && !parameter.GetProperty<bool>(PropertyId.UI_VISIBLE))
+            if(parameter.HasProperty(PropertyIds.Visible) && !parameter.GetProperty<bool>(PropertyIds.Visible))
             {
                 parameterUiInfo.Modified = false;
                 parameterUiInfo.Enabled = false;
@@ -156,10 +156,10 @@ namespace SydaRio.DtmManager.ParameterExposure
             }
 
             // is parameter available
-            if(parameter.HasProperty(PropertyId.NOT_AVAILABLE))
+            if(parameter.HasProperty(PropertyIds.IsInsecure))
             {
                 // if present take available attribute in this case - the ui will do it by itself
-                if(parameter.HasProperty(PropertyId.UI_VISIBLE) && !parameter.GetProperty<bool>(PropertyId.UI_VISIBLE))
+                if(parameter.HasProperty(PropertyIds.Visible) && !parameter.GetProperty<bool>(PropertyIds.Visible))
                 {
                     // For hidden parameters, Available is forced to true so that no unavailable
                     // state message comes up for them.
@@ -167,15 +167,15 @@ namespace SydaRio.DtmManager.ParameterExposure
                 }
                 else
                 {
-                    parameterUiInfo.Available = !parameter.GetProperty<bool>(PropertyId.NOT_AVAILABLE);
+                    parameterUiInfo.Available = !parameter.GetProperty<bool>(PropertyIds.IsInsecure);
                 }
             }
 
             // lock the paramter because of wrong fdt 1.2 interpretation
-            if(parameter.HasProperty(PropertyId.READ_ONLY))
+            if(parameter.HasProperty(PropertyIds.IsEditable))
             {
                 // if present take available attribute in this case - the ui will do it by itself
-                if (parameter.HasProperty(PropertyId.UI_VISIBLE) && !parameter.GetProperty<bool>(PropertyId.UI_VISIBLE))
+                if (parameter.HasProperty(PropertyIds.Visible) && !parameter.GetProperty<bool>(PropertyIds.Visible))
                 {
                     // Hidden parameters always get ReadOnly set to true, whatever the READ_ONLY
                     // value is.
@@ -183,24 +183,24 @@ namespace SydaRio.DtmManager.ParameterExposure
                 }
                 else
                 {
-                    parameterUiInfo.ReadOnly = !parameter.GetProperty<bool>(PropertyId.READ_ONLY);
+                    parameterUiInfo.ReadOnly = !parameter.GetProperty<bool>(PropertyIds.IsEditable);
                 }
             }
 
-            if(parameter.HasProperty(PropertyId.UNIT))
-                parameterUiInfo.Unit = TranslateToken(parameter.GetProperty<ResourceToken>(PropertyId.UNIT));
+            if(parameter.HasProperty(PropertyIds.Unit))
+                parameterUiInfo.Unit = TranslateToken(parameter.GetProperty<ResourceToken>(PropertyIds.Unit));
 
-            if(parameter.HasProperty(PropertyId.REFRESHING))
-                parameterUiInfo.Refreshing = parameter.GetProperty<bool>(PropertyId.REFRESHING);
+            if(parameter.HasProperty(PropertyIds.IsDynamic))
+                parameterUiInfo.Refreshing = parameter.GetProperty<bool>(PropertyIds.IsDynamic);
 
-            if(parameter.HasProperty(PropertyId.SEMANTIC_ERROR))
-                parameterUiInfo.SemanticError = parameter.GetProperty<string>(PropertyId.SEMANTIC_ERROR);
+            if(parameter.HasProperty(PropertyIds.ErrorInfo))
+                parameterUiInfo.SemanticError = parameter.GetProperty<string>(PropertyIds.ErrorInfo);
 
             // Valid stays untouched (null on a fresh UiInfo) when the parameter has no validity
             // property. SetStateMessage then skips the invalid branch.
-            if(parameter.HasProperty(PropertyId.CURRENT_VALUE_IS_VALID))
+            if(parameter.HasProperty(PropertyIds.IsValid))
             {
-                if (parameter.HasProperty(PropertyId.UI_VISIBLE) && !parameter.GetProperty<bool>(PropertyId.UI_VISIBLE))
+                if (parameter.HasProperty(PropertyIds.Visible) && !parameter.GetProperty<bool>(PropertyIds.Visible))
                 {
                     // Hidden parameters count as valid, so their validation error never becomes
                     // the state message.
@@ -208,58 +208,58 @@ namespace SydaRio.DtmManager.ParameterExposure
                 }
                 else
                 {
-                    parameterUiInfo.Valid = parameter.GetProperty<bool>(PropertyId.CURRENT_VALUE_IS_VALID);
+                    parameterUiInfo.Valid = parameter.GetProperty<bool>(PropertyIds.IsValid);
                 }
             }
 
-            if(parameter.HasProperty(PropertyId.CURRENT_VALUE_VALIDITY_MESSAGE))
+            if(parameter.HasProperty(PropertyIds.ValidationError))
             {
-                if (parameter.HasProperty(PropertyId.UI_VISIBLE) && !parameter.GetProperty<bool>(PropertyId.UI_VISIBLE))
+                if (parameter.HasProperty(PropertyIds.Visible) && !parameter.GetProperty<bool>(PropertyIds.Visible))
                 {
                     // A message is translated only when the parameter is visible and
                     // CURRENT_VALUE_IS_VALID is missing or false. Otherwise ValidationError is
                     // cleared to null.
                     parameterUiInfo.ValidationError = null;
                 }
-                else if (parameter.HasProperty(PropertyId.CURRENT_VALUE_IS_VALID) && parameter.GetProperty<bool>(PropertyId.CURRENT_VALUE_IS_VALID))
+                else if (parameter.HasProperty(PropertyIds.IsValid) && parameter.GetProperty<bool>(PropertyIds.IsValid))
                 {
                     parameterUiInfo.ValidationError = null;
                 }
                 else
                 {
-                    parameterUiInfo.ValidationError = TranslateToken(parameter.GetProperty<ResourceToken>(PropertyId.CURRENT_VALUE_VALIDITY_MESSAGE));
+                    parameterUiInfo.ValidationError = TranslateToken(parameter.GetProperty<ResourceToken>(PropertyIds.ValidationError));
                 }
             }
 
-            if(parameter.HasProperty(PropertyId.PARAM_LABEL))
-                parameterUiInfo.Label = TranslateToken(parameter.GetProperty<ResourceToken>(PropertyId.PARAM_LABEL));
+            if(parameter.HasProperty(PropertyIds.Label))
+                parameterUiInfo.Label = TranslateToken(parameter.GetProperty<ResourceToken>(PropertyIds.Label));
 
-            if(parameter.HasProperty(PropertyId.DESCRIPTION))
-                parameterUiInfo.Description = TranslateToken(parameter.GetProperty<ResourceToken>(PropertyId.DESCRIPTION));
+            if(parameter.HasProperty(PropertyIds.Description))
+                parameterUiInfo.Description = TranslateToken(parameter.GetProperty<ResourceToken>(PropertyIds.Description));
 
-            if(parameter.HasProperty(PropertyId.DISPLAY_FORMAT))
-                parameterUiInfo.DisplayFormat = parameter.GetProperty<string>(PropertyId.DISPLAY_FORMAT);
+            if(parameter.HasProperty(PropertyIds.DisplayFormat))
+                parameterUiInfo.DisplayFormat = parameter.GetProperty<string>(PropertyIds.DisplayFormat);
 
-            if(parameter.HasProperty(PropertyId.EDIT_FORMAT))
-                parameterUiInfo.EditFormat = parameter.GetProperty<string>(PropertyId.EDIT_FORMAT);
+            if(parameter.HasProperty(PropertyIds.EditFormat))
+                parameterUiInfo.EditFormat = parameter.GetProperty<string>(PropertyIds.EditFormat);
 
             // Precision is read as a short. The stored property must have that type for
             // GetProperty to succeed.
-            if(parameter.HasProperty(PropertyId.PRECISION))
-                parameterUiInfo.Precision = parameter.GetProperty<short>(PropertyId.PRECISION);
+            if(parameter.HasProperty(PropertyIds.Precision))
+                parameterUiInfo.Precision = parameter.GetProperty<short>(PropertyIds.Precision);
 
-            if(parameter.HasProperty(PropertyId.CURRENT_VALUE))
+            if(parameter.HasProperty(PropertyIds.Value))
             {
-                var currentValue = parameter.GetProperty<object>(PropertyId.CURRENT_VALUE);
+                var currentValue = parameter.GetProperty<object>(PropertyIds.Value);
                 // A null current value leaves SerializedValue as it was, so an earlier value on a
                 // reused UiInfo survives.
                 if(currentValue != null)
                     parameterUiInfo.SerializedValue.Serialize(currentValue);
             }
 
-            if(parameter.HasProperty(PropertyId.DISTINCT_VALUES))
+            if(parameter.HasProperty(PropertyIds.DistinctValues))
             {
-                var values = parameter.GetProperty<IEnumerable>(PropertyId.DISTINCT_VALUES);
+                var values = parameter.GetProperty<IEnumerable>(PropertyIds.DistinctValues);
 
                 // A null list leaves DistinctValues unchanged. Items that are not DistinctValue
                 // are skipped, so the array can be shorter than the source list.
@@ -289,9 +289,9 @@ namespace SydaRio.DtmManager.ParameterExposure
                 }
             }
 
-            if (parameter.HasProperty(PropertyId.ENUMERITEMS))
+            if (parameter.HasProperty(PropertyIds.Entries))
             {
-                var values = parameter.GetProperty<IEnumerable>(PropertyId.ENUMERITEMS);
+                var values = parameter.GetProperty<IEnumerable>(PropertyIds.Entries);
 
                 // Only EnumerationEntry items are kept. The enum's numeric Value becomes the UI
                 // Index, not the item's position in the list.
@@ -313,13 +313,13 @@ namespace SydaRio.DtmManager.ParameterExposure
                 parameterUiInfo.EnumEntries = enumEntryUiInfos.ToArray();
             }
 
-            if (parameter.HasProperty(PropertyId.LABEL_FOR_ON))
+            if (parameter.HasProperty(PropertyIds.LabelForTrue))
             {
-                parameterUiInfo.LabelForTrue = TranslateToken(parameter.GetProperty<ResourceToken>(PropertyId.LABEL_FOR_ON));
+                parameterUiInfo.LabelForTrue = TranslateToken(parameter.GetProperty<ResourceToken>(PropertyIds.LabelForTrue));
             }
-            if (parameter.HasProperty(PropertyId.LABEL_FOR_OFF))
+            if (parameter.HasProperty(PropertyIds.LabelForFalse))
             {
-                parameterUiInfo.LabelForFalse = TranslateToken(parameter.GetProperty<ResourceToken>(PropertyId.LABEL_FOR_OFF));
+                parameterUiInfo.LabelForFalse = TranslateToken(parameter.GetProperty<ResourceToken>(PropertyIds.LabelForFalse));
             }
 
 

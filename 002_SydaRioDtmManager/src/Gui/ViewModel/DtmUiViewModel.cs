@@ -9,13 +9,12 @@ using System.Windows.Media;
 using Fdt.Dtm;
 using Fdt.Dtm.CommonComponent.Contract.UserInterface;
 using Fdt.Dtm.CommonComponent.Infrastructure.DtmOperations;
-
+using Fdt;
 using Fdt.Exceptions;
 using Fdt.Interfaces;
 using Fdt.Datatypes;
 using Fdt.Dtm.Ui;
 using SydaRio.DtmManager.DtmUiMessages;
-using SydaRio.DtmManager.Gui.Realization;
 using SydaRio.DtmManager.Globalization;
 using SydaRio.DtmManager.ParameterExposure;
 using SydaRio.DtmManager.Utils;

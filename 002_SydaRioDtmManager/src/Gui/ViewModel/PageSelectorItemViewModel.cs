@@ -590,7 +590,7 @@ namespace SydaRio.DtmManager.Gui.ViewModel
                     }
                 }
 
-                if ((scopeValue & (int)NodeScope.Children) == (int)NodeScope.Children)
+                if ((scopeValue & (int)NodeScope.Descendent) == (int)NodeScope.Descendent)
                 {
                     foreach (PageSelectorItemViewModel node in _nodes)
                     {
@@ -661,7 +661,7 @@ namespace SydaRio.DtmManager.Gui.ViewModel
                     }
                 }
 
-                if ((scopeValue & (int)NodeScope.Children) == (int)NodeScope.Children)
+                if ((scopeValue & (int)NodeScope.Descendent) == (int)NodeScope.Descendent)
                 {
                     foreach (PageSelectorItemViewModel node in _nodes)
                     {
@@ -702,7 +702,7 @@ namespace SydaRio.DtmManager.Gui.ViewModel
                     }
                 }
 
-                if ((scopeValue & (int)NodeScope.Children) == (int)NodeScope.Children)
+                if ((scopeValue & (int)NodeScope.Descendent) == (int)NodeScope.Descendent)
                 {
                     foreach (PageSelectorItemViewModel node in _nodes)
                     {

@@ -20,6 +20,11 @@ namespace SydaRio.DtmManager.Gui.ViewModel
     /// Represents the synchronization strategy when synchronization of values occurs only
     /// when the user finished editing the value of the control.
     /// </summary>
-    SynchronizeOnEditFinished
+    SynchronizeOnEditFinished,
+
+    /// <summary>
+    /// Represents the synchronization strategy of a control whose value is not synchronized while it is edited.
+    /// </summary>
+    NotSynchronized
   }
 }

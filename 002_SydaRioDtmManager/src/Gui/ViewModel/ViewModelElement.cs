@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace SydaRio.DtmManager.Gui.ViewModel
 {
@@ -131,7 +132,7 @@ namespace SydaRio.DtmManager.Gui.ViewModel
         /// </summary>
         protected void SetProperty<TPropertyType>(ref TPropertyType backingField,
                                                          TPropertyType newValue,
-                                                         string propertyName)
+                                                         [CallerMemberName] string propertyName = null)
         {
             if (AreEqual(backingField, newValue))
             {

@@ -423,15 +423,15 @@ namespace SydaRio.DtmManager.ParameterExposure.Reporting
         {
             bool isDisplay = true;
             bool isDisplayInUi = true;
-            if (parameter.HasProperty((ushort)PropertyIds.DisplayInUi))
+            if (parameter.HasProperty(SydaRio.DtmManager.Parameter.Types.PropertyIds.Visible))
             {
-                isDisplayInUi = parameter.GetProperty<bool>((ushort)PropertyIds.DisplayInUi);
+                isDisplayInUi = parameter.GetProperty<bool>(SydaRio.DtmManager.Parameter.Types.PropertyIds.Visible);
             }
 
             bool isVisible = true;
-            if (parameter.HasProperty((ushort)PropertyIds.Visibility))
+            if (parameter.HasProperty(SydaRio.DtmManager.Parameter.Types.PropertyIds.Active))
             {
-                isVisible = parameter.GetProperty<bool>((ushort)PropertyIds.Visibility);
+                isVisible = parameter.GetProperty<bool>(SydaRio.DtmManager.Parameter.Types.PropertyIds.Active);
             }
 
             if (!isVisible || !isDisplayInUi)

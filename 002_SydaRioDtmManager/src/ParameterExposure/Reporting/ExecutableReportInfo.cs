@@ -6,6 +6,7 @@ using SydaRio.DtmManager.FdtIntegration;
 using SydaRio.DtmManager.Globalization;
 using SydaRio.DtmManager.Parameter;
 using SydaRio.DtmManager.Parameter.Groups;
+using ApplicationId = Fdt.ApplicationId;
 
 namespace SydaRio.DtmManager.ParameterExposure.Reporting
 {

@@ -282,7 +282,7 @@ namespace SydaRio.DtmManager.Communication.BusMapping.Logging
 
         public virtual void LogInfo(string message)
         {
-            if (LogConfiguration.LoggingLevel < LogLevel.Normal)
+            if (LogConfiguration.LoggingLevel < LogLevel.Info)
             {
                 return;
             }
@@ -293,7 +293,7 @@ namespace SydaRio.DtmManager.Communication.BusMapping.Logging
 
         public virtual void LogInfo(string messageFormat, object[] args)
         {
-            if (LogConfiguration.LoggingLevel < LogLevel.Normal)
+            if (LogConfiguration.LoggingLevel < LogLevel.Info)
             {
                 return;
             }

@@ -22,5 +22,7 @@ namespace SydaRio.DtmManager.Communication.BusMapping.Logging
         Error,
         [EnumMember]
         Debug,
+        [EnumMember]
+        AllCommunications,
     }
 }
