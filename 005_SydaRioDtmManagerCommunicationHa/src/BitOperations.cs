@@ -273,10 +273,14 @@ namespace SydaRio.DtmManager.Communication.Hart
 			//shift right
 			if(bitLength%8!=0)
 			{
-				// Right-aligns the value so its last bit lands in bit 0 of the last byte. The
-				// output is big-endian, with as many bytes as the range touches.
+				// Right-aligns the value so its last bit lands in bit 0 of its last byte. The
+				// output is big-endian.
 				BitOperations.RightShift(ref result, 8 - bitLength%8);
 			}
+
+			// A range that starts inside a byte can touch one byte more than the value needs;
+			// that byte holds only the bits after the value and is dropped.
+			Array.Resize(ref result, (bitLength + 7) / 8);
 
 			return result;
 		}

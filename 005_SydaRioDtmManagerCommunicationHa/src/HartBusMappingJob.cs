@@ -183,7 +183,7 @@ namespace SydaRio.DtmManager.Communication.Hart{
         /// </summary>
         private bool IsInsecureParameter(string parameterId){
             IParameter parameter = WorkingCopy.ParameterAccess.GetParameter(parameterId);
-            if((parameter != null) && parameter.TryGetValue<bool>(PropertyId.TheInSecure, false) == true) {
+            if((parameter != null) && parameter.TryGetValue<bool>(PropertyIds.IsInsecure, false) == true) {
                 return true;
             }
             return false;
@@ -596,20 +596,20 @@ namespace SydaRio.DtmManager.Communication.Hart{
                 return;
             }
             bool isInsecure = false;
-            Type type = deviceStatus.GetPropertyType(PropertyId.TheValue);
+            Type type = deviceStatus.GetPropertyType(PropertyIds.Value);
             if(type != typeof(byte)) {
                 // if parameter type is not a byte, its value can not be assigned to device status value
                 isInsecure = true;
                 BusMappingLogger.LogError("The type of parameter device_status (ID: '" + DeviceStatusParameterId + "') is '" + type.Name + "'.\r" +
                     "It should be 'byte', please check the definition in OnlineDataset and OfflineDataset.");
-            } else if(deviceStatus.HasProperty(PropertyId.TheValue)) {
-                deviceStatus.SetProperty(PropertyId.TheValue, deviceStatusValue);
+            } else if(deviceStatus.HasProperty(PropertyIds.Value)) {
+                deviceStatus.SetProperty(PropertyIds.Value, deviceStatusValue);
             }
-            if(deviceStatus.HasProperty(PropertyId.TheInSecure)) {
-                deviceStatus.SetProperty(PropertyId.TheInSecure, isInsecure);
+            if(deviceStatus.HasProperty(PropertyIds.IsInsecure)) {
+                deviceStatus.SetProperty(PropertyIds.IsInsecure, isInsecure);
             }
-            if(deviceStatus.HasProperty(PropertyId.TheErrorInfo)) {
-                deviceStatus.SetProperty<string>(PropertyId.TheErrorInfo, null);
+            if(deviceStatus.HasProperty(PropertyIds.ErrorInfo)) {
+                deviceStatus.SetProperty<string>(PropertyIds.ErrorInfo, null);
             }
         }
 
@@ -651,11 +651,11 @@ namespace SydaRio.DtmManager.Communication.Hart{
         private void SetParameterToInsecure(string parameterId, string errorInfo) {
             IParameter parameter = WorkingCopy.ParameterAccess.GetParameter(parameterId);
             if(parameter != null) {
-                if(parameter.HasProperty(PropertyId.TheInSecure)) {
-                    parameter.SetProperty(PropertyId.TheInSecure, true);
+                if(parameter.HasProperty(PropertyIds.IsInsecure)) {
+                    parameter.SetProperty(PropertyIds.IsInsecure, true);
                 }
-                if(parameter.HasProperty(PropertyId.TheErrorInfo)) {
-                    parameter.SetProperty<string>(PropertyId.TheErrorInfo, errorInfo);
+                if(parameter.HasProperty(PropertyIds.ErrorInfo)) {
+                    parameter.SetProperty<string>(PropertyIds.ErrorInfo, errorInfo);
                 }
             }
         }

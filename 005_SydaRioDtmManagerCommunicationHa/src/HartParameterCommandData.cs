@@ -55,11 +55,11 @@ namespace SydaRio.DtmManager.Communication.Hart
             IParameter parameter = workingCopy.ParameterAccess.GetParameter(ParameterId);
             if (parameter != null)
             {
-                if (parameter.HasProperty((ushort)PropertyTypes.Value))
+                if (parameter.HasProperty((ushort)PropertyIds.Value))
                 {
                     // A parameter without a Value property also returns null, so null cannot tell
                     // "no parameter" apart from "no value".
-                    return parameter.GetProperty<object>((ushort)PropertyTypes.Value);
+                    return parameter.GetProperty<object>((ushort)PropertyIds.Value);
                 }
             }
 
@@ -81,23 +81,23 @@ namespace SydaRio.DtmManager.Communication.Hart
             IParameter parameter = workingCopy.ParameterAccess.GetParameter(ParameterId);
             if (parameter != null)
             {
-                if (parameter.HasProperty((ushort)PropertyTypes.Value))
+                if (parameter.HasProperty((ushort)PropertyIds.Value))
                 {
                     // Each step is guarded separately, so a parameter with only some of these
                     // properties gets only those set.
-                    parameter.SetProperty((ushort)PropertyTypes.Value, value);
+                    parameter.SetProperty((ushort)PropertyIds.Value, value);
                 }
 
                 // A successful write clears any error state left by an earlier SetErrorInfo on
                 // this parameter.
-                if (parameter.HasProperty((ushort)PropertyTypes.IsErrorSetInDevice))
+                if (parameter.HasProperty((ushort)PropertyIds.IsInsecure))
                 {
-                    parameter.SetProperty((ushort)PropertyTypes.IsErrorSetInDevice, false);
+                    parameter.SetProperty((ushort)PropertyIds.IsInsecure, false);
                 }
 
-                if (parameter.HasProperty((ushort)PropertyTypes.Info))
+                if (parameter.HasProperty((ushort)PropertyIds.ErrorInfo))
                 {
-                    parameter.SetProperty<string>((ushort)PropertyTypes.Info, null);
+                    parameter.SetProperty<string>((ushort)PropertyIds.ErrorInfo, null);
                 }
             }
         }
@@ -118,14 +118,14 @@ namespace SydaRio.DtmManager.Communication.Hart
             if (parameter != null)
             {
                 // The value itself is left untouched; only the error flag and info text change.
-                if (parameter.HasProperty((ushort)PropertyTypes.IsErrorSetInDevice))
+                if (parameter.HasProperty((ushort)PropertyIds.IsInsecure))
                 {
-                    parameter.SetProperty((ushort)PropertyTypes.IsErrorSetInDevice, true);
+                    parameter.SetProperty((ushort)PropertyIds.IsInsecure, true);
                 }
 
-                if (parameter.HasProperty((ushort)PropertyTypes.Info))
+                if (parameter.HasProperty((ushort)PropertyIds.ErrorInfo))
                 {
-                    parameter.SetProperty((ushort)PropertyTypes.Info, errorInfo);
+                    parameter.SetProperty((ushort)PropertyIds.ErrorInfo, errorInfo);
                 }
             }
         }

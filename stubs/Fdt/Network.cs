@@ -232,8 +232,8 @@ namespace Fdt.Dtm.Communication.BusMapping
     /// <summary>Constants of the HART protocol.</summary>
     public static class HartBasicInfo
     {
-        /// <summary>The protocol id under which HART communication is known (fixed for this stand-in).</summary>
-        public static readonly Guid ProtocolId = new Guid("73193d61-5d57-4b8e-963c-7355e67ecd59");
+        /// <summary>The protocol id of HART basic FSK communication (the one 009 Constants names).</summary>
+        public static readonly Guid ProtocolId = new Guid("036d1498-387b-11d4-86e1-00e0987270b9");
     }
 }
 

@@ -6,6 +6,7 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Xml;
 
+using Fdt.Communication;
 using Fdt.Communication.Hart;
 
 using SydaRio.DtmManager.Communication.BusMapping.Logging;

@@ -11,8 +11,6 @@ using Fdt.Dtm.Network.Hart;
 using Fdt.Hart;
 using SydaRio.DtmManager.Communication.Hart;
 using SydaRio.DtmManager.FdtIntegration;
-using SydaRio.DtmManager.Infrastructure;
-using SydaRio.DtmManager.Properties;
 
 namespace SydaRio.DtmManager.Communication
 {
@@ -232,18 +230,18 @@ namespace SydaRio.DtmManager.Communication
 
 			HartDeviceAddress deviceAddress = this.GetDeviceAddress(protocolId);
 
-			// Bit offsets 8, 16, 32, 40, 48 and 64 are whole bytes 1, 2, 4, 5, 6 and 8 of the
-			// reply.
+			// The command 0 reply: bytes 1, 2, 3, 4 and 6 hold manufacturer, device type, preambles,
+			// HART major revision and software revision, and bytes 9 to 11 the device id.
 			int manufacturerIdCode = (int)HartBusMappingConverters.ExtractUnsignedInteger(commandData, 8, 8);
 			int deviceType = (int)HartBusMappingConverters.ExtractUnsignedInteger(commandData, 16, 8);
-			int deviceId = (int)HartBusMappingConverters.ExtractUnsignedInteger(commandData, 32, 8);
+			int deviceId = (int)HartBusMappingConverters.ExtractUnsignedInteger(commandData, 72, 24);
 
-			int minPreambles = (int)HartBusMappingConverters.ExtractUnsignedInteger(commandData, 40, 8);
-			int hartMajorRevision = (int)HartBusMappingConverters.ExtractUnsignedInteger(commandData, 48, 8);
-			// Byte 7 is shared: its top 5 bits (bit offset 56) hold the software revision and its
-			// low 3 bits (bit offset 61) the hardware revision.
-			int softwareRevision = (int)HartBusMappingConverters.ExtractUnsignedInteger(commandData, 56, 5);
-			int hardwareRevision = (int)HartBusMappingConverters.ExtractUnsignedInteger(commandData, 61, 3);
+			int minPreambles = (int)HartBusMappingConverters.ExtractUnsignedInteger(commandData, 24, 8);
+			int hartMajorRevision = (int)HartBusMappingConverters.ExtractUnsignedInteger(commandData, 32, 8);
+			int softwareRevision = (int)HartBusMappingConverters.ExtractUnsignedInteger(commandData, 48, 8);
+			// Byte 7: its top 5 bits (bit offset 56) hold the hardware revision; the low 3 bits
+			// are the physical signaling code.
+			int hardwareRevision = (int)HartBusMappingConverters.ExtractUnsignedInteger(commandData, 56, 5);
 			int flag = (int)HartBusMappingConverters.ExtractUnsignedInteger(commandData, 64, 8);
 
 			// The physical layer is always reported as FSK; it is not read from the reply.
