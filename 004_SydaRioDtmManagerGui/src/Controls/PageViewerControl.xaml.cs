@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using SydaRio.DtmManager.Gui.ViewModel;
 
 namespace SydaRio.DtmManager.Gui.Controls
