@@ -78,6 +78,8 @@ namespace Fdt.Dtm.CommonComponent.Infrastructure
             SupportedDatasetFormats = new FdtList<Guid?>();
         }
 
+        /// <summary>The device type's id (ActiveDeviceType names it).</summary>
+        [DataMember] public string Id { get; set; }
         /// <summary>The format of the dataset this DTM version writes.</summary>
         [DataMember] public Guid? DatasetFormatId { get; set; }
         /// <summary>Older dataset formats this DTM version can still read.</summary>
@@ -92,6 +94,9 @@ namespace Fdt.Dtm.CommonComponent.Infrastructure
     {
         [DataMember] public string Name { get; set; }
         [DataMember] public string Vendor { get; set; }
+        /// <summary>The manufacturer id and device type code the device reports (HART command 0).</summary>
+        [DataMember] public int ManufacturerId { get; set; }
+        [DataMember] public int DeviceTypeId { get; set; }
     }
 }
 
@@ -118,6 +123,8 @@ namespace Fdt.Dtm.CommonComponent.Contract.Configuration
     public class DtmConfigurationManifest
     {
         [DataMember] public DtmDeviceModelEntry DtmDeviceModel { get; set; }
+        /// <summary>The device types the DTM supports.</summary>
+        [DataMember] public FdtList<DeviceTypeConfiguration> DeviceTypes { get; set; }
     }
 
     /// <summary>Names the assembly that holds the DTM's device model.</summary>

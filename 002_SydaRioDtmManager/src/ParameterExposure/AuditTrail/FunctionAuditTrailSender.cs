@@ -16,6 +16,7 @@ namespace SydaRio.DtmManager.ParameterExposure.AuditTrail
         protected FunctionAuditTrailSender(string name, IDtmComponent dtmComponent, IResourceProvider resourceProvider, ResourceToken descriptionToken, bool isOnlineNotification) : base(dtmComponent, resourceProvider, descriptionToken, isOnlineNotification)
         {
             Name = name;
+            DescriptorToken = descriptionToken;
         }
     }
 }

@@ -20,8 +20,6 @@ namespace SydaRio.DtmManager.ParameterExposure.AuditTrail
         protected override FdtList<AuditTrailNotification> GetAuditTrailNotifications()
         {
             var auditTrailNotifications = new FdtList<AuditTrailNotification>();
-            // DescriptorToken is never set by the constructor, so callers must assign it before
-            // sending.
             FunctionStartNotification functionStartNotification = new FunctionStartNotification(Name)
                 {Descriptor = ResourceProvider.TranslateToken(DescriptorToken)};
             auditTrailNotifications.Add(functionStartNotification);
