@@ -6,7 +6,8 @@ namespace SydaRio.DtmManager.Globalization
 {
     /// <summary>
     /// Translates a token with the translator of its module, else with the default translator
-    /// (the one of <see cref="ResourceToken.DefaultModule"/>). A constant token stands for itself.
+    /// (the one of <see cref="ResourceToken.DefaultModule"/>). A constant token stands for itself; a
+    /// property that holds no token (null) translates to null.
     /// </summary>
     public class ResourceProvider : IResourceProvider
     {
@@ -29,8 +30,8 @@ namespace SydaRio.DtmManager.Globalization
 
         public string TranslateToken(ResourceToken token)
         {
-            if (token.IsConstant)
-                return token.ConstantValue;
+            if (token == null || token.IsConstant)
+                return token?.ConstantValue;
 
             IResourceTranslator translator = GetTranslator(token.Module) ?? GetDefaultTranslator();
             return translator != null ? translator.TranslateString(token.Token) : token.Token;
@@ -38,8 +39,8 @@ namespace SydaRio.DtmManager.Globalization
 
         public string TranslateToken(ResourceToken token, CultureInfo culture)
         {
-            if (token.IsConstant)
-                return token.ConstantValue;
+            if (token == null || token.IsConstant)
+                return token?.ConstantValue;
 
             IResourceTranslator translator = GetTranslator(token.Module) ?? GetDefaultTranslator();
             return translator != null ? translator.TranslateString(token.Token, culture) : token.Token;

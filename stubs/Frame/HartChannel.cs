@@ -29,7 +29,7 @@ namespace Frame
 
         public bool IsConnected => _connection != Guid.Empty;
 
-        public DeviceTypeCheckResult? DeviceTypeCheckResult { get; private set; }
+        public DeviceTypeCheckResult? DeviceTypeCheckResult { get; set; }
 
         public IParentCommunication Communication => this;
 

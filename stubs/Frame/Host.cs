@@ -100,7 +100,7 @@ namespace Frame
 
         // IDtmLogger
         public void LogError(object sender, string message) => Write("error", message);
-        public void LogError(object sender, Exception exception, string message) => Write("error", message + ": " + exception.Message);
+        public void LogError(object sender, Exception exception, string message) => Write("error", message + ": " + exception);
         public void LogInfo(object sender, string message) => Write("info", message);
 
         private void Write(string level, string message)

@@ -47,7 +47,7 @@ namespace Frame
 
         private static readonly Dictionary<byte, int> RequestLengths = new Dictionary<byte, int>
         {
-            { 6, 1 }, { 17, 24 }, { 18, 21 }, { 19, 3 }, { 34, 4 }, { 35, 9 }, { 40, 4 }, { 44, 1 }, { 45, 4 }, { 46, 4 }, { 47, 1 }, { 129, 4 }
+            { 6, 1 }, { 17, 24 }, { 18, 21 }, { 19, 3 }, { 34, 4 }, { 35, 9 }, { 40, 4 }, { 44, 1 }, { 45, 4 }, { 46, 4 }, { 47, 1 }, { 129, 4 }, { 130, 1 }, { 131, 1 }
         };
 
         private byte[] Run(byte command, byte[] data, ref byte responseCode)
@@ -59,7 +59,7 @@ namespace Frame
                     responseCode = TooFewDataBytes;
                     return new byte[0];
                 }
-                if (WriteProtect == 1 && command != 40 && command != 45 && command != 46)
+                if (WriteProtect == 1 && command != 40 && command != 45 && command != 46 && command != 131)
                 {
                     responseCode = InWriteProtectMode;
                     return new byte[0];
@@ -151,6 +151,12 @@ namespace Frame
                     Display1Digits = data[1];
                     Display2Variable = data[2];
                     Display2Digits = data[3];
+                    return Changed(data);
+                case 130:
+                    AlarmCode = data[0];
+                    return Changed(data);
+                case 131:
+                    WriteProtect = data[0];
                     return Changed(data);
                 default:
                     responseCode = NotImplemented;

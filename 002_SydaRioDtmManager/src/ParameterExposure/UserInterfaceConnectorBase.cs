@@ -263,7 +263,8 @@ namespace SydaRio.DtmManager.ParameterExposure
                            typeof(DatasetInitializedEventData),
                            typeof(ConnectionAbortedEventData),
                            typeof (InformUiInitializedRequest),
-                           typeof (InformUiInitializedResponse)
+                           typeof (InformUiInitializedResponse),
+                           typeof (ErrorResponse)
                        };
         }
 

@@ -75,6 +75,6 @@ namespace SydaRio.DtmManager.Parameter.Groups
         AllLevels = 0x08,
         InitialPrimary = UnnamedGroup,
         Primary = OneLevelInside | AllLevels,
-        RecurseChildGroups = OneLevelInside
+        RecurseChildGroups = Galaxy
     }
 }

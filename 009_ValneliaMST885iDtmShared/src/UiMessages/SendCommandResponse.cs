@@ -37,11 +37,13 @@ namespace Valnelia.MST885i.Dtm.Shared.UiMessages
         public byte? ResponseCode { get; set; } = 0;
 
         /// <summary>
-        /// These three properties carry no DataMember, so they are not serialized with the
-        /// response.
+        /// DeviceStatus and CommandResponseData are serialized with the response, since the UI
+        /// pages read them; CommunicationStatus carries no DataMember and stays on the DTM side.
         /// </summary>
         public CommunicationStatusEnum? CommunicationStatus { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
         public DeviceStatusEnum DeviceStatus { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
         public byte[] CommandResponseData { get; set; }
     }
 }

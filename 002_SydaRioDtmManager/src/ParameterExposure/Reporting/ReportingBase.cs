@@ -33,7 +33,7 @@ namespace SydaRio.DtmManager.ParameterExposure.Reporting
         private const int CommunicationProgressPercentage = 50;
 
         /// <summary>
-        /// The property id that marks a parameter as communication-secured
+        /// The property id (PropertyIds.IsInsecure) that marks a value the device has not confirmed
         /// </summary>
         private const ushort CommunicationSecuredPropertyId = 6;
 
@@ -460,21 +460,20 @@ namespace SydaRio.DtmManager.ParameterExposure.Reporting
                 // check.
                 IParameter parameter = workingCopy.ParameterAccess.GetParameter(id);
 
-                // A parameter counts as secured only if it has property 6 and that property is
-                // true; one secured parameter is enough to skip reading for the whole report.
+                // One parameter with property 6 set (insecure) is enough to read the whole report.
                 if (parameter.HasProperty(CommunicationSecuredPropertyId) && parameter.GetProperty<bool>(CommunicationSecuredPropertyId))
                 {
-                    return true;
+                    return false;
                 }
             }
 
-            return false;
+            return true;
         }
 
         private bool ReadingParameterNeeded(IWorkingCopy workingCopy, List<string> parameterIds)
         {
-            // Reading is skipped when any secured parameter is involved or the device is offline;
-            // in both cases the report uses the current working-copy values.
+            // Reading is skipped when all parameters are secure or the device is offline; in both
+            // cases the report uses the current working-copy values.
             if (AreSecureParameters(workingCopy, parameterIds))
             {
                 return false;
