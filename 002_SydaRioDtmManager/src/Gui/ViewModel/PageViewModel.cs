@@ -722,6 +722,14 @@ namespace SydaRio.DtmManager.Gui.ViewModel
 			return fdtList;
 		}
 
+		/// <summary>
+		/// Reads the page's controls from the dataset, the source the base class refreshes from.
+		/// </summary>
+		public virtual void RefreshControlData()
+		{
+			RefreshControlData(DataSource.FromDataSet);
+		}
+
 		public virtual void RefreshControlData(DataSource dataSource)
 		{
 			FdtList<DtmRequestMessage> fdtList = new FdtList<DtmRequestMessage>();

@@ -39,6 +39,11 @@ namespace SydaRio.DtmManager.Gui.ViewModel
         {
         }
 
+        public TextBoxControlViewModel(string id)
+            : this(id, TextBoxType.Text)
+        {
+        }
+
         public TextBoxControlViewModel(string id, TextBoxType type)
             : this(id, string.Empty, type, SynchronizationStrategy.SynchronizeOnEditFinished)
         {

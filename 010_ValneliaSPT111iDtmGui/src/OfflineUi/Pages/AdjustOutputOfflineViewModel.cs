@@ -27,7 +27,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OfflineUi.Pages
 		{
 			// The id strings here must match those the getters look up; a mismatch leaves that
 			// property without its control.
-			ControlData.Add(new TextBoxControlViewModel("PrimaryVariableDamping", TextBoxType.NumericalForced3));
+			ControlData.Add(new TextBoxControlViewModel("PrimaryVariableDamping", TextBoxType.Float));
 			ControlData.Add(new ComboBoxControlViewModel("PrimaryVariableTransferFunctionCode"));
 		}
 
@@ -41,7 +41,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OfflineUi.Pages
 			base.PageControlLoaded();
 			// Runs after the base load so the controls are filled from the stored data each time
 			// the page is shown.
-			RefreshControlData(DataSource.Device);
+			RefreshControlData(DataSource.FromDevice);
 		}
 
 		protected override void HandleDtmSpecificEvent(FdtList<DtmEventMessage> eventMessages)
@@ -54,7 +54,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OfflineUi.Pages
 				// holding several of them reloads the page several times. Other message types are
 				// left to the base handler.
 				if(eventMessage is OfflineDataUpdateMessage)
-					RefreshControlData(DataSource.Device);
+					RefreshControlData(DataSource.FromDevice);
 			}
 		}
 	}

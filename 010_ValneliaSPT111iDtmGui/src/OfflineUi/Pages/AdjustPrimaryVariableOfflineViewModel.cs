@@ -32,7 +32,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OfflineUi.Pages
 		public override void PageControlLoaded()
 		{
 			base.PageControlLoaded();
-			RefreshControlData(DataSource.Device);
+			RefreshControlData(DataSource.FromDevice);
 		}
 
 		protected override void HandleDtmSpecificEvent(FdtList<DtmEventMessage> eventMessages)
@@ -44,7 +44,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OfflineUi.Pages
 				// One reload per matching message; the base handler has already seen the whole
 				// batch.
 				if(eventMessage is OfflineDataUpdateMessage)
-					RefreshControlData(DataSource.Device);
+					RefreshControlData(DataSource.FromDevice);
 			}
 		}
 	}

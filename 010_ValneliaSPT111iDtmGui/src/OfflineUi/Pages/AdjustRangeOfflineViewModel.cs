@@ -29,8 +29,8 @@ namespace Valnelia.SPT111i.Dtm.Gui.OfflineUi.Pages
 		{
 			// Upper and lower range use the same numeric box type; their ids differ from the
 			// property names, so the getters must use these exact strings.
-			ControlData.Add(new TextBoxControlViewModel("PrimaryVariableUpperRange", TextBoxType.NumericalForced3));
-			ControlData.Add(new TextBoxControlViewModel("PrimaryVariableLowerRange", TextBoxType.NumericalForced3));
+			ControlData.Add(new TextBoxControlViewModel("PrimaryVariableUpperRange", TextBoxType.Float));
+			ControlData.Add(new TextBoxControlViewModel("PrimaryVariableLowerRange", TextBoxType.Float));
 			ControlData.Add(new ComboBoxControlViewModel("RangeUnitsCode"));
 		}
 
@@ -42,7 +42,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OfflineUi.Pages
 		public override void PageControlLoaded()
 		{
 			base.PageControlLoaded();
-			RefreshControlData(DataSource.Device);
+			RefreshControlData(DataSource.FromDevice);
 		}
 
 		protected override void HandleDtmSpecificEvent(FdtList<DtmEventMessage> eventMessages)
@@ -52,7 +52,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OfflineUi.Pages
 			foreach (DtmEventMessage eventMessage in eventMessages)
 			{
 				if(eventMessage is OfflineDataUpdateMessage)
-					RefreshControlData(DataSource.Device);
+					RefreshControlData(DataSource.FromDevice);
 			}
 		}
 

@@ -33,12 +33,12 @@ namespace Valnelia.SPT111i.Dtm.Gui.OfflineUi.Pages
 
 		protected override void CreateControlData()
 		{
-			ControlData.Add(new TextBoxControlViewModel("Descriptor", TextBoxType.TextForced));
-			ControlData.Add(new TextBoxControlViewModel("DeviceMessage", TextBoxType.TextForced));
+			ControlData.Add(new TextBoxControlViewModel("Descriptor", TextBoxType.Text));
+			ControlData.Add(new TextBoxControlViewModel("DeviceMessage", TextBoxType.Text));
 			// FinalAssemblyNumber looks up the id "AssemblyNumber", not its own name; keep both
 			// strings in step when renaming.
-			ControlData.Add(new TextBoxControlViewModel("AssemblyNumber", TextBoxType.NumericalBaseDec));
-			ControlData.Add(new TextBoxControlViewModel("Date", TextBoxType.Date));
+			ControlData.Add(new TextBoxControlViewModel("AssemblyNumber", TextBoxType.UInt32));
+			ControlData.Add(new TextBoxControlViewModel("Date", TextBoxType.DateTime));
 		}
 
 		protected override void CustomInitialize()
@@ -49,7 +49,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OfflineUi.Pages
 		public override void PageControlLoaded()
 		{
 			base.PageControlLoaded();
-			RefreshControlData(DataSource.Device);
+			RefreshControlData(DataSource.FromDevice);
 		}
 
 		protected override void HandleDtmSpecificEvent(FdtList<DtmEventMessage> eventMessages)
@@ -61,7 +61,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OfflineUi.Pages
 				// Every OfflineDataUpdateMessage in the batch triggers a full reload of all four
 				// fields.
 				if (eventMessage is OfflineDataUpdateMessage)
-					RefreshControlData(DataSource.Device);
+					RefreshControlData(DataSource.FromDevice);
 			}
 		}
 	}

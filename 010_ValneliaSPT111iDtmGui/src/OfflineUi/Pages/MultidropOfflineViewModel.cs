@@ -31,7 +31,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OfflineUi.Pages
 		public override void PageControlLoaded()
 		{
 			base.PageControlLoaded();
-			RefreshControlData(DataSource.Device);
+			RefreshControlData(DataSource.FromDevice);
 		}
 
 		protected override void HandleDtmSpecificEvent(FdtList<DtmEventMessage> eventMessages)
@@ -42,7 +42,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OfflineUi.Pages
 			{
 				// Reloads once per matching message in the batch.
 				if (eventMessage is OfflineDataUpdateMessage)
-					RefreshControlData(DataSource.Device);
+					RefreshControlData(DataSource.FromDevice);
 			}
 		}
 	}

@@ -17,7 +17,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
         {
             // These ids must match the property getters below, since GetControlById finds controls
             // by this string.
-            ControlData.Add(new TextBoxControlViewModel("PrimaryVariableDamping", TextBoxType.Number));
+            ControlData.Add(new TextBoxControlViewModel("PrimaryVariableDamping", TextBoxType.Float));
             ControlData.Add(new ComboBoxControlViewModel("PrimaryVariableTransferFunctionCode"));
             ControlData.Add(new ComboBoxControlViewModel("PrimaryVariableAlarmCode"));
         }
@@ -54,7 +54,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
                 {
                     // Reads from the cache rather than the device, so an offline change shows
                     // without a device round trip.
-                    RefreshControlData(DataSource.DeviceCache);
+                    RefreshControlData(DataSource.FromDataSet);
                 }
             }
         }

@@ -3,8 +3,8 @@ using Fdt.Dtm;
 using SydaRio.DtmManager.DtmUiMessages;
 using SydaRio.DtmManager.Gui.ViewModel;
 using SydaRio.DtmManager.ParameterExposure;
-using Valnelia.SPT111i.Dtm.Shared.Constants.Codes;
-using Valnelia.SPT111i.Dtm.Shared.UiMessages;
+using Valnelia.MST885i.Dtm.Shared.Codes;
+using Valnelia.MST885i.Dtm.Shared.UiMessages;
 
 namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
 {
@@ -16,8 +16,8 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
 
         protected override void CreateControlData()
         {
-            ControlData.Add(new TextBoxControlViewModel("PrimaryVariableUpperRange", TextBoxType.Number));
-            ControlData.Add(new TextBoxControlViewModel("PrimaryVariableLowerRange", TextBoxType.Number));
+            ControlData.Add(new TextBoxControlViewModel("PrimaryVariableUpperRange", TextBoxType.Float));
+            ControlData.Add(new TextBoxControlViewModel("PrimaryVariableLowerRange", TextBoxType.Float));
             ControlData.Add( new ComboBoxControlViewModel("RangeUnitsCode"));
         }
 
@@ -48,7 +48,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
             {
                 if (dtmEvent is OfflineDataUpdateMessage)
                 {
-                    RefreshControlData(DataSource.DeviceCache);
+                    RefreshControlData(DataSource.FromDataSet);
                 }
             }
         }
@@ -74,7 +74,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
             SendRequestMessages(new FdtList<DtmRequestMessage> { new SendCommandRequest(GetInvokeId(), ShortAddressCommandCodes.SetUpperRangeValue) });
             // The read is queued right after the command, and this method does not wait for the
             // command's reply.
-            RefreshControlData(DataSource.Device);
+            RefreshControlData(DataSource.FromDevice);
         }
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
         public void SetLowerRangeValue()
         {
             SendRequestMessages(new FdtList<DtmRequestMessage> { new SendCommandRequest(GetInvokeId(), ShortAddressCommandCodes.SetLowerRangeValue) });
-            RefreshControlData(DataSource.Device);
+            RefreshControlData(DataSource.FromDevice);
         }
     }
 }

@@ -16,9 +16,9 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
             ControlData.Add(new TextBoxControlViewModel("Descriptor"));
             ControlData.Add(new TextBoxControlViewModel("DeviceMessage"));
             // Typed as an unsigned number so the text box takes only non-negative whole numbers.
-            ControlData.Add(new TextBoxControlViewModel("AssemblyNumber", TextBoxType.UnsignedNumber));
+            ControlData.Add(new TextBoxControlViewModel("AssemblyNumber", TextBoxType.UInt32));
             // Typed as a date so the text box parses date input rather than free text.
-            ControlData.Add(new TextBoxControlViewModel("Date", TextBoxType.Date));
+            ControlData.Add(new TextBoxControlViewModel("Date", TextBoxType.DateTime));
         }
 
         protected override void CustomInitialize()
@@ -58,7 +58,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
             {
                 if (dtmEvent is OfflineDataUpdateMessage)
                 {
-                    RefreshControlData(DataSource.DeviceCache);
+                    RefreshControlData(DataSource.FromDataSet);
                 }
             }
         }

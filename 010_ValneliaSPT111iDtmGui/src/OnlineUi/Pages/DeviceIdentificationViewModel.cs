@@ -32,14 +32,14 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
 
         protected override void CreateControlData()
         {
-            // Revision and preamble values are shown as byte arrays, not numbers, so they appear
-            // as raw bytes.
-            ControlData.Add(new TextBoxControlViewModel("MinNumberPreambles", TextBoxType.ByteArray));
-            ControlData.Add(new TextBoxControlViewModel("DeviceHartRevision", TextBoxType.ByteArray));
-            ControlData.Add(new TextBoxControlViewModel("DeviceRevision", TextBoxType.ByteArray));
-            ControlData.Add(new TextBoxControlViewModel("DeviceSoftwareRevision", TextBoxType.ByteArray));
+            // Revision and preamble values are single bytes in the online dataset, so they are shown
+            // as byte numbers.
+            ControlData.Add(new TextBoxControlViewModel("MinNumberPreambles", TextBoxType.Byte));
+            ControlData.Add(new TextBoxControlViewModel("DeviceHartRevision", TextBoxType.Byte));
+            ControlData.Add(new TextBoxControlViewModel("DeviceRevision", TextBoxType.Byte));
+            ControlData.Add(new TextBoxControlViewModel("DeviceSoftwareRevision", TextBoxType.Byte));
             // The device id is the only field here typed as an unsigned number.
-            ControlData.Add(new TextBoxControlViewModel("DeviceId", TextBoxType.UnsignedNumber));
+            ControlData.Add(new TextBoxControlViewModel("DeviceId", TextBoxType.UInt32));
         }
 
         #region McpControlViewModels
@@ -66,7 +66,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
             {
                 if (dtmEvent is OfflineDataUpdateMessage)
                 {
-                    RefreshControlData(DataSource.DeviceCache);
+                    RefreshControlData(DataSource.FromDataSet);
                 }
             }
         }

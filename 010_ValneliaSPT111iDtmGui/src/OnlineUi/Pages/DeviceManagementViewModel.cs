@@ -3,8 +3,8 @@ using Fdt.Dtm;
 using SydaRio.DtmManager.DtmUiMessages;
 using SydaRio.DtmManager.Gui.ViewModel;
 using SydaRio.DtmManager.ParameterExposure;
-using Valnelia.SPT111i.Dtm.Shared.Constants.Codes;
-using Valnelia.SPT111i.Dtm.Shared.UiMessages;
+using Valnelia.MST885i.Dtm.Shared.Codes;
+using Valnelia.MST885i.Dtm.Shared.UiMessages;
 
 namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
 {
@@ -46,7 +46,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
             {
                 if (dtmEvent is OfflineDataUpdateMessage)
                 {
-                    RefreshControlData(DataSource.DeviceCache);
+                    RefreshControlData(DataSource.FromDataSet);
                 }
             }
         }

@@ -4,9 +4,9 @@ using SydaRio.DtmManager.DtmUiMessages;
 using SydaRio.DtmManager.Globalization;
 using SydaRio.DtmManager.Gui.ViewModel;
 using SydaRio.DtmManager.ParameterExposure;
-using Valnelia.SPT111i.Dtm.Shared;
-using Valnelia.SPT111i.Dtm.Shared.HartObjects;
-using Valnelia.SPT111i.Dtm.Shared.UiMessages;
+using Valnelia.MST885i.Dtm.Shared;
+using Valnelia.MST885i.Dtm.Shared.HartObjects;
+using Valnelia.MST885i.Dtm.Shared.UiMessages;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -78,7 +78,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
 			{
 				if (eventMessage is OfflineDataUpdateMessage)
 				{
-					base.RefreshControlData(DataSource.OfflineData);
+					base.RefreshControlData(DataSource.FromDataSet);
 				}
 			}
 		}

@@ -37,7 +37,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
             MonitorPVandCurrentTimer.Enabled = false;
 
             //Register for the elapsed event
-            MonitorPVandCurrentTimer.Elapsed += (o, e) => RefreshControlData(DataSource.Device);
+            MonitorPVandCurrentTimer.Elapsed += (o, e) => RefreshControlData(DataSource.FromDevice);
         }
 
         public override void PageControlLoaded()
@@ -63,9 +63,9 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
 		{
 			// These ids must match the strings used by the property getters below.
 			this.ControlData.Add(new ComboBoxControlViewModel("PrimaryVariableUnitsCodeDynamic"));
-			this.ControlData.Add(new TextBoxControlViewModel("PrimaryVariableDynamic", TextBoxType.FreeText));
-			this.ControlData.Add(new TextBoxControlViewModel("PrimaryVariableLoopCurrentDynamic", TextBoxType.FreeText));
-			this.ControlData.Add(new TextBoxControlViewModel("PrimaryVariablePercentOfRange", TextBoxType.FreeText));
+			this.ControlData.Add(new TextBoxControlViewModel("PrimaryVariableDynamic", TextBoxType.Float));
+			this.ControlData.Add(new TextBoxControlViewModel("PrimaryVariableLoopCurrentDynamic", TextBoxType.Float));
+			this.ControlData.Add(new TextBoxControlViewModel("PrimaryVariablePercentOfRange", TextBoxType.Float));
         }
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
 			{
 				if (eventMessage is OfflineDataUpdateMessage)
 				{
-					base.RefreshControlData(DataSource.OfflineData);
+					base.RefreshControlData(DataSource.FromDataSet);
 				}
 			}
 		}

@@ -31,7 +31,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
 			base.PageControlLoaded(); //call to framework package
             // Reads from the device on every load, so the shown address is current rather than
             // cached.
-            RefreshControlData(DataSource.Device);  //Read polling address already on load
+            RefreshControlData(DataSource.FromDevice);  //Read polling address already on load
 		}
 
         public ComboBoxControlViewModel PollingAddress
@@ -52,7 +52,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
 			{
 				if (eventMessage is OfflineDataUpdateMessage)
 				{
-					base.RefreshControlData(DataSource.OfflineData);
+					base.RefreshControlData(DataSource.FromDataSet);
 				}
 			}
 		}

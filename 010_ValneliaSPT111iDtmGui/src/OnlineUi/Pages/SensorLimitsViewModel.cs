@@ -23,7 +23,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
 			base.PageControlLoaded(); //call to framework package
             // Reads from the device each time the page loads so the limits reflect the connected
             // device.
-            RefreshControlData(DataSource.Device); //Read Sensor Limits already on load
+            RefreshControlData(DataSource.FromDevice); //Read Sensor Limits already on load
 		}
 
 		/// <summary>
@@ -33,9 +33,9 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
 		{
             // Each id must match the string used by its property getter below.
             this.ControlData.Add(new ComboBoxControlViewModel("TransducerUnitsCode"));
-			this.ControlData.Add(new TextBoxControlViewModel("TransducerUpperLimit", TextBoxType.FreeText));
-			this.ControlData.Add(new TextBoxControlViewModel("TransducerLowerLimit", TextBoxType.FreeText));
-			this.ControlData.Add(new TextBoxControlViewModel("TransducerMinimumSpan", TextBoxType.FreeText));
+			this.ControlData.Add(new TextBoxControlViewModel("TransducerUpperLimit", TextBoxType.Float));
+			this.ControlData.Add(new TextBoxControlViewModel("TransducerLowerLimit", TextBoxType.Float));
+			this.ControlData.Add(new TextBoxControlViewModel("TransducerMinimumSpan", TextBoxType.Float));
 			this.ControlData.Add(new TextBoxControlViewModel("TransducerSerialNumber", TextBoxType.Integer));
 		}
 
@@ -77,7 +77,7 @@ namespace Valnelia.SPT111i.Dtm.Gui.OnlineUi.Pages
 			{
 				if (eventMessage is OfflineDataUpdateMessage)
 				{
-					base.RefreshControlData(DataSource.OfflineData);
+					base.RefreshControlData(DataSource.FromDataSet);
 				}
 			}
 		}
