@@ -13,9 +13,9 @@ namespace Frame
         public const byte Success = 0, InvalidSelection = 2, TooFewDataBytes = 5, InWriteProtectMode = 7, NotImplemented = 64;
         private const byte ConfigurationChanged = 0x40, LoopCurrentFixed = 0x08;
 
-        public byte ManufacturerId = 0x60, DeviceType = 0x85, Preambles = 5, HartRevision = 5, DeviceRevision = 1, SoftwareRevision = 3;
+        public byte ManufacturerId = 0x60, DeviceType = 0x85, Preambles = 5, HartRevision = 7, DeviceRevision = 1, SoftwareRevision = 3;
         public uint DeviceId = 0x0A1B2C, FinalAssemblyNumber = 4711, TransducerSerialNumber = 8850;
-        public byte PollingAddress, PvUnit = 32, TransducerUnit = 32, AlarmCode, TransferFunction, RangeUnit = 32, WriteProtect;
+        public byte PollingAddress, LoopCurrentMode = 1, PvUnit = 32, TransducerUnit = 32, AlarmCode, TransferFunction, RangeUnit = 32, WriteProtect;
         public byte Display1Variable, Display1Digits = 1, Display2Variable = 1, Display2Digits = 2;
         public string Tag = "MST885I", Descriptor = "TEMPERATURE", Message = "SIMULATED MST885I";
         public DateTime Date = new DateTime(2020, 5, 17);
@@ -23,6 +23,7 @@ namespace Frame
         public float? FixedCurrent;
         public float TrimZero = 4, TrimGain = 20;
         public byte Status;
+        public ushort ConfigurationChangeCounter;
 
         /// <summary>Every command the device was sent, in order.</summary>
         public readonly List<byte> Received = new List<byte>();
@@ -69,7 +70,11 @@ namespace Frame
             switch (command)
             {
                 case 0:
-                    return Bytes(254, ManufacturerId, DeviceType, Preambles, HartRevision, DeviceRevision, SoftwareRevision, 0x08, 0, U24(DeviceId));
+                    // HART 7 layout: after the device id come the response preambles, the number of device variables,
+                    // the configuration change counter, the extended device status, the manufacturer identification
+                    // code, the private label distributor code and the device profile.
+                    return Bytes(254, ManufacturerId, DeviceType, Preambles, HartRevision, DeviceRevision, SoftwareRevision, 0x08, 0, U24(DeviceId),
+                        Preambles, 1, U16(ConfigurationChangeCounter), 0, U16(ManufacturerId), U16(ManufacturerId), 1);
                 case 1:
                     return Bytes(PvUnit, F(Pv));
                 case 2:
@@ -78,7 +83,11 @@ namespace Frame
                     return Bytes(F(LoopCurrent), PvUnit, F(Pv));
                 case 6:
                     PollingAddress = data[0];
+                    if (data.Length > 1)
+                        LoopCurrentMode = data[1];
                     return Changed(data);
+                case 7:
+                    return Bytes(PollingAddress, LoopCurrentMode);
                 case 12:
                     return Packed(Message, 32);
                 case 13:
@@ -167,6 +176,7 @@ namespace Frame
         private byte[] Changed(byte[] data)
         {
             Status |= ConfigurationChanged;
+            ConfigurationChangeCounter++;
             return data;
         }
 
@@ -182,6 +192,8 @@ namespace Frame
             }
             return bytes.ToArray();
         }
+
+        private static byte[] U16(uint value) => new[] { (byte)(value >> 8), (byte)value };
 
         private static byte[] U24(uint value) => new[] { (byte)(value >> 16), (byte)(value >> 8), (byte)value };
 

@@ -103,6 +103,8 @@ namespace Dtm.Tests.Jobs
         {
             FrameHost host = StartOnline();
             var ui = new UiSession(host.DeviceModel, UiSession.OnlineFunction);
+            var ids = ((SydaRio.DtmManager.FdtIntegration.DeviceModelBase)host.DeviceModel).OnlineDataset.ParameterAccess.AllParameters.Select(p => p.Id);
+            Assert.All(ui.Get(ui.ReadSource, ids), read => Assert.True(read.Value.Available != false, read.Key + ": " + read.Value.SemanticError));
             Assert.Equal("MST885I", Value(ui, "DeviceTag"));
             Assert.Equal(21.5f, Value(ui, "PrimaryVariable"));
 
