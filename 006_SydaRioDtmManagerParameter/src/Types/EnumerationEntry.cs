@@ -27,10 +27,10 @@ namespace SydaRio.DtmManager.Parameter.Types
 		#region Properties (3)
 
 		/// <summary>
-		/// Gets the caption.
+		/// Gets or sets the caption.
 		/// </summary>
 		/// <value>The caption.</value>
-		public ResourceToken Caption { get; private set; }
+		public ResourceToken Caption { get; set; }
 
 		/// <summary>
 		/// Gets the value.

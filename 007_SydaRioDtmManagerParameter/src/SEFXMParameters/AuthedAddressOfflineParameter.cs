@@ -133,7 +133,7 @@ namespace SydaRio.DtmManager.Parameter.SEFXMParameters
 
         #region IBaseProperties related
         /// <summary>
-        /// Base property ids (1, 4, 5, 9, 11, 20, 21) are shared with the base interface and sit
+        /// Base property ids (1, 4, 5, 9, 11, 20, 21, 29) are shared with the base interface and sit
         /// below the address ids, so they must not collide with 70 to 76.
         /// </summary>
         public ResourceToken Label
@@ -176,6 +176,12 @@ namespace SydaRio.DtmManager.Parameter.SEFXMParameters
         {
             get { return this.GetInternalValue<bool>(20); }
             set { this.SetInternalValue<bool>(20, value); }
+        }
+
+        public bool Active
+        {
+            get { return this.GetInternalValue<bool>(29); }
+            set { this.SetInternalValue<bool>(29, value); }
         }
 
         #endregion

@@ -28,7 +28,7 @@ namespace SydaRio.DtmManager.Parameter.Types
         /// The setter copies the given sequence into a read-only list, so later changes to the
         /// caller's collection do not reach the parameter. A null value throws.
         /// </summary>
-        public IEnumerable<EnumerationEntry> Entries
+        public virtual IEnumerable<EnumerationEntry> Entries
         {
             get
             {
