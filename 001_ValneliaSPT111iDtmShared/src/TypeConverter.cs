@@ -197,17 +197,17 @@ namespace Valnelia.SPT111i.Dtm.Shared
                 return returnArray;
             }
             Encoding latin1 = Encoding.GetEncoding("ISO-8859-1");
-            Encoding oldEnc = Encoding.UTF8;
 
             // we don't refer to msg.Length here since the string may contain unicode characters
             // which would then result in a failed conversion - however all necessary information
             // should be contained in the first 32 bytes since the max length is 32 bytes
-            int toCopy = msg.Length > 32 ? 32 : msg.Length;
-            // This copies up to msg.Length UTF-8 bytes, so a multibyte character can be split at
-            // the cut, and any byte past the copy count stays zero.
-            Array.Copy(oldEnc.GetBytes(msg), 0, returnArray, 0, toCopy);
-            // and now convert to latin1
-            return Encoding.Convert(oldEnc, latin1, returnArray);
+            byte[] latinBytes = latin1.GetBytes(msg);
+            int toCopy = latinBytes.Length > 32 ? 32 : latinBytes.Length;
+            // This copies up to 32 Latin-1 bytes, one per character, and any byte past the copy
+            // count stays zero.
+            Array.Copy(latinBytes, 0, returnArray, 0, toCopy);
+            // the bytes are already latin1
+            return returnArray;
         }
 
         /// <summary>
