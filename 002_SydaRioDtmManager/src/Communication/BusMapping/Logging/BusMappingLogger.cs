@@ -657,13 +657,14 @@ namespace SydaRio.DtmManager.Communication.BusMapping.Logging
 
                 // Rotation and pruning run before each write. Any failure drops only this message,
                 // and the loop goes on with the next.
+                StreamLocker streamLocker = _streamLocker;
                 try
                 {
                     ControlLogFileSize();
 
                     ControlLogFileQuantity();
 
-                    Stream fileStream = _streamLocker.AcquireLock();
+                    Stream fileStream = streamLocker.AcquireLock();
                     logMessage.Log(fileStream);
                 }
                 catch (Exception)
@@ -672,7 +673,10 @@ namespace SydaRio.DtmManager.Communication.BusMapping.Logging
                 }
                 finally
                 {
-                    _streamLocker.ReleaseLock();
+                    if (streamLocker != null)
+                    {
+                        streamLocker.ReleaseLock();
+                    }
                 }
             }
         }
