@@ -97,12 +97,12 @@ namespace SydaRio.DtmManager.Communication
         /// </summary>
         internal void DisconnectAsyncCallback(IAsyncResult ar, AsyncCallback originAsyncCallback)
         {
-            // The cast is to the connect operation type; when it yields null, no entry is removed.
-            var manualDtmOperation = ar as ManualDtmOperation<ConnectResponse>;
+            // The cast is to the disconnect operation type; when it yields null, no entry is removed.
+            var manualDtmOperation = ar as ManualDtmOperation<DisconnectResponse>;
             if (manualDtmOperation != null && manualDtmOperation.Status == DtmOperationStatus.Succeeded)
             {
-                var connectResult = manualDtmOperation.GetResult();
-                var communicationReference = connectResult.CommunicationReference;
+                var disconnectResult = manualDtmOperation.GetResult();
+                var communicationReference = disconnectResult.CommunicationReference;
                 RemoveAbortCallback(communicationReference);
             }
 
