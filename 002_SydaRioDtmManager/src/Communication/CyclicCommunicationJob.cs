@@ -99,8 +99,17 @@ namespace SydaRio.DtmManager.Communication
             }
             // The next cycle starts Interval milliseconds after this one completed, not after it
             // started.
-            if(_timer != null)
-                _timer.Change(Interval, Timeout.Infinite);
+            var timer = _timer;
+            if(timer != null)
+            {
+                try
+                {
+                    timer.Change(Interval, Timeout.Infinite);
+                }
+                catch (ObjectDisposedException)
+                {
+                }
+            }
         }
     }
 }
