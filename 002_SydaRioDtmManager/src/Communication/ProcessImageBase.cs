@@ -408,7 +408,7 @@ namespace SydaRio.DtmManager.Communication
         /// <returns>The first section, which contains the specified io signal id.</returns>
         private ProcessImageSection GetProcessImageSection(string ioSignalId, out string masterId, out DeviceProcessImageGroup deviceProcessImageGroup)
         {
-            foreach (var pair in _processImageInfos)
+            foreach (var pair in ProcessImageInfos)
             {
                 foreach (var processItem in pair.Value.ProcessImageItems)
                 {
