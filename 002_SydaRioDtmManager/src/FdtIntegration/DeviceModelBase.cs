@@ -1016,9 +1016,17 @@ namespace SydaRio.DtmManager.FdtIntegration
 		/// </param>
 		private void SaveAllParametersInGroup(IParameterGroup parameterGroup)
 		{
-			// Unlike loading, saving has no loaded/visited check, so overlapping groups are
-			// rewritten on every call. Groups that overlap each other in a cycle would recurse
-			// without end.
+			// Unlike loading, saving has no loaded check, so overlapping groups are rewritten on
+			// every call. Group ids already saved in this call are skipped, which ends cycles.
+			SaveAllParametersInGroup(parameterGroup, new HashSet<string>());
+		}
+
+		private void SaveAllParametersInGroup(IParameterGroup parameterGroup, HashSet<string> savedGroupIds)
+		{
+			if (!savedGroupIds.Add(parameterGroup.Id))
+			{
+				return;
+			}
 			SaveParameterGroup(parameterGroup);
 			var overlappedPrimaryParameterGroupIds = parameterGroup.GetOverlappedPrimaryParameterGroups();
 			foreach (var overlappedPrimaryParameterGroupId in overlappedPrimaryParameterGroupIds)
@@ -1026,7 +1034,7 @@ namespace SydaRio.DtmManager.FdtIntegration
 				var overlappedPrimaryParameterGroup = GetOfflineParameterGroup(overlappedPrimaryParameterGroupId);
 				if (overlappedPrimaryParameterGroup != null)
 				{
-					SaveAllParametersInGroup(overlappedPrimaryParameterGroup);
+					SaveAllParametersInGroup(overlappedPrimaryParameterGroup, savedGroupIds);
 				}
 			}
 		}
