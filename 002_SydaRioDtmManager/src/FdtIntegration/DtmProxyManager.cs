@@ -122,7 +122,20 @@ namespace SydaRio.DtmManager.FdtIntegration
 
       var topology = _deviceModel.DtmComponent.FrameApplication.Topology;
       // This blocking call runs outside the lock, so other callers are not held up.
-      var proxy = topology.EndGetDtm(topology.BeginGetDtm(dtmId, null, null));
+      IDtmProxy proxy;
+      try
+      {
+        proxy = topology.EndGetDtm(topology.BeginGetDtm(dtmId, null, null));
+      }
+      catch
+      {
+        lock (_lockObj)
+        {
+          _gettingProxyThroughFrame.Remove(dtmId);
+        }
+
+        throw;
+      }
 
       lock (_lockObj)
       {
@@ -226,7 +239,7 @@ namespace SydaRio.DtmManager.FdtIntegration
                 var waitingTime = 0;
 
                 // Polls every 100 ms until the other fetch clears its flag.
-                while (_gettingProxyThroughFrame.ContainsKey(dtmId) && _gettingProxyThroughFrame[dtmId])
+                while (IsGettingProxyThroughFrame(dtmId))
                 {
                   Thread.Sleep(100);
                   waitingTime += 100;
@@ -295,7 +308,20 @@ namespace SydaRio.DtmManager.FdtIntegration
         }
 
         // The container created below starts at a count of 1 for this caller.
-        var proxy = _deviceModel.DtmComponent.FrameApplication.Topology.EndGetDtm(asyncResult);
+        IDtmProxy proxy;
+        try
+        {
+          proxy = _deviceModel.DtmComponent.FrameApplication.Topology.EndGetDtm(asyncResult);
+        }
+        catch
+        {
+          lock (_lockObj)
+          {
+            _gettingProxyThroughFrame[dtmId] = false;
+          }
+
+          throw;
+        }
 
         lock (_lockObj)
         {
@@ -346,6 +372,15 @@ namespace SydaRio.DtmManager.FdtIntegration
         }
 
         _proxies[dtmId].IncreaseReferenceCount();
+      }
+    }
+
+    private bool IsGettingProxyThroughFrame(Guid dtmId)
+    {
+      lock (_lockObj)
+      {
+        bool getting;
+        return _gettingProxyThroughFrame.TryGetValue(dtmId, out getting) && getting;
       }
     }
 
