@@ -481,11 +481,7 @@ namespace SydaRio.DtmManager.Gui.ViewModel
             public const string DeviceName = "DeviceName";
             public const string DtmSpecificLine1 = "DtmSpecificLine1";
             public const string DtmSpecificLine2 = "DtmSpecificLine2";
-            /// <summary>
-            /// The string value differs from the property name. Bindings and change listeners have
-            /// to use this constant rather than nameof-style text.
-            /// </summary>
-            public const string IdentificationAreaVisibility = "IdentificationAreaIdentificationAreaVisibility";
+            public const string IdentificationAreaVisibility = "IdentificationAreaVisibility";
         }
     }
 }
