@@ -39,7 +39,7 @@ namespace SydaRio.DtmManager.Gui.ViewModel
             public const String DtmSpecificLine1 = "DtmSpecificLine1";
             public const String DtmSpecificLine2 = "DtmSpecificLine2";
             public const String IsEnabled = "IsEnabled";
-            public const String IdentificationAreaVisibility = "IdentificationAreaIdentificationAreaVisibility";
+            public const String IdentificationAreaVisibility = "IdentificationAreaVisibility";
         }
 
         #endregion
