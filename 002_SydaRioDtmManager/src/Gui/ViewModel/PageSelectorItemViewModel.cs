@@ -306,6 +306,7 @@ namespace SydaRio.DtmManager.Gui.ViewModel
                     }
                 }
 
+                UpdateParameterSummaryState();
             }
 
 
