@@ -146,7 +146,7 @@ namespace SydaRio.DtmManager.Gui.ViewModel
                         {
                             newValue = PositiveInfinityString;
                         }
-                        else if (!string.IsNullOrEmpty(Value))
+                        else if (!string.IsNullOrEmpty(Value) && Value != NanString && Value != NegativeInfinityString && Value != PositiveInfinityString)
                         {
                             // The current text was formatted with the culture of the last update,
                             // so it is parsed with that culture.
@@ -184,7 +184,7 @@ namespace SydaRio.DtmManager.Gui.ViewModel
                         {
                             newValue = PositiveInfinityString;
                         }
-                        else if (!string.IsNullOrEmpty(Value))
+                        else if (!string.IsNullOrEmpty(Value) && Value != NanString && Value != NegativeInfinityString && Value != PositiveInfinityString)
                         {
                             var usedCulture = LastUpdateUsedCulture ?? CurrentCulture;
                             var convertedValue = Convert.ToSingle(Value, usedCulture);
