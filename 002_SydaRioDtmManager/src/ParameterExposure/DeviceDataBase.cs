@@ -246,7 +246,7 @@ namespace SydaRio.DtmManager.ParameterExposure
                 // Transaction ends when we finish writing parameters.
                 if (lockResult.IsLocked)
                 {
-                    DeviceModel.DtmDataset.CloseTransaction(false);
+                    DeviceModel.DtmDataset.CloseTransaction(true);
                 }
 
                 operation.SetResult(responseInfos);
