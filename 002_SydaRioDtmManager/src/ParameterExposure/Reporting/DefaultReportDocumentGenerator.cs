@@ -407,8 +407,8 @@ namespace SydaRio.DtmManager.ParameterExposure.Reporting
             StringBuilder propertyElements = new StringBuilder(1000);
             foreach (var item in properties)
             {
-                var element = string.Format(TableRowElementFormat, _parameterPropertyMapper.GetPropertyValue(
-                    parameter, item.Key));
+                var element = string.Format(TableRowElementFormat, System.Net.WebUtility.HtmlEncode(
+                    _parameterPropertyMapper.GetPropertyValue(parameter, item.Key)));
                 propertyElements.AppendLine(element);
             }
 
