@@ -348,7 +348,7 @@ namespace SydaRio.DtmManager.ParameterExposure.Reporting
 
             try
             {
-                progress(new ProgressInfo(0), asyncState);
+                progress?.Invoke(new ProgressInfo(0), asyncState);
 
                 IReportDocumentGenerator reportDocumentGenerator = GetReportDocumentGenerator(reportId);
                 ExecutableReportInfo executableReportInfo = GetExecutableReportInfo(reportId);
