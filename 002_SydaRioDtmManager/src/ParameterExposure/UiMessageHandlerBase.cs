@@ -366,6 +366,11 @@ namespace SydaRio.DtmManager.ParameterExposure
                     catch (Exception ex)
                     {
                         _deviceModel.DtmComponent.Logger.LogError(this, ex, "Failed to run pending UI request handling operations.");
+                        var errorResponse = new ErrorResponse();
+                        errorResponse.ErrorDescription = ex.Message;
+                        var errorResponses = new FdtList<DtmResponseMessage>();
+                        errorResponses.Add(errorResponse);
+                        uiRequestsHandlingOperation.DtmOperation.SetResult(errorResponses);
                     }
                     finally
                     {
