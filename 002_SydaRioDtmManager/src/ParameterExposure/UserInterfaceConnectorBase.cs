@@ -199,7 +199,7 @@ namespace SydaRio.DtmManager.ParameterExposure
             lock (_messageHandlerLock)
             {
                 // This is the live value collection, not a copy, so the polling below sees
-                // handlers added or removed later, outside the lock.
+                // handlers added or removed later; each poll reads it under the lock.
                 messageHandlers = _messageHandlers.Values;
             }
 
@@ -208,7 +208,14 @@ namespace SydaRio.DtmManager.ParameterExposure
             
             while (true)
             {
-                if (messageHandlers.All(item => item.UiInitialized))
+                bool allInitialized;
+
+                lock (_messageHandlerLock)
+                {
+                    allInitialized = messageHandlers.All(item => item.UiInitialized);
+                }
+
+                if (allInitialized)
                 {
                     _deviceModel.DtmComponent.Functions.SendUiFunctionEvent(new DatasetInitializedEventData());
                     break;
