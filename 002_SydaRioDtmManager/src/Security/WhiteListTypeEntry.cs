@@ -76,9 +76,10 @@ namespace SydaRio.DtmManager.Security
             // Parsing the caller's name only to get its public key token; an unparsable name
             // throws here.
             var newAssemblyName = new AssemblyName(assemblyName);
-            // In version-ignoring mode the assembly's simple name and culture are not compared;
-            // only the type name and the public key token decide the match.
-            if (String.Compare(_typeName, typeName, StringComparison.InvariantCultureIgnoreCase) == 0)
+            // In version-ignoring mode the assembly's culture is not compared; the type name, the
+            // assembly's simple name and the public key token decide the match.
+            if (String.Compare(_typeName, typeName, StringComparison.InvariantCultureIgnoreCase) == 0
+                && String.Compare(_assemblyName.Name, newAssemblyName.Name, StringComparison.InvariantCultureIgnoreCase) == 0)
             {
                 byte[] settingsPublicKey = _assemblyName.GetPublicKeyToken();
                 byte[] typePublicKey = newAssemblyName.GetPublicKeyToken();
