@@ -13,6 +13,11 @@ namespace SydaRio.DtmManager.Utils
     public static class KnownTypesAnalyzer
     {
         /// <summary>
+        /// The objects already walked during the current analysis on this thread.
+        /// </summary>
+        [ThreadStatic]
+        private static List<object> visitedObjects;
+        /// <summary>
         /// Gets the known types needed for the serialization of the object.
         /// If object is an enumeration th elements in the enumeration will also be analized.
         /// </summary>
@@ -21,7 +26,16 @@ namespace SydaRio.DtmManager.Utils
         public static IEnumerable<Type> GetKnownTypes(object objectToBeSerialized)
         {
             List<Type> knowTypes = new List<Type>();
-            InnerGetKnownTypes(knowTypes, objectToBeSerialized);
+            List<object> previousVisitedObjects = visitedObjects;
+            visitedObjects = new List<object>();
+            try
+            {
+                InnerGetKnownTypes(knowTypes, objectToBeSerialized);
+            }
+            finally
+            {
+                visitedObjects = previousVisitedObjects;
+            }
 
             // A filled list is returned as an array copy; an empty result is returned as the list
             // itself.
@@ -41,6 +55,18 @@ namespace SydaRio.DtmManager.Utils
         private static void InnerGetKnownTypes(
             IList<Type> knowTypes, object objectToBeSerialized)
         {
+            if (visitedObjects == null)
+            {
+                visitedObjects = new List<object>();
+            }
+
+            if (visitedObjects.Any(o => ReferenceEquals(o, objectToBeSerialized)))
+            {
+                return;
+            }
+
+            visitedObjects.Add(objectToBeSerialized);
+
             // The runtime type is used, so derived types reached through base-typed members are
             // also collected.
             Type type = objectToBeSerialized.GetType();
@@ -55,7 +81,7 @@ namespace SydaRio.DtmManager.Utils
             GetGenericTypes(knowTypes, type);
 
             // Only public properties that carry DataMember are walked; fields and members without
-            // the attribute add no types. A cyclic object graph recurses without end.
+            // the attribute add no types. Each object is walked only once, so cyclic graphs end.
             PropertyInfo[] properties = type.GetProperties();
             foreach (PropertyInfo propertyInfo in properties)
             {
