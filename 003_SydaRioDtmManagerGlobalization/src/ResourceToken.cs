@@ -203,12 +203,33 @@ namespace SydaRio.DtmManager.Globalization
             using (var binaryStream = new MemoryStream(binaryData))
             {
                 var formatter = new BinaryFormatter();
+                formatter.Binder = new ArgsBinder();
                 int argsLength = (int)formatter.Deserialize(binaryStream);
                 var args = new object[argsLength];
                 for (int i = 0; i < argsLength; i++)
                     args[i] = formatter.Deserialize(binaryStream);
                 return args;
             }
+        }
+
+        private sealed class ArgsBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, false);
+                if (type == null || !IsAllowedArgType(type))
+                    throw new SerializationException("Type is not allowed in args data: " + typeName);
+                return type;
+            }
+        }
+
+        private static bool IsAllowedArgType(Type type)
+        {
+            while (type.IsArray)
+                type = type.GetElementType();
+            return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) ||
+                   type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(DateTimeOffset) ||
+                   type == typeof(Guid) || type == typeof(ResourceToken) || type == typeof(object);
         }
 
         private void ValidateArgsArgument(object[] args)
