@@ -197,6 +197,9 @@ namespace SydaRio.DtmManager.Gui.Controls
             _bytes = _parent.InternalBytes ?? new ObservableCollection<byte>();
             _bytes.CollectionChanged += HandleBytesCollectionChanged;
 
+            EndSelecting();
+            SetCaretPos(0, 0);
+
             // The address column is as wide as the byte count written in lowercase hex with at
             // least two digits, e.g. 300 bytes gives "12c", so three digits.
             string addressString = _bytes.Count.ToString("x2");
@@ -205,6 +208,7 @@ namespace SydaRio.DtmManager.Gui.Controls
             _lineVisuals.Clear();
             this.InvalidateMeasure();
             this.InvalidateVisual();
+            UpdateCaret();
         }
 
         /// <summary>
@@ -268,7 +272,8 @@ namespace SydaRio.DtmManager.Gui.Controls
         }
 
         /// <summary>
-        /// Marks as stale only the cached lines that hold changed bytes; a Reset drops them all.
+        /// A replace marks as stale only the cached lines that hold changed bytes; adds and removes
+        /// drop every cached line, and a Reset drops them all.
         /// Adds and removes also move the caret back inside the data and end any selection.
         /// </summary>
         private void HandleBytesCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
@@ -291,9 +296,7 @@ namespace SydaRio.DtmManager.Gui.Controls
                     for (int i = 0; i < args.OldItems.Count; i++)
                     {
                         // Lines are found from the byte index; an index shift after an insert or a
-                        // remove is not caught here. It works out because Add and Remove also call
-                        // InvalidateMeasure below, and lines that are not marked keep their old
-                        // drawing.
+                        // remove is not caught here, so Add and Remove drop all cached lines below.
                         int line = GetLineIndex(args.OldStartingIndex + i);
                         var lineVisual = _lineVisuals.OfType<LineVisual>().FirstOrDefault(it => it.Line == line);
                         if (lineVisual != null)
@@ -347,6 +350,7 @@ namespace SydaRio.DtmManager.Gui.Controls
                 EndSelecting();
 
                 UpdateCaret();
+                _lineVisuals.Clear();
                 this.InvalidateMeasure();
             }
 
@@ -1746,6 +1750,7 @@ namespace SydaRio.DtmManager.Gui.Controls
             SetCaretPos(GetNibbleIndex(start));
             _ignoreByteCollectionChangedEvent = false;
 
+            _lineVisuals.Clear();
             this.InvalidateMeasure();
             this.InvalidateVisual();
             UpdateCaret();
@@ -2039,6 +2044,7 @@ namespace SydaRio.DtmManager.Gui.Controls
                 Move(bytes.Length * 2, true);
                 _ignoreByteCollectionChangedEvent = false;
 
+                _lineVisuals.Clear();
                 this.InvalidateMeasure();
                 this.InvalidateVisual();
             }
