@@ -16,7 +16,7 @@ namespace SydaRio.DtmManager.Gui.Tools
 		internal static void  SynchronizeAutomationIds<TParameterControl, TLabel, TStatus, TValue, TUnit>(TParameterControl parameterControl, TLabel label, TStatus status, TValue value, TUnit unit) where TParameterControl: Control where TLabel: DependencyObject where TStatus: DependencyObject where TValue: DependencyObject where TUnit: DependencyObject
   {
     string myId = GetAutomationId(parameterControl);
-    if (myId == null) { return; }
+    if (string.IsNullOrEmpty(myId)) { return; }
 
     SetAutomationId(label, myId + "Label");
     SetAutomationId(status, myId + "Status");
