@@ -135,6 +135,10 @@ namespace SydaRio.DtmManager.Communication.Hart
                     return false;
                 }
             }
+            else
+            {
+                return false;
+            }
 
             return true;
         }
@@ -144,7 +148,7 @@ namespace SydaRio.DtmManager.Communication.Hart
         /// </summary>
         public override int GetHashCode()
         {
-            return BitLength ^ BitPosition ^ (int)Format ^ ConstantValue.GetHashCode();
+            return BitLength ^ BitPosition ^ (int)Format ^ (ConstantValue == null ? 0 : ConstantValue.GetHashCode());
         }
         #endregion
     }
