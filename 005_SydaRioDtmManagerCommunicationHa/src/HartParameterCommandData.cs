@@ -184,7 +184,7 @@ namespace SydaRio.DtmManager.Communication.Hart
                 return true;
             }
 
-            if (ParameterId != null && !ParameterId.Equals(hartParameterCommandData.ParameterId))
+            if (ParameterId == null || !ParameterId.Equals(hartParameterCommandData.ParameterId))
             {
                 return false;
             }
@@ -197,7 +197,7 @@ namespace SydaRio.DtmManager.Communication.Hart
         /// </summary>
         public override int GetHashCode()
         {
-            return BitLength ^ BitPosition ^ (int)Format ^ ParameterId.GetHashCode();
+            return BitLength ^ BitPosition ^ (int)Format ^ (ParameterId == null ? 0 : ParameterId.GetHashCode());
         }
         #endregion
     }
