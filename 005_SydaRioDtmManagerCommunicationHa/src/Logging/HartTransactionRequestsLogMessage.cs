@@ -181,11 +181,17 @@ namespace SydaRio.DtmManager.Communication.Hart.Logging
             {
                 var currentNode = o as XmlNode;
 
-                // The index advances only when a node is rewritten, so a skipped empty node does
-                // not use up a request. Nodes are matched to TransactionRequests purely by
+                // The index advances for every node, so a skipped empty node still uses up its
+                // request. Nodes are matched to TransactionRequests purely by
                 // document order.
-                if (currentNode == null || transactionIndex >= transactionCount || currentNode.InnerText.Equals(string.Empty))
+                if (currentNode == null || transactionIndex >= transactionCount)
                 {
+                    continue;
+                }
+
+                if (currentNode.InnerText.Equals(string.Empty))
+                {
+                    transactionIndex++;
                     continue;
                 }
 
