@@ -186,10 +186,16 @@ namespace SydaRio.DtmManager.Communication.Hart.Logging
             {
                 var currentNode = o as XmlNode;
 
-                // The index advances only on rewritten nodes; nodes are paired with
+                // The index advances on every node, empty ones included; nodes are paired with
                 // TransactionDataCollection entries by document order.
-                if (currentNode == null || transactionIndex >= transactionCount || currentNode.InnerText.Equals(string.Empty))
+                if (currentNode == null || transactionIndex >= transactionCount)
                 {
+                    continue;
+                }
+
+                if (currentNode.InnerText.Equals(string.Empty))
+                {
+                    transactionIndex++;
                     continue;
                 }
 
