@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 
 namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.Synchronization
@@ -17,7 +18,8 @@ namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.Synchronization
 
         public void ObtainWriteLock(int timeout)
         {
-            _semaphore.WaitOne(timeout);
+            if (!_semaphore.WaitOne(timeout))
+                throw new TimeoutException("Timed out waiting for the write lock.");
         }
 
         public void ReleaseWriteLock()
@@ -27,7 +29,8 @@ namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.Synchronization
 
         public void ObtainReadLock(int timeout)
         {
-            _semaphore.WaitOne(timeout);
+            if (!_semaphore.WaitOne(timeout))
+                throw new TimeoutException("Timed out waiting for the read lock.");
         }
 
         public void ReleaseReadLock()
