@@ -79,15 +79,14 @@ namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.Workflow.References
         public ReferencePath Add(ElementPath path, Boolean indirection)
         {
             // Direct segments are merged with a direct parent instead of nesting. For example,
-            // adding direct b to A>x gives A>(x/b), where x is the parent's path. Indirect
+            // adding direct b to A>x gives A>(x/b), where x is this instance's path. Indirect
             // segments always remain separate links so that they can be resolved later.
             if (Parent != null && 
-                !Parent.IsIndirection &&
+                !IsIndirection &&
                 !indirection)
             {
-                // The merge drops this instance's own Path and joins the parent's path with the
-                // new path.
-                return new ReferencePath(Parent.Parent, PathFactory.Create(Parent.Path, path), false);
+                // The merge joins this instance's own Path with the new path and keeps the parent.
+                return new ReferencePath(Parent, PathFactory.Create(Path, path), false);
             }
             return new ReferencePath(this, path, indirection);
         }
