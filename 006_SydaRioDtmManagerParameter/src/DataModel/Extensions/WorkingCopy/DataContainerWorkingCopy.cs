@@ -290,8 +290,8 @@ namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.WorkingCopy
             _workingCopy.ForEachNode(node => action(node.Path));
             DataModel.ReadAccess.ForEachNode(path =>
                                                 {
-                                                    // Data model nodes removed in this copy are skipped.
-                                                    if (!_invalidated.Contains(path))
+                                                    // Data model nodes removed in this copy are skipped, and so are nodes it holds itself.
+                                                    if (!_invalidated.Contains(path) && !_workingCopy.IsValidNodePath(path))
                                                     {
                                                         action(path);
                                                     }
@@ -309,7 +309,7 @@ namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.WorkingCopy
             _workingCopy.ForEachValue(value => action(value.Path));
             DataModel.ReadAccess.ForEachValue(path =>
                                                   {
-                                                      if (!_invalidated.Contains(path))
+                                                      if (!_invalidated.Contains(path) && !_workingCopy.IsValidValuePath(path))
                                                       {
                                                           action(path);
                                                       }
@@ -357,13 +357,19 @@ namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.WorkingCopy
             // in the data model, its added children are found among the roots in _added instead.
             if (_workingCopy.TryGetNode(path, out node))
             {
-                node.ForEachChild(paths.Add);
+                node.ForEachChild(childPath =>
+                                  {
+                                      if (!paths.Contains(childPath))
+                                      {
+                                          paths.Add(childPath);
+                                      }
+                                  });
             }
             else
             {
                 foreach (ElementPath addedPath in _added)
                 {
-                    if ((addedPath.Parent == path) && (!IsInvalidated(addedPath)))
+                    if ((addedPath.Parent == path) && (!IsInvalidated(addedPath)) && _workingCopy.IsValidNodePath(addedPath) && !paths.Contains(addedPath))
                     {
                         paths.Add(addedPath);
                     }
@@ -414,7 +420,7 @@ namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.WorkingCopy
             {
                 node.ForEachValue(elementPath =>
                                   {
-                                      if (!IsInvalidated(elementPath))
+                                      if (!IsInvalidated(elementPath) && !paths.Contains(elementPath))
                                       {
                                           paths.Add(elementPath);
                                       }
@@ -481,13 +487,14 @@ namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.WorkingCopy
             }
 
             // The parent is not in the working copy, so this path becomes a root in _added and
-            // commit copies it with its subtree. Removing it from _invalidated lets a removed data
-            // model path be created again; the delete recorded for it still runs first on commit.
+            // commit copies it with its subtree.
             if (!parentNodeFound)
             {
                 _added.Add(path);
-                _invalidated.Remove(path);
             }
+            // Removing it from _invalidated lets a removed data model path be created again; the
+            // delete recorded for it or its ancestor still runs first on commit.
+            _invalidated.Remove(path);
             return path;
         }
 
@@ -531,8 +538,8 @@ namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.WorkingCopy
             if (!parentNodeFound)
             {
                 _added.Add(path);
-                _invalidated.Remove(path);
             }
+            _invalidated.Remove(path);
             return path;
         }
 
@@ -625,7 +632,7 @@ namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.WorkingCopy
 
             // The comparison is against the data model, not the working copy. Setting a value back
             // to its committed value therefore drops the pending change and its dirty mark.
-            bool isValuePath = DataModel.ReadAccess.IsValidValuePath(path);
+            bool isValuePath = DataModel.ReadAccess.IsValidValuePath(path) && !IsAddedPath(path);
             bool valueChanged = true;
             if (isValuePath)
             {
