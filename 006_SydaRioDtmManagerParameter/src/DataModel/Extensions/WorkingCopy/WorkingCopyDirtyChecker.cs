@@ -37,11 +37,12 @@ namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.WorkingCopy
                 {
                     bool isWorkingCopyDirty = wrappedDataModel.IsPathDirty(path);
 
-                    // The first working copy decides the result either way, so the loop ends here
-                    // in both cases.
+                    // A clean working copy passes the check on to the next inner level; a dirty
+                    // one ends the loop.
                     if (isWorkingCopyDirty == false)
                     {
-                        break;
+                        dataModel = dataModel.GetWrappedDataModel();
+                        continue;
                     }
 
                     isDirty = true;
@@ -49,7 +50,7 @@ namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.WorkingCopy
                 }
 
                 // A model that returns itself here would keep this loop running forever. The loop
-                // ends only on null or when a working copy is found.
+                // ends only on null or when a dirty working copy is found.
                 dataModel = dataModel.GetWrappedDataModel();
             }
 
