@@ -285,7 +285,7 @@ namespace SydaRio.DtmManager.Parameter
         byte[] size = new byte[4];
         // A short or bad record stops the loop quietly; records already read stay applied and the
         // group is still marked loaded.
-        if (stream.Read(size, 0, size.Length) < size.Length)
+        if (ReadFully(stream, size, size.Length) < size.Length)
           break;
         Int32 idSize = BitConverter.ToInt32(size, 0);
         // Rejects negative lengths and, on seekable streams, lengths past the end, so a corrupt
@@ -293,7 +293,7 @@ namespace SydaRio.DtmManager.Parameter
         if (!IsReadableLength(stream, idSize))
           break;
         byte[] sizeOfId = new byte[idSize];
-        if (stream.Read(sizeOfId, 0, sizeOfId.Length) < sizeOfId.Length)
+        if (ReadFully(stream, sizeOfId, sizeOfId.Length) < sizeOfId.Length)
           break;
         // Encoding.Unicode is UTF-16 little-endian, matching Save; an id of "AB" takes 4 bytes.
         string parameterId = System.Text.Encoding.Unicode.GetString(sizeOfId);
@@ -301,15 +301,15 @@ namespace SydaRio.DtmManager.Parameter
 
         // Read serialized data model
         byte[] sizeOfData = new byte[4];
-        if (stream.Read(sizeOfData, 0, sizeOfData.Length) < sizeOfData.Length)
+        if (ReadFully(stream, sizeOfData, sizeOfData.Length) < sizeOfData.Length)
           break;
         Int32 dataSize = BitConverter.ToInt32(sizeOfData, 0);
         if (!IsReadableLength(stream, dataSize))
           break;
         byte[] serializedData = new byte[dataSize];
-        // A single Read may return fewer bytes than requested even mid-stream; this is treated as
+        // Reads repeat until the buffer is full; only a stream that ends early is treated as
         // end of data.
-        if (stream.Read(serializedData, 0, dataSize) < serializedData.Length)
+        if (ReadFully(stream, serializedData, dataSize) < serializedData.Length)
           break;
 
         ISerializableParameter parameter = GetRawParameterAccess().GetParameter(parameterId) as ISerializableParameter;
@@ -415,6 +415,19 @@ namespace SydaRio.DtmManager.Parameter
         return false;
       // Non-seekable streams cannot be length-checked, so any non-negative size is allowed there.
       return !stream.CanSeek || length <= stream.Length - stream.Position;
+    }
+
+    private static int ReadFully(Stream stream, byte[] buffer, int count)
+    {
+      int total = 0;
+      while (total < count)
+      {
+        int read = stream.Read(buffer, total, count - total);
+        if (read <= 0)
+          break;
+        total += read;
+      }
+      return total;
     }
 
     private GroupOperations CreateGroupOperations()
