@@ -164,7 +164,7 @@ namespace SydaRio.DtmManager.Parameter.Rules
             {
                 throw new ArgumentNullException("dataModel");
             }
-            foreach (PostValidationInfo referenceInfo in _postValidationInfos)
+            foreach (PostValidationInfo referenceInfo in _postValidationInfos.ToList())
             {
                 ElementPath sourceParameterPath = referenceInfo.SourceParameterPath;
                 ExecuteInternal(dataModel, sourceParameterPath, 0, valueSource);
