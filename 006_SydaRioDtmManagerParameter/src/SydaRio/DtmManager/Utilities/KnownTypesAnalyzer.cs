@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 
 namespace SydaRio.DtmManager.Utilities
@@ -11,6 +12,14 @@ namespace SydaRio.DtmManager.Utilities
   /// </summary>
   internal static class KnownTypesAnalyzer
   {
+    [ThreadStatic]
+    private static HashSet<object> visitedObjects;
+
+    private sealed class ReferenceComparer : IEqualityComparer<object>
+    {
+      public new bool Equals(object x, object y) { return ReferenceEquals(x, y); }
+      public int GetHashCode(object obj) { return RuntimeHelpers.GetHashCode(obj); }
+    }
     /// <summary>
     /// Returns null rather than an empty array when nothing was found; the root type is always
     /// added, so a non-null object gives at least one type.
@@ -18,7 +27,16 @@ namespace SydaRio.DtmManager.Utilities
     public static IEnumerable<Type> GetKnownTypes(Object objectToBeSerialized)
     {
       List<Type> result = new List<Type>();
-      InnerGetKnownTypes(result, objectToBeSerialized);
+      HashSet<object> previousVisited = visitedObjects;
+      visitedObjects = new HashSet<object>(new ReferenceComparer());
+      try
+      {
+        InnerGetKnownTypes(result, objectToBeSerialized);
+      }
+      finally
+      {
+        visitedObjects = previousVisited;
+      }
       if (result.Count > 0)
         return result.ToArray();
       else
@@ -31,6 +49,9 @@ namespace SydaRio.DtmManager.Utilities
       // Throws NullReferenceException on a null root; the recursive calls pass only non-null
       // values.
       Type objectToBeSerializedType = objectToBeSerialized.GetType();
+
+      if (visitedObjects != null && !visitedObjects.Add(objectToBeSerialized))
+        return;
 
       AddKnownType(knowTypes, objectToBeSerializedType);
       // Check for enumeration types
