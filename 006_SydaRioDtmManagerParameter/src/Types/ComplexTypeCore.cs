@@ -137,7 +137,7 @@ namespace SydaRio.DtmManager.Parameter.Types
 
         protected void SetInternalValue<T>(ushort id, T value)
         {
-            _template.GetProperty(id).Write(_basePath, value, _dataModel.WriteAccess, ValueSource.Unspecified);
+            _template.GetProperty(id).Write(_basePath, value, _dataModel.WriteAccess, _valueSource);
 
             // If a property is changed make the parameter as valueSet
             if (id == ValuePropertyId)
