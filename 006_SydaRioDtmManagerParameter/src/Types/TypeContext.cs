@@ -13,8 +13,8 @@ namespace SydaRio.DtmManager.Parameter.Types
 	public abstract class TypeContext : ITypeContext
 	{
 		/// <summary>
-		/// Keyed by the name given at registration; see RegisterTemplate and RegisterParameterType,
-		/// which use different names.
+		/// Keyed by the name given at registration; RegisterTemplate and RegisterParameterType
+		/// both use the assembly-qualified type name.
 		/// </summary>
 		private readonly Dictionary<string, IParameterTemplate> _templates;
 		private bool _isInitialized;
@@ -91,9 +91,8 @@ namespace SydaRio.DtmManager.Parameter.Types
 				throw new ArgumentNullException("parameterTemplate");
 			}
 
-			// Uses the short type name, while RegisterParameterType keys by the assembly-qualified
-			// name, so callers must look up each kind with its own form.
-			string name = parameterType.Name;
+			// Keys by the assembly-qualified name, as RegisterParameterType does.
+			string name = parameterType.AssemblyQualifiedName;
 			if (_templates.ContainsKey(name))
 			{
 				// Each name can be registered only once; a second registration throws instead of
