@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using SydaRio.DtmManager.Globalization;
 using SydaRio.DtmManager.Parameter.Interfaces;
@@ -20,6 +22,30 @@ namespace SydaRio.DtmManager.Parameter.SEFXMParameters
         /// The ID of the enumeration entries property.
         /// </summary>
         private const ushort EnumEntriesId = 17;
+
+        /// <summary>
+        /// Restricts the types that may be read from stored enumeration entries.
+        /// </summary>
+        private sealed class EntriesBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType(typeName + ", " + assemblyName, false);
+                if (type == null || !IsAllowed(type))
+                {
+                    throw new SerializationException("Type not permitted: " + typeName);
+                }
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray) return IsAllowed(type.GetElementType());
+                if (type.IsGenericType) return type.GetGenericTypeDefinition() == typeof(List<>) && type.GetGenericArguments().All(IsAllowed);
+                return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(Guid)
+                    || type.Assembly == typeof(EnumerationEntry).Assembly || type.Assembly == typeof(ResourceToken).Assembly;
+            }
+        }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="EditableEnumerationOfflineParameter"/> class.
@@ -72,7 +98,7 @@ namespace SydaRio.DtmManager.Parameter.SEFXMParameters
             if (entriesData != null)
             {
                 var stream = new MemoryStream(entriesData.Data) {Position = 0};
-                var formatter = new BinaryFormatter();
+                var formatter = new BinaryFormatter { Binder = new EntriesBinder() };
                 this.Entries = (List<EnumerationEntry>) formatter.Deserialize(stream);
                 stream.Close();
             }
