@@ -244,6 +244,9 @@ namespace SydaRio.DtmManager.Parameter.Types
 
             Serialization.PropertyData allowPos = propertyData.FirstOrDefault(it => it.PropertyId == (int)PropertyIds.AllowNegativeInfinity);
             if (allowPos != null) AllowNegativeInfinity = BitConverter.ToBoolean(allowPos.Data, 0);
+
+            Serialization.PropertyData precision = propertyData.FirstOrDefault(it => it.PropertyId == (int)PropertyIds.Precision);
+            if (precision != null) Precision = BitConverter.ToInt16(precision.Data, 0);
         }
 
         /// <summary>
