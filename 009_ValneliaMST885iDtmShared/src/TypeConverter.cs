@@ -157,16 +157,14 @@ namespace Valnelia.MST885i.Dtm.Shared
                 return isoBytes;
 
             var encodingFrom = Encoding.GetEncoding("ISO-8859-1");
-            var encodingTo = Encoding.UTF8;
 
-            var length = msg.Length > maximumLength ? maximumLength: msg.Length;
-            // Copies up to 32 UTF-8 bytes counted by character length, so multi-byte characters
-            // can be cut off before conversion.
-            Array.Copy(encodingTo.GetBytes(msg), 0, isoBytes, 0, length);
+            var latin1Bytes = encodingFrom.GetBytes(msg);
+            var length = latin1Bytes.Length > maximumLength ? maximumLength: latin1Bytes.Length;
+            // Copies up to 32 Latin-1 bytes, one byte per character; characters outside Latin-1
+            // are replaced by the encoder.
+            Array.Copy(latin1Bytes, 0, isoBytes, 0, length);
 
-            // Re-encodes the 32-byte buffer from UTF-8 to Latin-1; characters outside Latin-1 are
-            // replaced by the encoder.
-            return Encoding.Convert(encodingTo, encodingFrom, isoBytes);
+            return isoBytes;
         }
 
         // This method converts an ISO (Latin-1) encoding array of ASCII codes to a string
