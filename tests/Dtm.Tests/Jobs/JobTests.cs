@@ -65,7 +65,9 @@ namespace Dtm.Tests.Jobs
             project.Position = 0;
 
             FrameHost reloaded = Start(Dataset.Load(project), DatasetState.Active);
-            Assert.Equal("PT-7", Value(new UiSession(reloaded.DeviceModel, UiSession.OfflineFunction), "DeviceTag"));
+            var reloadedUi = new UiSession(reloaded.DeviceModel, UiSession.OfflineFunction);
+            Assert.Equal("PT-7", Value(reloadedUi, "DeviceTag"));
+            Assert.Equal("seconds", reloadedUi.Get(reloadedUi.ReadSource, new[] { "PrimaryVariableDamping" })["PrimaryVariableDamping"].Unit);
         }
 
         [Fact]
@@ -189,6 +191,8 @@ namespace Dtm.Tests.Jobs
             var write = new WriteRequest("DeviceTag", new StringValue("DEVTAG"));
             Assert.Null(data.EndWrite(data.BeginWrite(new FdtList<WriteRequest>(write), null, null, null)).Single().ErrorInfo);
             Assert.Equal("DEVTAG", host.Device.Tag);
+            Assert.True(host.Dataset.InstanceData.TryGetValue("DeviceDatasetState", out IDataSubset state));
+            Assert.Equal((int)ModificationInDevice.True, BitConverter.ToInt32(state.ReadData(), 0));
         }
 
         [Fact]
@@ -199,12 +203,16 @@ namespace Dtm.Tests.Jobs
             Assert.Equal(2, reporting.Reports.AvailableReports.Count);
             string directory = Path.Combine(Path.GetTempPath(), "DtmTests", Guid.NewGuid().ToString());
             Directory.CreateDirectory(directory);
+            var ui = new UiSession(host.DeviceModel, UiSession.OfflineFunction);
+            ui.Set("Descriptor", "A<B&C");
+            Assert.True(ui.Apply().Apply);
 
             string offline = File.ReadAllText(Path.Combine(directory, reporting.EndGenerateReport(reporting.BeginGenerateReport(1, new Uri(directory), Program.NoProgress, null, null))));
             string online = File.ReadAllText(Path.Combine(directory, reporting.EndGenerateReport(reporting.BeginGenerateReport(2, new Uri(directory), Program.NoProgress, null, null))));
 
             Assert.Contains("<html", offline);
             Assert.Contains(">TAG<", offline);
+            Assert.Contains(">A&lt;B&amp;C<", offline);
             Assert.Contains(">MST885I<", online);
         }
 
