@@ -83,8 +83,8 @@ namespace SydaRio.DtmManager.Parameter.Serialization
                 }
                 else
                 {
-                    var module = ReadString(bytes, ref index);
-                    token = new ResourceToken(ReadString(bytes, ref index), module);
+                    var tokenValue = ReadString(bytes, ref index);
+                    token = new ResourceToken(ReadString(bytes, ref index), tokenValue);
                 }
             }
 
