@@ -93,15 +93,15 @@ namespace SydaRio.DtmManager.Communication
             return;
          }
 
-         var dt = Type.GetType(deviceAddressType);
-         var x = reader.ReadString();
+         var deviceAddressRuntimeType = Type.GetType(deviceAddressType);
+         var serializedDeviceAddress = reader.ReadString();
 
-         if (dt != null && !typeof(TDeviceAddress).IsAssignableFrom(dt))
+         if (deviceAddressRuntimeType != null && !typeof(TDeviceAddress).IsAssignableFrom(deviceAddressRuntimeType))
          {
             return;
          }
 
-         DeviceAddress = DataContractHelper.Deserialize<TDeviceAddress>(dt, _safeKnownTypes, knownTypes, x);
+         DeviceAddress = DataContractHelper.Deserialize<TDeviceAddress>(deviceAddressRuntimeType, _safeKnownTypes, knownTypes, serializedDeviceAddress);
       }
 
       public virtual void Save(BinaryWriter writer)
