@@ -134,15 +134,13 @@ namespace Valnelia.MST885i.Dtm.Shared
             // Now we remove any trailing blanks
             var result = Encoding.ASCII.GetString(res.ToArray());
             // Scans back past trailing spaces added by padding; an all-space result becomes empty.
-            var i2 = 0;
-
-            i2 = result.Length - 1;
-            for (; i2 >= 0; i2--)
-                if (result[i2] != ' ')
+            var lastIndex = result.Length - 1;
+            for (; lastIndex >= 0; lastIndex--)
+                if (result[lastIndex] != ' ')
                     break;
 
-            if (i2 != (result.Length - 1))
-                return result.Remove(i2 + 1);
+            if (lastIndex != (result.Length - 1))
+                return result.Remove(lastIndex + 1);
             return result;
         }
 
