@@ -232,7 +232,7 @@ namespace Fdt.Dtm.Communication.BusMapping
     /// <summary>Constants of the HART protocol.</summary>
     public static class HartBasicInfo
     {
-        /// <summary>The protocol id of HART basic FSK communication (the one 009 Constants names).</summary>
+        /// <summary>The protocol id of HART basic FSK communication (the one the MST885i shared Constants name).</summary>
         public static readonly Guid ProtocolId = new Guid("036d1498-387b-11d4-86e1-00e0987270b9");
     }
 }

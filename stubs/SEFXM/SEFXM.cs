@@ -1,4 +1,4 @@
-// Stands in for the outside SE.FXM library (not the real library): the two enums that 007's SEFXMParameters keep
+// Stands in for the outside SE.FXM library (not the real library): the two enums that the parameter model's SEFXMParameters keep
 // as property values, and the subnet mask check that AuthedAddressOfflineParameter calls. The enums' members are
 // the outside library's and are not known here; their values are kept and saved as numbers.
 using System.Net;

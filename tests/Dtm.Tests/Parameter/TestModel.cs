@@ -5,7 +5,7 @@ using SydaRio.DtmManager.Parameter.Types;
 
 namespace Dtm.Tests.Parameter
 {
-    /// <summary>An offline model built the way 008's OfflineDataset builds its own.</summary>
+    /// <summary>An offline model built the way the MST885i DTM's OfflineDataset builds its own.</summary>
     public class TestModel : OfflineParameterModel
     {
         public static readonly EnumerationEntry Celsius = new EnumerationEntry(32, new ResourceToken("degC"));
