@@ -22,8 +22,6 @@ namespace SydaRio.DtmManager.Communication
 	{
 		protected DeviceModelBase DeviceModel { get; private set; }
 
-		private bool scanFailed;
-
 		/// <summary>
 		/// The base class gets the component's DtmOperation, so deviceModel must not be null and
 		/// must already have a DtmComponent.
@@ -40,13 +38,12 @@ namespace SydaRio.DtmManager.Communication
         /// </summary>
         protected override void HardwareScan(ManualDtmOperation<DeviceScanInfo> operation, DtmOperationCancellationToken cancellationToken, Guid protocolId, ProgressCallback progressCallback)
         {
-            this.scanFailed = false;
             this.HardwareScanProgress(new ProgressInfo(0), progressCallback);
 
             // Guid.Empty comes back when the connection could not be opened. In that case the
             // exception has already been set on the operation.
             Guid communicationReference = this.GetConnection(operation, cancellationToken);
-            if (this.scanFailed)
+            if (operation.IsCompleted)
             {
                 return;
             }
@@ -55,7 +52,7 @@ namespace SydaRio.DtmManager.Communication
             // Closing here also covers the success path. The failure paths close from
             // HandleException as well, and CloseConnection ignores Guid.Empty.
             this.CloseConnection(communicationReference);
-            if (this.scanFailed)
+            if (operation.IsCompleted)
             {
                 return;
             }
@@ -187,7 +184,6 @@ namespace SydaRio.DtmManager.Communication
         /// </summary>
         private void HandleException(ManualDtmOperation<DeviceScanInfo> operation, Guid communicationReference, Exception exception)
         {
-            this.scanFailed = true;
             this.CloseConnection(communicationReference);
 
             if (operation != null)
