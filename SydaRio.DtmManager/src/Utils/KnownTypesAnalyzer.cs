@@ -55,11 +55,6 @@ namespace SydaRio.DtmManager.Utils
         private static void InnerGetKnownTypes(
             IList<Type> knowTypes, object objectToBeSerialized)
         {
-            if (visitedObjects == null)
-            {
-                visitedObjects = new List<object>();
-            }
-
             if (visitedObjects.Any(o => ReferenceEquals(o, objectToBeSerialized)))
             {
                 return;

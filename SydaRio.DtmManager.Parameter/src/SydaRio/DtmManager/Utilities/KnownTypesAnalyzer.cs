@@ -50,7 +50,7 @@ namespace SydaRio.DtmManager.Utilities
       // values.
       Type objectToBeSerializedType = objectToBeSerialized.GetType();
 
-      if (visitedObjects != null && !visitedObjects.Add(objectToBeSerialized))
+      if (!visitedObjects.Add(objectToBeSerialized))
         return;
 
       AddKnownType(knowTypes, objectToBeSerializedType);
