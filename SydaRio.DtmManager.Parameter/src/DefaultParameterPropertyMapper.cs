@@ -390,21 +390,20 @@ namespace SydaRio.DtmManager.Parameter
                 // Bits are summed as powers of two with bit 0 as the lowest, so bits set at 0 and
                 // 3 give 9 and then "09".
                 BitArray value = parameter.GetProperty<BitArray>(PropertyIds.Value);
-                int intValue = 0;
+                ulong intValue = 0;
                 for (int i = 0; i < value.Count; i++)
                 {
                     if (value[i])
                     {
-                        // An int holds only the first 31 bits this way; longer arrays cannot be
+                        // A ulong holds the first 64 bits this way; longer arrays cannot be
                         // represented in the sum.
-                        intValue += (int)Math.Pow(2, i);
+                        intValue += (ulong)Math.Pow(2, i);
                     }
                 }
 
                 var builder = new StringBuilder(value.Count);
-                builder.AppendFormat("{0:x2}", intValue);
-                // Unlike the byte-array branch, this hex text is not upper-cased, so 171 appears
-                // as "ab".
+                // Upper-case hex like the byte-array branch, so 171 appears as "AB".
+                builder.AppendFormat("{0:X2}", intValue);
                 return builder.ToString();
             }
 
@@ -429,11 +428,10 @@ namespace SydaRio.DtmManager.Parameter
         {
             // Without a representation token the text is the plain "True" or "False" from
             // bool.ToString.
-            var key = parameter.GetProperty<bool>(PropertyIds.Value).ToString();
-            // When BooleanRepresentation is present it replaces the value for both true and false;
-            // otherwise the BooleanRepresentationFalse token is read, and its text is used even
-            // when the value is true.
-            if (parameter.HasProperty(PropertyIds.LabelForTrue))
+            var value = parameter.GetProperty<bool>(PropertyIds.Value);
+            var key = value.ToString();
+            // A true value reads LabelForTrue, a false one LabelForFalse, each when present.
+            if (value && parameter.HasProperty(PropertyIds.LabelForTrue))
             {
                 ResourceToken token = parameter.GetProperty<ResourceToken>(PropertyIds.LabelForTrue);
                 if (token != null)
@@ -441,7 +439,7 @@ namespace SydaRio.DtmManager.Parameter
                     key = TranslateToken(token);
                 }
             }
-            else
+            else if (!value && parameter.HasProperty(PropertyIds.LabelForFalse))
             {
                 ResourceToken token = parameter.GetProperty<ResourceToken>(PropertyIds.LabelForFalse);
 

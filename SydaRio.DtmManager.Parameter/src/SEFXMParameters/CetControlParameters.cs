@@ -25,7 +25,7 @@ namespace SydaRio.DtmManager.Parameter.SEFXMParameters
         /// <summary>
         /// The ID of the CetId property
         /// </summary>
-        public const ushort CetId = 61;
+        public const ushort CetId = 62;
     }
 
     /// <summary>

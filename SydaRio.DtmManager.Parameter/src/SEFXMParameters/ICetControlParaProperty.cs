@@ -13,14 +13,11 @@ namespace SydaRio.DtmManager.Parameter.SEFXMParameters
         [PropertyId(60)]
         bool LockedForChange { get; set; }
 
-        /// <summary>
-        /// ValidationRule and CetId both use id 61.
-        /// </summary>
         [PropertyId(61)]
         string ValidationRule { get; set; }
 
         // UI Data
-        [PropertyId(61)]
+        [PropertyId(62)]
         string CetId { get; set; }
 
     }

@@ -262,9 +262,10 @@ namespace SydaRio.DtmManager.Communication
                 }
 
                 // This disconnect does not block. The callback ends it and clears the
-                // disconnecting flag.
-                this.GetParentChannel().BeginDisconnect(null, null, this.DisconnectFromParentChannelCallback, null);
+                // disconnecting flag, so the flag is set first: the callback may run before
+                // BeginDisconnect returns.
                 this.SetDisconnecting();
+                this.GetParentChannel().BeginDisconnect(null, null, this.DisconnectFromParentChannelCallback, null);
             }
         }
 

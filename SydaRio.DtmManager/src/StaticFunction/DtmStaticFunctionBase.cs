@@ -55,11 +55,7 @@ namespace SydaRio.DtmManager.StaticFunction
         /// <param name="networkDataItems">List of network addressing information for the device nodes in the network. Seel <see cref="NetworkDataItem"/>.</param>
         public void Initialize(Guid staticFunction2Tag, string dtmRootPath, IDtmLogger dtmLogger, IDtmOperationController dtmOperationController, IParentCommunicationChannel parentCommunicationChannel, AddressInfo deviceAddresses, FdtList<NetworkDataItem> networkDataItems)
         {
-            // An empty GUID is rejected, although the parameter description mentions Guid.Empty as
-            // a fallback. The exception names "staticFunctionTag" rather than the actual parameter
-            // name.
-            if (staticFunction2Tag == Guid.Empty)
-                throw new ArgumentException("Argument \"staticFunctionTag\" can't be empty Guid.", "staticFunctionTag");
+            // An empty GUID is accepted: the frame passes Guid.Empty when no tag is available.
 
             // The path must be absolute, because a relative path would resolve against whatever
             // the current directory happens to be.

@@ -29,8 +29,8 @@ namespace Valnelia.SPT111i.Dtm.Shared.UiMessages
                 }
 
                 this.DeviceStatus = (DeviceStatusEnum)(byte)hartResponse.Status.DeviceStatus;
-                // ResponseCode is the only property marked DataMember, so only it goes through
-                // DataContract serialization; the others exist only on the local instance.
+                // DeviceStatus and CommandResponseData go with ResponseCode through DataContract
+                // serialization, since the UI pages read them; CommunicationStatus stays local.
                 this.CommandResponseData = hartResponse.CommunicationData;
             }
         }
@@ -43,11 +43,13 @@ namespace Valnelia.SPT111i.Dtm.Shared.UiMessages
         /// <summary>
         /// Gets or sets the HART DeviceStatus
         /// </summary>
+        [DataMember]
         public DeviceStatusEnum DeviceStatus { get; set; }
 
         /// <summary>
         /// Gets or sets the byte response from providing a command to the device
         /// </summary>
+        [DataMember]
         public byte[] CommandResponseData { get; set; }
 
         /// <summary>

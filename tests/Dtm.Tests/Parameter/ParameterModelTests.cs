@@ -1,13 +1,17 @@
+using System.Collections;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using Dtm.Tests.Globalization;
 using SydaRio.DtmManager;
 using SydaRio.DtmManager.Globalization;
 using SydaRio.DtmManager.Parameter;
+using SydaRio.DtmManager.Parameter.DataModel.Common;
 using SydaRio.DtmManager.Parameter.DataModel.Extensions.Events.Exceptions;
 using SydaRio.DtmManager.Parameter.DataModel.Extensions.WorkingCopy;
 using SydaRio.DtmManager.Parameter.Groups;
 using SydaRio.DtmManager.Parameter.Rules;
+using SydaRio.DtmManager.Parameter.SEFXMParameters;
 using SydaRio.DtmManager.Parameter.Types;
 using SydaRio.DtmManager.Utilities;
 using Xunit;
@@ -121,6 +125,82 @@ namespace Dtm.Tests.Parameter
             Assert.Equal("Hello", mapper.GetPropertyValue(damping, PropertyIds.Label));
             Assert.Equal("0.5", mapper.GetPropertyValue(damping, PropertyIds.Value));
             Assert.Equal("s", mapper.GetPropertyValue(damping, PropertyIds.Unit));
+
+            BoolOfflineParameter flag = model.AddBoolParameter("Flag", new ResourceToken("", "flag"), true, new ResourceToken(string.Empty), true);
+            flag.LabelForTrue = new ResourceToken("", "Hello");
+            flag.LabelForFalse = new ResourceToken("", "Missing");
+            flag.Value = true;
+            Assert.Equal("Hello", mapper.GetPropertyValue(flag, PropertyIds.Value));
+            flag.Value = false;
+            Assert.Equal("(Missing)", mapper.GetPropertyValue(flag, PropertyIds.Value));
+
+            var bits = new BitArray(40);
+            bits[0] = bits[1] = bits[3] = bits[5] = bits[7] = bits[32] = true;
+            BinaryBitArrayOfflineParameter bitArray = model.AddBinaryBitArrayParameter("Bits", new ResourceToken("", "bits"), bits, new ResourceToken(string.Empty), true);
+            bitArray.Value = bits;
+            Assert.Equal("1000000AB", mapper.GetPropertyValue(bitArray, PropertyIds.Value));
+        }
+
+        private class CetTypeContext : OfflineTypeContext
+        {
+            protected override void RegisterParameterTypes()
+            {
+                base.RegisterParameterTypes();
+                RegisterParameterType(typeof(CetControlOfflineParameter));
+            }
+        }
+
+        private class CetModel : OfflineParameterModel
+        {
+            public CetModel() : base(new CetTypeContext()) { }
+
+            public CetControlOfflineParameter AddCet() => AddParameter<CetControlOfflineParameter>("Cet");
+        }
+
+        [Fact]
+        public void ControlParameterKeepsItsRuleAndIdApartThroughSaveAndLoad()
+        {
+            var model = new CetModel();
+            CetControlOfflineParameter cet = model.AddCet();
+            cet.DefaultValue = cet.Value = "value";
+            cet.ValidationRule = "rule";
+            cet.CetId = "id";
+            Assert.Equal("rule", cet.ValidationRule);
+
+            var stream = new MemoryStream();
+            ((IParameterGroupPersistent)model.DefaultParameterGroup).Save(stream);
+            var loaded = new CetModel();
+            CetControlOfflineParameter back = loaded.AddCet();
+            stream.Position = 0;
+            ((IParameterGroupPersistent)loaded.DefaultParameterGroup).Load(stream);
+            Assert.Equal("rule", back.ValidationRule);
+            Assert.Equal("id", back.CetId);
+        }
+
+        [Fact]
+        public void MetadataChangesStayInTheWorkingCopyUntilCommit()
+        {
+            var model = new BaseDataModel();
+            ElementPath path = PathFactory.Create(model.WriteAccess.CreateNode(PathFactory.CreatePartial("N"), null, StorageClass.Dynamic), "V");
+            model.WriteAccess.CreateValue(path, null, StorageClass.Dynamic, typeof(int));
+            model.WriteAccess.CreateMetadata(path, 1, null, StorageClass.Dynamic, typeof(int));
+            model.WriteAccess.CreateMetadata(path, 2, null, StorageClass.Dynamic, typeof(int));
+            var copy = new DataModelWorkingCopy(model);
+
+            copy.WriteAccess.SetMetadataValue(path, 1, 5);
+            copy.ReadAccess.GetMetadataRange(path).ToList();
+            copy.WriteAccess.SetMetadataValue(path, 2, 9);
+            Assert.Equal(0, model.ReadAccess.GetMetadataValue(path, 2));
+
+            copy.WriteAccess.RemoveMetadata(path, 1);
+            Assert.Equal(new ushort[] { 2 }, copy.ReadAccess.GetMetadataRange(path).Select(m => m.Key));
+
+            copy.UndoChanges();
+            copy.WriteAccess.SetMetadataValue(path, 3, "new");
+            Assert.True(copy.IsDirty);
+            copy.CommitChanges();
+            Assert.Equal("new", model.ReadAccess.GetMetadataValue(path, 3));
+            Assert.Equal(0, model.ReadAccess.GetMetadataValue(path, 2));
         }
     }
 }

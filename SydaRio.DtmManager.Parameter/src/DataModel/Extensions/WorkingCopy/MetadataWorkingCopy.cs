@@ -134,8 +134,8 @@ namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.WorkingCopy
         }
 
         /// <summary>
-        /// Local entries win over data model entries that share an id. Invalidated ids are not
-        /// filtered out here.
+        /// Local entries win over data model entries that share an id. Ids removed in this working
+        /// copy are left out.
         /// </summary>
         public IEnumerable<KeyValuePair<UInt16, IMetadataElement>> GetMetadataRange(ElementPath valueElementPath)
         {
@@ -143,9 +143,8 @@ namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.WorkingCopy
 
             if (_metadataElementsStore.ContainsKey(valueElementPath))
             {
-                // This is the live pending dictionary, not a copy, so adding the data model
-                // entries below writes them into the pending store.
-                result = _metadataElementsStore[valueElementPath];
+                // A copy, so adding the data model entries below leaves the pending store as it is.
+                result = new Dictionary<ushort, IMetadataElement>(_metadataElementsStore[valueElementPath]);
             }
             else
             {
@@ -158,7 +157,7 @@ namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.WorkingCopy
             {
                 foreach (KeyValuePair<ushort, IMetadataElement> tempMetadataElement in _dataModel.ReadAccess.GetMetadataRange(valueElementPath))
                 {
-                    if (!result.ContainsKey(tempMetadataElement.Key))
+                    if (!result.ContainsKey(tempMetadataElement.Key) && !IsInvalidated(valueElementPath, tempMetadataElement.Key))
                     {
                         result.Add(tempMetadataElement.Key, tempMetadataElement.Value);
                     }
@@ -311,31 +310,28 @@ namespace SydaRio.DtmManager.Parameter.DataModel.Extensions.WorkingCopy
                 }
                 else
                 {
-                    // The element is created with no tag, Dynamic storage and type object; such an
-                    // id stays off _added, so CommitChanges writes it only if it is in _modified.
+                    // The element is created with no tag, Dynamic storage and type object; an id
+                    // unknown to the data model goes into _added below, so CommitChanges adds it.
                     metadataElement = new MetadataElement(valueElementPath, null, StorageClass.Dynamic, typeof(object));
                     metadataElement.Value = value;
                     metadataItems.Add(metadataId, metadataElement);
                 }
 
-                // Only ids already in the data model are tracked as modified; others are kept just
-                // in the pending store.
-                if (metadataExists)
+                // Ids already in the data model are tracked as modified, others as added.
+                Dictionary<ElementPath, HashSet<UInt16>> pendingItems = metadataExists ? _modified : _added;
+                HashSet<UInt16> pendingIds;
+                if (pendingItems.ContainsKey(valueElementPath))
                 {
-                    HashSet<UInt16> modifiedItems;
-                    if (_modified.ContainsKey(valueElementPath))
-                    {
-                        modifiedItems = _modified[valueElementPath];
-                    }
-                    else
-                    {
-                        modifiedItems = new HashSet<ushort>();
-                        _modified.Add(valueElementPath, modifiedItems);
-                    }
-                    if (!modifiedItems.Contains(metadataId))
-                    {
-                        modifiedItems.Add(metadataId);
-                    }
+                    pendingIds = pendingItems[valueElementPath];
+                }
+                else
+                {
+                    pendingIds = new HashSet<ushort>();
+                    pendingItems.Add(valueElementPath, pendingIds);
+                }
+                if (!pendingIds.Contains(metadataId))
+                {
+                    pendingIds.Add(metadataId);
                 }
             }
         }
